@@ -1,0 +1,34 @@
+using System;
+using System.Windows.Forms;
+using System.Net;
+
+namespace Talnodor.novaNet292Konfig
+{
+	public class nova292RegData
+	{
+		public IPAddress IPAdress = IPAddress.Any;
+		public string strIPAddress = String.Empty;
+		public string iOrderNr = "00";
+		public string strDecription = String.Empty;
+		public int iPort = 0;
+		public int iComPort = 0;
+		public int iTCP_Repeat = 0;
+		public int iTCP_Sleep = 0;
+		public int iTCP_Auto = 0;
+		public int iAutoStart = 0;
+
+		public void ClearData()
+		{
+			IPAdress = System.Net.IPAddress.Any;
+			strIPAddress = String.Empty;
+			strDecription = String.Empty;
+			iOrderNr = "00";
+			iPort = 0;
+			iComPort = 0;
+			iTCP_Repeat = 0;
+			iTCP_Sleep = 0;
+			iTCP_Auto = 0;
+			iAutoStart = 0;
+		}
+	}
+}
