@@ -101,7 +101,7 @@ public class FComIPTests : IDisposable
     public FComIPTests()
     {
         Directory.CreateDirectory(Path.Combine(root, "app"));
-        File.WriteAllText(Path.Combine(root, "app", "ip.cfg"), "192.168.10.20\n10291\n" + RouterPort + "\n255.255.255.0\n192.168.10.1\n");
+        File.WriteAllText(Path.Combine(root, "app", "ip.cfg"), "192.168.10.20\n50291\n" + RouterPort + "\n255.255.255.0\n192.168.10.1\n");
         device = StandIn.Python("stubs/nova292/nova292.py", "--root " + root + " --password pw").WaitFor(port: RouterPort);
     }
 
@@ -171,7 +171,7 @@ public class FComIPTests : IDisposable
         CFComIPOpen link = Link(RouterPort);
         string local = Path.GetTempFileName();
         Assert.Equal(0, link.FTP_FileRead("/app/ip.cfg", local));
-        Assert.StartsWith("192.168.10.20\n10291\n", File.ReadAllText(local));
+        Assert.StartsWith("192.168.10.20\n50291\n", File.ReadAllText(local));
         File.WriteAllText(local, "10.0.0.2\r\n");
         Assert.Equal(0, link.FTP_FileSendASCII(local, "/app/new.cfg"));
         Assert.StartsWith("10.0.0.2", File.ReadAllText(Path.Combine(root, "app", "new.cfg")));

@@ -661,9 +661,8 @@ namespace novaNet292Konfig
 				// --- Mit Hilfe von Socketkommunikation auf VM-System schauen, ob ip.cfg existiert
 
 				string	strDateipfad;
-				strDateipfad = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-				strDateipfad = strDateipfad.Remove(0,6);
-				strDateipfad += @"\ip.cfg";
+				strDateipfad = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
+				strDateipfad = System.IO.Path.Combine(strDateipfad, "ip.cfg");
 
 				// A return of 0 counts as a successful download. If the local copy is still
 				// missing afterwards, the remote /app/ip.cfg is deleted and bFileExist stays

@@ -40,9 +40,8 @@ namespace novaVportRegistry
             RegistryKey rk = Registry.LocalMachine;
             string strPath;
             string strPortExe;
-            string strBasePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-            strBasePath = strBasePath.Remove(0,6);
-			strPath = string.Format(@"{0}\novaVPort.exe",strBasePath);
+            string strBasePath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
+			strPath = Path.Combine(strBasePath, "novaVPort.exe");
             strPortExe = string.Format("Port {0}", iPortrNr);
             strPath = string.Format(@"""{0}"" {1}",strPath, strPortExe);
             try

@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+
+// Runs Windows Forms code on one UI thread (under the Xvfb display of build.sh), reaches a form's
+// private members, answers the message boxes that the code shows, and reads a program's window.
+static class Ui
+{
+    static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+
+    static Ui()
+    {
+        Thread thread = new Thread(() => { foreach (Action a in queue.GetConsumingEnumerable()) a(); }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+    }
+
+    public static T Run<T>(Func<T> f)
+    {
+        T result = default(T);
+        ExceptionDispatchInfo error = null;
+        using (ManualResetEventSlim done = new ManualResetEventSlim())
+        {
+            queue.Add(() => { try { result = f(); } catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); } done.Set(); });
+            done.Wait();
+        }
+        error?.Throw();
+        return result;
+    }
+
+    public static void Run(Action a)
+    {
+        Run(() => { a(); return 0; });
+    }
+
+    // Runs the action (on the UI thread) and closes each message box that it shows; returns "caption: text" of each.
+    public static List<string> Answer(Action act)
+    {
+        List<string> shown = new List<string>();
+        System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+            {
+                shown.Add(f.Text + ": " + f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+                f.Close();
+            }
+        };
+        timer.Start();
+        try { act(); }
+        finally { timer.Dispose(); }
+        return shown;
+    }
+
+    public static T Get<T>(object o, string name)
+    {
+        return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(o);
+    }
+
+    public static void Call(object o, string name, params object[] args)
+    {
+        o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(o, args);
+    }
+
+    // The name and width of the first window of a program started with these arguments (xdotool).
+    public static string[] WindowOf(string exe, string arguments)
+    {
+        using (StandIn program = new StandIn("mono", exe + " " + arguments))
+        {
+            string id = Xdotool("search --sync --onlyvisible --name .").Split('\n')[0];
+            return new[] { Xdotool("getwindowname " + id), Xdotool("getwindowgeometry " + id) };
+        }
+    }
+
+    static string Xdotool(string arguments)
+    {
+        Process p = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true });
+        string output = p.StandardOutput.ReadToEnd().Trim();
+        p.WaitForExit();
+        return output;
+    }
+}
