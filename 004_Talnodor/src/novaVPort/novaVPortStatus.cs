@@ -819,7 +819,7 @@ namespace novaVPort
             ArrayList alInfo = new ArrayList();
             nova292RegData nInfo = new nova292RegData();
 
-             int iKonfig = NetzInfo.ReadNetzInfo(ref alInfo, novaVPortReg.enumRegistryVersion.newVersion);
+             int iKonfig = NetzInfo.ReadNetzInfo(ref alInfo, novaVPortReg.enumRegistryVersion.VERSION_12);
              
              bool bGet = false; 
 
@@ -1022,11 +1022,7 @@ namespace novaVPort
 
 
                 // read Assembly taget directory (the place for saving Logfile)
-			    string tempPath  = Path.GetDirectoryName( Assembly.GetExecutingAssembly().GetName().CodeBase); 
-                    // CodeBase is a URI, so Path.GetDirectoryName returns a path that still starts
-                    // with the six characters "file:\"; Remove(0, 6) leaves a plain directory
-                    // path.
-                    tempPath = tempPath.Remove(0,6);
+			    string tempPath  = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath); 
 
 
                 // Log names include the COM number, for example LogFileNovaVPort_5.txt and
