@@ -38,6 +38,11 @@ sealed class StandIn : IDisposable
         throw new TimeoutException("stand-in did not start: " + process.StartInfo.Arguments);
     }
 
+    public bool Exited(int milliseconds)
+    {
+        return process.WaitForExit(milliseconds);
+    }
+
     public void Dispose()
     {
         try { process.Kill(); process.WaitForExit(2000); } catch (InvalidOperationException) { }

@@ -78,6 +78,14 @@ static class Ui
         }
     }
 
+    // Waits for the window with this name and sends it the key.
+    public static void Key(string window, string key)
+    {
+        string id = Xdotool("search --sync --onlyvisible --name \"" + window + "\"").Split('\n')[0];
+        Xdotool("windowfocus --sync " + id);
+        Xdotool("key " + key);
+    }
+
     static string Xdotool(string arguments)
     {
         Process p = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true });
