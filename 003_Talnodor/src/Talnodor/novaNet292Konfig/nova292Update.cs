@@ -149,7 +149,7 @@ namespace Talnodor.novaNet292Konfig
 				}
 				bSendBefehl = true;
 			}
-			else if (enumRuning == UpdateDevStatus.isStartet)
+			else if (enumRuning == UpdateDevStatus.PowerON)
 			{
 				bSendBefehl = false;
 			}
@@ -442,7 +442,7 @@ namespace Talnodor.novaNet292Konfig
 				{
 					bSendBefehl = true;
 				}
-				if (UpdStatus == UpdateDevStatus.isStartet)
+				if (UpdStatus == UpdateDevStatus.PowerON)
 				{
 					if (sendBef.bSendStartet)
 					{

@@ -25,6 +25,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Net;
 using SerialNET;
+using novaVPort;
 using Talnodor.novaNet292Konfig;
 using Talnodor.novaVportRegistry;
 
@@ -509,7 +510,7 @@ namespace Talnodor.novaVPort
 
 			vPortReg = new novaVPortReg();
 			// Reads every configured port entry so the port argument can index into it.
-			vPortReg.ReadNetzInfo(ref DatenDruckArray, novaVPortReg.enumRegistryVersion.VERSION_2);
+			vPortReg.ReadNetzInfo(ref DatenDruckArray, novaVPortReg.enumRegistryVersion.VERSION_13);
 
 			int ii;
 			ii = 1;
@@ -824,7 +825,7 @@ namespace Talnodor.novaVPort
 			int iCountPort;
 			// iCountPort sizes the index map below; the trace switch and the number of trace files
 			// also come from the registry.
-			iCountPort = vPortReg.ReadNetzInfo(ref DatenArray, novaVPortReg.enumRegistryVersion.VERSION_2);
+			iCountPort = vPortReg.ReadNetzInfo(ref DatenArray, novaVPortReg.enumRegistryVersion.VERSION_13);
 			iTraceFileAnz = vPortReg.ReadTraceInfo(ref bDatenTrace);
 
 			bool bGetSelectData;
@@ -939,10 +940,7 @@ namespace Talnodor.novaVPort
 				return;
 			}
 			// Logbuch-Dateiname
-			strExePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-			// The assembly CodeBase is a file URI; after GetDirectoryName the path starts with the
-			// six characters 'file:\', which are removed to get a plain folder.
-			strExePath = strExePath.Remove(0, 6);
+			strExePath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 			// One log per COM port, so instances for different ports write separate files; nothing
 			// is logged before this name is set.
 			strLogFileName = string.Format(
