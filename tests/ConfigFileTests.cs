@@ -114,6 +114,17 @@ public class CommonInfoTests
         Assert.False(dotNet.b_3_5_SP1_installed);
         CommonInfo.JavaInfoClass java = new CommonInfo.JavaInfoClass();
         Assert.Equal(new[] { 1, 8, 0, 241 }, new[] { java.majorVersion, java.minorVersion, java.version3, java.version4 });
+
+        Set(Software + @"Adobe\Acrobat Reader\11.0\Installer\Updates\105", "x", 1);
+        CommonInfo.AdobeReaderInfoClass adobe = new CommonInfo.AdobeReaderInfoClass();
+        Assert.Equal(new object[] { 11, 0, 5, "11.0.5" }, new object[] { adobe.majorVersion, adobe.minorVersion, adobe.updateVersion, adobe.sVersion });
+
+        Set(Software + @"Apple Inc.\Bonjour", "Version", "2.0.2");
+        Set(Software + @"Microsoft\Windows\CurrentVersion\Uninstall\{B91110FB-33B4-468B-90C2-4D5E8AE3FAE1}", "DisplayVersion", "2.0.2.0");
+        CommonInfo.BonjourInfoClass bonjour = new CommonInfo.BonjourInfoClass();
+        Assert.True(bonjour.isInstalled);
+        Assert.Equal("2.0.2", bonjour.sVersion);
+        Assert.Equal(Environment.Is64BitOperatingSystem, bonjour.isInstalled64);    // read through the 64-bit view
     }
 
     [Fact]
@@ -132,6 +143,16 @@ public class CommonInfoTests
         Assert.Equal("novaVPort", found.sMSDisplayName);
         Assert.Equal(new object[] { "1.2.0", 1, 2 }, new object[] { found.sMSDisplayVersion, found.majorVerson, found.minorVersion });
         Assert.DoesNotContain(list, o => o.sMSDisplayName == "ignored");
+    }
+
+    [Fact]
+    public void ProcessNames_ComeFromTheConfiguration()
+    {
+        CommonInfo.cfg = ConfigFileTests.Read(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample-config.xml")), out bool ok, out _);
+        CommonInfo info = (CommonInfo)FormatterServices.GetUninitializedObject(typeof(CommonInfo));   // its constructor stops in SystemInfoClass on Mono
+        List<string> names = new List<string> { "stale" };
+        info.GetProcessNamesList(names);
+        Assert.Equal(new[] { "novaNet292Konfig", "novaVPort" }, names);
     }
 
     [Fact]
