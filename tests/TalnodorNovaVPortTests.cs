@@ -1,3 +1,4 @@
+extern alias vport26;
 using System;
 using System.IO;
 using System.Net.Sockets;
@@ -80,5 +81,52 @@ public class TalnodorNovaVPortTests : IDisposable
             Ui.Key("novaVPort error", "Return");
             Assert.True(program.Exited(10000));
         }
+    }
+}
+
+// The other version's socket class and help, in this process.
+public class TalnodorNovaVPortSocketTests
+{
+    [Fact]
+    public void Socket_ChecksTheRouterVersionAndSpeaksItsCommands()
+    {
+        using (StandIn.Python("stubs/nova292/nova292.py", "--root " + StandIn.Root + "/stubs/nova292 --ftp-port 10621 --router-port 50692").WaitFor(port: 50692))
+        using (StandIn.Python("stubs/nova292/nova292.py", "--root " + StandIn.Root + "/stubs/nova292 --ftp-port 10622 --router-port 50693 --version 1.1.0.0").WaitFor(port: 50693))
+        {
+            vport26::Talnodor.novaVPort.novaVPortSocket socket = new vport26::Talnodor.novaVPort.novaVPortSocket();
+            int version = -1;
+            string error = "", answer = "";
+            Assert.Equal(0, socket.VPortOpenSocket(System.Net.IPAddress.Loopback, 50692, ref version, ref error));
+            Assert.Equal(0, version);
+            Assert.True(socket.VPortSendCommand("VERSION", ref error) > 0);
+            socket.VPortReadStr(ref answer);
+            Assert.Equal("MESSAGE VERSION 1.2.0.0\n", answer);
+            socket.VPortSendCommand("LIVE", ref error);
+            socket.VPortReadStr(ref answer);
+            Assert.Equal("MESSAGE LIVE OK\n", answer);
+            socket.VPortSendCommand("CLOSE", ref error);
+            socket.VPortReadStr(ref answer);
+            Assert.Equal("MESSAGE ROUTER CONNECTION CLOSE\n", answer);
+            socket.VPortCloseDirekt();
+
+            vport26::Talnodor.novaVPort.novaVPortSocket older = new vport26::Talnodor.novaVPort.novaVPortSocket();
+            Assert.Equal(-1, older.VPortOpenSocket(System.Net.IPAddress.Loopback, 50693, ref version, ref error));
+            Assert.Equal(2, version);                                  // the router is older than 1.2.0.0
+            Assert.Equal(-1, new vport26::Talnodor.novaVPort.novaVPortSocket().VPortOpenSocket(System.Net.IPAddress.Loopback, 50694, ref version, ref error));
+            Assert.NotEqual("", error);
+        }
+    }
+
+    [Fact]
+    public void Help_LooksUnderTheInstallPathThenShowsItsMessage()
+    {
+        using (RegistryKey k = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Talnodor\CASE\Tools\novaNet292\1.3"))
+            k.SetValue("InstallPath", "/nowhere/");
+        vport26::Talnodor.novaVPort.novaVPortStatus form = Ui.Run(() => new vport26::Talnodor.novaVPort.novaVPortStatus());
+        System.Collections.Generic.List<string> shown = Ui.Run(() => Ui.Answer(() => Ui.Call(form, "novaVPortStatus_HelpRequested", form, new System.Windows.Forms.HelpEventArgs(System.Drawing.Point.Empty))));
+        Assert.Equal(new[] { "Foult Install: No Helpfile found\r\nen\\doc\\novaNet292.chm" }, shown);
+        form.GetType().GetField("bAppClosing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(form, true);
+        form.GetType().GetField("notifyIconApp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(form, new System.Windows.Forms.NotifyIcon());
+        Ui.Run(() => form.Dispose());
     }
 }

@@ -40,6 +40,7 @@ namespace SerialNET
                 if (value && listener == null)
                 {
                     listener = new TcpListener(IPAddress.Loopback, BasePort + ComPort);
+                    listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);   // a port made anew at once
                     listener.Start();
                     listener.BeginAcceptTcpClient(Accepted, listener);
                 }
