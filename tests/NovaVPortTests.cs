@@ -19,12 +19,17 @@ public class NovaVPortTests : IDisposable
 {
     const int RouterPort = 50492;
     static readonly string Dir = Path.Combine(StandIn.Root, "004_Talnodor", "bin", "Debug", "net48");
-    readonly StandIn device;
+    StandIn device;
 
     public NovaVPortTests()
     {
         Registry.LocalMachine.DeleteSubKeyTree(novaVPortReg.REGISTRY_KEY_DATA_12, false);
-        device = StandIn.Python("stubs/nova292/nova292.py", "--root " + StandIn.Root + "/stubs/nova292 --ftp-port 10421 --router-port " + RouterPort).WaitFor(port: RouterPort);
+        device = Device();
+    }
+
+    static StandIn Device()
+    {
+        return StandIn.Python("stubs/nova292/nova292.py", "--root " + StandIn.Root + "/stubs/nova292 --ftp-port 10421 --router-port " + RouterPort).WaitFor(port: RouterPort);
     }
 
     public void Dispose()
@@ -85,6 +90,29 @@ public class NovaVPortTests : IDisposable
         string log = Log(7);
         Assert.Contains("Program started", log);
         Assert.Contains("TCP/IP connection is open", log);
+    }
+
+    [Fact]
+    public void LostDevice_IsReconnectedAfterItsWait()
+    {
+        Entry(1, 14);
+        File.Delete(Path.Combine(Dir, "LogFileNovaVPort_14.txt"));
+        byte[] telegram = CFComComKomu.bArrayAS_Init(3, 2);
+        using (Program("port 1 open").WaitFor(port: 40014))
+        using (TcpClient com = new TcpClient("127.0.0.1", 40014))
+        {
+            Thread.Sleep(1500);
+            Assert.Equal(16, Exchange(com, telegram).Length);
+            device.Dispose();
+            com.GetStream().Write(telegram, 0, telegram.Length);     // no answer: the link is found broken
+            Thread.Sleep(2000);
+            device = Device();
+            Thread.Sleep(12000);                                      // the TCP_Sleep wait, then the new link
+            Assert.Equal(16, Exchange(com, telegram).Length);
+        }
+        string log = Log(14);
+        Assert.Contains("No data from the nova292", log);
+        Assert.Equal(2, log.Split(new[] { "TCP/IP connection is open" }, StringSplitOptions.None).Length - 1);
     }
 
     [Fact]
