@@ -13,12 +13,43 @@ public class TalnodorNovaVPortTests : IDisposable
     const int RouterPort = 50592;
     const string Table = @"software\talnodor\novaVPort\1.3";
     static readonly string Dir = Path.Combine(StandIn.Root, "004_Talnodor", "src", "Talnodor", "novaVPort", "bin", "Debug", "net48");
-    readonly StandIn device;
+    StandIn device;
 
     public TalnodorNovaVPortTests()
     {
         Registry.LocalMachine.DeleteSubKeyTree(Table, false);
-        device = StandIn.Python("stubs/nova292/nova292.py", "--root " + StandIn.Root + "/stubs/nova292 --ftp-port 10521 --router-port " + RouterPort).WaitFor(port: RouterPort);
+        device = Device();
+    }
+
+    static StandIn Device()
+    {
+        return StandIn.Python("stubs/nova292/nova292.py", "--root " + StandIn.Root + "/stubs/nova292 --ftp-port 10521 --router-port " + RouterPort).WaitFor(port: RouterPort);
+    }
+
+    static int Exchange(TcpClient com, byte[] telegram)
+    {
+        com.GetStream().Write(telegram, 0, telegram.Length);
+        com.ReceiveTimeout = 10000;
+        return com.GetStream().Read(new byte[1024], 0, 1024);
+    }
+
+    [Fact]
+    public void LostDevice_IsReconnected()
+    {
+        Entry(1, 15);
+        byte[] telegram = CFComComKomu.bArrayAS_Init(3, 2);
+        using (Program("port 1 open").WaitFor(port: 40015))
+        using (TcpClient com = new TcpClient("127.0.0.1", 40015))
+        {
+            Thread.Sleep(1500);
+            Assert.Equal(16, Exchange(com, telegram));
+            device.Dispose();
+            com.GetStream().Write(telegram, 0, telegram.Length);
+            Thread.Sleep(2000);
+            device = Device();
+            Thread.Sleep(12000);
+            Assert.Equal(16, Exchange(com, telegram));
+        }
     }
 
     public void Dispose()
