@@ -72,7 +72,8 @@ public class NovaVPortTests : IDisposable
     public void PortArgument_BridgesTelegramsAndLogs()
     {
         Entry(1, 7);
-        File.Delete(Path.Combine(Dir, "LogFileNovaVPort_7.txt"));
+        File.WriteAllText(Path.Combine(Dir, "LogFileNovaVPort_7.txt"), new string('x', 100001));     // past its length: rotated
+        File.Delete(Path.Combine(Dir, "LogFileNovaVPort_7.bak"));
         using (Program("port 1 open").WaitFor(port: 40007))
         using (TcpClient com = new TcpClient("127.0.0.1", 40007))
         {
@@ -88,7 +89,8 @@ public class NovaVPortTests : IDisposable
             Assert.Equal(0xC0 | 9, answer[answer.Length - 1]);
         }
         string log = Log(7);
-        Assert.Contains("Program started", log);
+        Assert.StartsWith("This is a NovaVPort Lock File", log);
+        Assert.Contains("Program started", File.ReadAllText(Path.Combine(Dir, "LogFileNovaVPort_7.bak")));
         Assert.Contains("TCP/IP connection is open", log);
     }
 

@@ -37,6 +37,7 @@ public class TalnodorNovaVPortTests : IDisposable
     public void LostDevice_IsReconnected()
     {
         Entry(1, 15);
+        File.WriteAllText(Path.Combine(Dir, "LogFileNovaVPort_15.txt"), new string('x', 102401));    // past its length: rotated
         byte[] telegram = CFComComKomu.bArrayAS_Init(3, 2);
         using (Program("port 1 open").WaitFor(port: 40015))
         using (TcpClient com = new TcpClient("127.0.0.1", 40015))
@@ -50,6 +51,8 @@ public class TalnodorNovaVPortTests : IDisposable
             Thread.Sleep(12000);
             Assert.Equal(16, Exchange(com, telegram));
         }
+        Assert.StartsWith("xxxx", File.ReadAllText(Path.Combine(Dir, "LogFileNovaVPort_15.bak")));
+        Assert.DoesNotContain("xxxx", File.ReadAllText(Path.Combine(Dir, "LogFileNovaVPort_15.txt")));
     }
 
     public void Dispose()
