@@ -58,7 +58,7 @@ public class NovaVPortTests : IDisposable
     }
 
     // Sends the telegram as a program on the COM port would and returns what comes back.
-    static byte[] Exchange(TcpClient com, byte[] telegram)
+    internal static byte[] Exchange(TcpClient com, byte[] telegram)
     {
         com.GetStream().Write(telegram, 0, telegram.Length);
         com.ReceiveTimeout = 10000;

@@ -26,13 +26,6 @@ public class TalnodorNovaVPortTests : IDisposable
         return StandIn.Python("stubs/nova292/nova292.py", "--root " + StandIn.Root + "/stubs/nova292 --ftp-port 10521 --router-port " + RouterPort).WaitFor(port: RouterPort);
     }
 
-    static int Exchange(TcpClient com, byte[] telegram)
-    {
-        com.GetStream().Write(telegram, 0, telegram.Length);
-        com.ReceiveTimeout = 10000;
-        return com.GetStream().Read(new byte[1024], 0, 1024);
-    }
-
     [Fact]
     public void LostDevice_IsReconnected()
     {
@@ -43,13 +36,13 @@ public class TalnodorNovaVPortTests : IDisposable
         using (TcpClient com = new TcpClient("127.0.0.1", 40015))
         {
             Thread.Sleep(1500);
-            Assert.Equal(16, Exchange(com, telegram));
+            Assert.Equal(16, NovaVPortTests.Exchange(com, telegram).Length);
             device.Dispose();
             com.GetStream().Write(telegram, 0, telegram.Length);
             Thread.Sleep(2000);
             device = Device();
             Thread.Sleep(12000);
-            Assert.Equal(16, Exchange(com, telegram));
+            Assert.Equal(16, NovaVPortTests.Exchange(com, telegram).Length);
         }
         Assert.StartsWith("xxxx", File.ReadAllText(Path.Combine(Dir, "LogFileNovaVPort_15.bak")));
         Assert.DoesNotContain("xxxx", File.ReadAllText(Path.Combine(Dir, "LogFileNovaVPort_15.txt")));
@@ -88,11 +81,8 @@ public class TalnodorNovaVPortTests : IDisposable
         {
             Thread.Sleep(1500);
             byte[] telegram = CFComComKomu.bArrayAS_Init(3, 2);
-            com.GetStream().Write(telegram, 0, telegram.Length);
-            com.ReceiveTimeout = 10000;
-            byte[] answer = new byte[1024];
-            int n = com.GetStream().Read(answer, 0, answer.Length);
-            Assert.Equal(16, n);
+            byte[] answer = NovaVPortTests.Exchange(com, telegram);
+            Assert.Equal(16, answer.Length);
             Assert.Equal(new byte[] { 0x55, 0xF0, 1, 2, 0xC3 }, new[] { answer[0], answer[1], answer[5], answer[10], answer[15] });
         }
         string log = File.ReadAllText(Path.Combine(Dir, "LogFileNovaVPort_12.txt"));

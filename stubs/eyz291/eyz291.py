@@ -110,7 +110,7 @@ class Coupler:
                 values.append(self.memory.get((station, s[i], s[i + 1] & 0x7F), 0))
                 i += 2
         self.tel_in += 1
-        self.next_job = raw[-2] if len(raw) >= 2 else self.next_job
+        self.next_job = raw[-2]                  # the trailer's next job number
         self.keep(telegram_words(s, []))
         a = bytearray(1024)
         a[3], a[9], a[11], a[68], a[69] = 0xFF, job, len(values) + 3, ANSWER_KIND, len(values) & 0xFF
