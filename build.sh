@@ -8,6 +8,7 @@ command -v mono >/dev/null || need="$need mono-devel libmono-system-windows-form
 command -v xvfb-run >/dev/null || need="$need xvfb xauth"
 command -v xdotool >/dev/null || need="$need xdotool"
 command -v socat >/dev/null || need="$need socat"
+command -v trayer >/dev/null || need="$need trayer"
 command -v gcc >/dev/null || need="$need gcc libc6-dev"
 /usr/bin/python3 -c 'import pyftpdlib' 2>/dev/null || need="$need python3-pyftpdlib"
 if [ -n "$need" ]; then

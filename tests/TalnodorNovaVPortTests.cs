@@ -54,11 +54,11 @@ public class TalnodorNovaVPortTests : IDisposable
         Registry.LocalMachine.DeleteSubKeyTree(Table, false);
     }
 
-    static void Entry(int n, int com)
+    static void Entry(int n, int com, int port = RouterPort)
     {
         using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Table + @"\Port" + n))
         {
-            k.SetValue("ComPort", com); k.SetValue("IP_Port", "127.0.0.1"); k.SetValue("Port", RouterPort); k.SetValue("Description", "Hall " + n);
+            k.SetValue("ComPort", com); k.SetValue("IP_Port", "127.0.0.1"); k.SetValue("Port", port); k.SetValue("Description", "Hall " + n);
             k.SetValue("TCP_Auto", 1); k.SetValue("TCP_Repeat", 3); k.SetValue("TCP_Sleep", 1); k.SetValue("AutoStart", 1);
         }
     }
@@ -77,17 +77,86 @@ public class TalnodorNovaVPortTests : IDisposable
         foreach (string old in Directory.GetFiles(Dir, "LogFileNovaVPort_12*"))
             File.Delete(old);
         using (Program("-applicationLanguage en-US port 1 open").WaitFor(port: 40012))
-        using (TcpClient com = new TcpClient("127.0.0.1", 40012))
         {
-            Thread.Sleep(1500);
-            byte[] telegram = CFComComKomu.bArrayAS_Init(3, 2);
-            byte[] answer = NovaVPortTests.Exchange(com, telegram);
-            Assert.Equal(16, answer.Length);
-            Assert.Equal(new byte[] { 0x55, 0xF0, 1, 2, 0xC3 }, new[] { answer[0], answer[1], answer[5], answer[10], answer[15] });
+            Assert.Equal(1, LogHas(12, "TCP/IP connection is open"));      // "open": before a program opens the COM port
+            using (TcpClient com = new TcpClient("127.0.0.1", 40012))
+            {
+                Thread.Sleep(1500);
+                byte[] telegram = CFComComKomu.bArrayAS_Init(3, 2);
+                byte[] answer = NovaVPortTests.Exchange(com, telegram);
+                Assert.Equal(16, answer.Length);
+                Assert.Equal(new byte[] { 0x55, 0xF0, 1, 2, 0xC3 }, new[] { answer[0], answer[1], answer[5], answer[10], answer[15] });
+                com.GetStream().Write(telegram, 0, 5);
+                Thread.Sleep(800);
+                com.GetStream().Write(telegram, 5, 2);                   // the telegram begun 800 ms ago is dropped
+                Thread.Sleep(500);
+                Assert.Equal(16, NovaVPortTests.Exchange(com, telegram).Length);
+            }
         }
         string log = File.ReadAllText(Path.Combine(Dir, "LogFileNovaVPort_12.txt"));
+        Assert.Contains("Error in the COM input buffer", log);
         Assert.Contains("Program started", log);
         Assert.Contains("-> VERSION", log);                        // traced: the registry's Trace value asks for it
+    }
+
+    // How often the text stands in the log of the COM port, once it stands there that often (or after 15 s).
+    static int LogHas(int com, string text, int times = 1)
+    {
+        int found = 0;
+        for (int i = 0; i < 150 && found < times; i++)
+        {
+            Thread.Sleep(100);
+            found = File.ReadAllText(Path.Combine(Dir, "LogFileNovaVPort_" + com + ".txt")).Split(new[] { text }, StringSplitOptions.None).Length - 1;
+        }
+        return found;
+    }
+
+    [Fact]
+    public void Tray_ShowsTheButtonsThatOpenAndClose_ItsMenuEndsOnlyWithThePortFree()
+    {
+        Entry(1, 16);
+        File.Delete(Path.Combine(Dir, "LogFileNovaVPort_16.txt"));
+        using (new StandIn("trayer", "--edge top --align left --widthtype pixel --width 200 --height 32"))
+        {
+            Thread.Sleep(1000);
+            using (StandIn program = Program("port 1").WaitFor(port: 40016))
+            {
+                Thread.Sleep(1500);
+                Ui.ClickAt(12, 12, 1, 2);                              // double-click on the tray icon shows the window
+                Ui.Click("Open TCP");
+                Assert.Equal(1, LogHas(16, "TCP/IP connection is open"));
+                using (TcpClient com = new TcpClient("127.0.0.1", 40016))
+                {
+                    Thread.Sleep(1500);
+                    Assert.Equal(16, NovaVPortTests.Exchange(com, CFComComKomu.bArrayAS_Init(3, 2)).Length);
+                    Ui.ClickAt(12, 12, 3);
+                    Ui.ClickAt(70, 24, 1);                             // Close novaVPort, refused while the port is held
+                    Ui.Key("^novaVPort$", "Return");
+                    Assert.False(program.Exited(1000));
+                }
+                Assert.Equal(2, LogHas(16, "TCP/IP connection is open", 2));   // closed with the COM port, opened again after Open
+                Ui.Click("Close TCP");
+                Assert.Equal(2, LogHas(16, "TCP/IP connection closed", 2));
+                Ui.ClickAt(12, 12, 3);
+                Ui.ClickAt(70, 24, 1);
+                Assert.True(program.Exited(10000));
+            }
+        }
+        Assert.Equal(1, LogHas(16, "Program stopped"));
+    }
+
+    [Fact]
+    public void FailedOpens_StopAfterTheRepeatCountWithAMessage()
+    {
+        Entry(1, 17, RouterPort + 1);                                 // no router there
+        File.Delete(Path.Combine(Dir, "LogFileNovaVPort_17.txt"));
+        using (Program("port 1").WaitFor(port: 40017))
+        using (new TcpClient("127.0.0.1", 40017))                     // a program opens the COM port
+        {
+            Ui.Key("^TCP/IP connection$", "Return");
+            Thread.Sleep(5000);
+        }
+        Assert.Equal(4, LogHas(17, "The TCP/IP connection cannot be opened"));
     }
 
     [Fact]

@@ -86,11 +86,25 @@ static class Ui
         Xdotool("key " + key);
     }
 
+    // Waits for the window with this name and clicks it.
+    public static void Click(string window)
+    {
+        string id = Xdotool("search --sync --onlyvisible --name \"" + window + "\"").Split('\n')[0];
+        Xdotool("mousemove --sync --window " + id + " 5 5 click 1");
+    }
+
+    // Clicks the screen point with the mouse button, as often as asked (a tray icon has no name to be found by).
+    public static void ClickAt(int x, int y, int button, int repeat = 1)
+    {
+        Xdotool("mousemove --sync " + x + " " + y + " click --repeat " + repeat + " --delay 80 " + button);
+        Thread.Sleep(1000);
+    }
+
     static string Xdotool(string arguments)
     {
         Process p = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true });
-        string output = p.StandardOutput.ReadToEnd().Trim();
-        p.WaitForExit();
-        return output;
+        if (!p.WaitForExit(60000))
+            p.Kill();                                                  // a window that never came: the test fails instead of waiting forever
+        return p.StandardOutput.ReadToEnd().Trim();
     }
 }

@@ -554,14 +554,16 @@ namespace novaVPort
             try
             {
                 // Any exception that escapes the message loop is shown as full text, after which
-                // Main returns and the process ends.
+                // the process ends.
                 Application.Run(new novaVPortStatus());
             }
             catch (Exception e)
             {
                 MessageBox.Show(e.ToString());
             }
-
+            // Ends the process with the worker still in its loop, as Windows does; under Mono a
+            // return from Main would abort the worker, whose catch then shows the abort in a box.
+            Environment.Exit(0);
         }
 
 

@@ -616,6 +616,9 @@ namespace Talnodor.novaVPort
 				// Fehlermeldung anzeigen, wenn das Programm nicht gestartet werden konnte
 				MessageBox.Show(ex.Message.ToString());
 			}
+			// Ends the process with the worker still in its loop, as Windows does; under Mono a
+			// return from Main would abort the worker, whose catch then shows the abort in a box.
+			Environment.Exit(0);
 		}
 
 		/// <summary>
@@ -771,7 +774,6 @@ namespace Talnodor.novaVPort
 		/// </summary>
 		private void VorbereiteStart()
 		{
-			bTCP_StartAuto = false;
 			Thread.Sleep(500);
 
 			// Hides the window whenever it is minimized so it lives only in the tray.
