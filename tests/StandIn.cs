@@ -9,12 +9,13 @@ sealed class StandIn : IDisposable
 {
     public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
     readonly Process process;
+    readonly System.Text.StringBuilder errors = new System.Text.StringBuilder();
 
     public StandIn(string program, string arguments)
     {
         process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Root });
         process.OutputDataReceived += (s, e) => { };
-        process.ErrorDataReceived += (s, e) => { };
+        process.ErrorDataReceived += (s, e) => { lock (errors) errors.AppendLine(e.Data); };
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
     }
@@ -35,7 +36,8 @@ sealed class StandIn : IDisposable
                 try { using (new TcpClient("127.0.0.1", port)) return this; } catch (SocketException) { }
             Thread.Sleep(100);
         }
-        throw new TimeoutException("stand-in did not start: " + process.StartInfo.Arguments);
+        lock (errors)
+            throw new TimeoutException("stand-in did not start: " + process.StartInfo.Arguments + "\n" + errors);
     }
 
     public bool Exited(int milliseconds)
