@@ -235,16 +235,12 @@ public class NovaVPortTests : IDisposable
     public void TrayMenu_EndsTheProgram()
     {
         Entry(1, 18);
-        using (new StandIn("trayer", "--edge top --align left --widthtype pixel --width 200 --height 32"))
+        using (Ui.Tray())
+        using (StandIn program = Program("port 1").WaitFor(port: 40018))
         {
-            Thread.Sleep(1000);
-            using (StandIn program = Program("port 1").WaitFor(port: 40018))
-            {
-                Thread.Sleep(1500);
-                Ui.ClickAt(12, 12, 3);
-                Ui.ClickAt(70, 24, 1);                                 // Close novaVPort
-                Assert.True(program.Exited(10000));
-            }
+            Thread.Sleep(1500);
+            Ui.TrayMenuFirstEntry();                               // Close novaVPort
+            Assert.True(program.Exited(10000));
         }
         Assert.Contains("Program stopped", Log(18));
     }

@@ -116,31 +116,26 @@ public class TalnodorNovaVPortTests : IDisposable
     {
         Entry(1, 16);
         File.Delete(Path.Combine(Dir, "LogFileNovaVPort_16.txt"));
-        using (new StandIn("trayer", "--edge top --align left --widthtype pixel --width 200 --height 32"))
+        using (Ui.Tray())
+        using (StandIn program = Program("port 1").WaitFor(port: 40016))
         {
-            Thread.Sleep(1000);
-            using (StandIn program = Program("port 1").WaitFor(port: 40016))
+            Thread.Sleep(1500);
+            Ui.DoubleClickTrayIcon();                              // shows the window
+            Ui.Click("Open TCP");
+            Assert.Equal(1, LogHas(16, "TCP/IP connection is open"));
+            using (TcpClient com = new TcpClient("127.0.0.1", 40016))
             {
                 Thread.Sleep(1500);
-                Ui.ClickAt(12, 12, 1, 2);                              // double-click on the tray icon shows the window
-                Ui.Click("Open TCP");
-                Assert.Equal(1, LogHas(16, "TCP/IP connection is open"));
-                using (TcpClient com = new TcpClient("127.0.0.1", 40016))
-                {
-                    Thread.Sleep(1500);
-                    Assert.Equal(16, NovaVPortTests.Exchange(com, CFComComKomu.bArrayAS_Init(3, 2)).Length);
-                    Ui.ClickAt(12, 12, 3);
-                    Ui.ClickAt(70, 24, 1);                             // Close novaVPort, refused while the port is held
-                    Ui.Key("^novaVPort$", "Return");
-                    Assert.False(program.Exited(1000));
-                }
-                Assert.Equal(2, LogHas(16, "TCP/IP connection is open", 2));   // closed with the COM port, opened again after Open
-                Ui.Click("Close TCP");
-                Assert.Equal(2, LogHas(16, "TCP/IP connection closed", 2));
-                Ui.ClickAt(12, 12, 3);
-                Ui.ClickAt(70, 24, 1);
-                Assert.True(program.Exited(10000));
+                Assert.Equal(16, NovaVPortTests.Exchange(com, CFComComKomu.bArrayAS_Init(3, 2)).Length);
+                Ui.TrayMenuFirstEntry();                           // Close novaVPort, refused while the port is held
+                Ui.Key("^novaVPort$", "Return");
+                Assert.False(program.Exited(1000));
             }
+            Assert.Equal(2, LogHas(16, "TCP/IP connection is open", 2));   // closed with the COM port, opened again after Open
+            Ui.Click("Close TCP");
+            Assert.Equal(2, LogHas(16, "TCP/IP connection closed", 2));
+            Ui.TrayMenuFirstEntry();
+            Assert.True(program.Exited(10000));
         }
         Assert.Equal(1, LogHas(16, "Program stopped"));
     }

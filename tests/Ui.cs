@@ -93,8 +93,28 @@ static class Ui
         Xdotool("mousemove --sync --window " + id + " 5 5 click 1");
     }
 
-    // Clicks the screen point with the mouse button, as often as asked (a tray icon has no name to be found by).
-    public static void ClickAt(int x, int y, int button, int repeat = 1)
+    // A system tray (trayer) at the top left of the screen, where a program's NotifyIcon then shows.
+    public static StandIn Tray()
+    {
+        StandIn tray = new StandIn("trayer", "--edge top --align left --widthtype pixel --width 200 --height 32");
+        Thread.Sleep(1000);
+        return tray;
+    }
+
+    // Double-clicks the icon in the tray (an icon has no name to be found by).
+    public static void DoubleClickTrayIcon()
+    {
+        ClickAt(12, 12, 1, 2);
+    }
+
+    // Chooses the first entry of the tray icon's menu.
+    public static void TrayMenuFirstEntry()
+    {
+        ClickAt(12, 12, 3, 1);
+        ClickAt(70, 24, 1, 1);
+    }
+
+    static void ClickAt(int x, int y, int button, int repeat)
     {
         Xdotool("mousemove --sync " + x + " " + y + " click --repeat " + repeat + " --delay 80 " + button);
         Thread.Sleep(1000);
