@@ -91,9 +91,17 @@ public class ConfigFileTests
     }
 }
 
-public class CommonInfoTests
+public class CommonInfoTests : IDisposable
 {
     const string Software = @"Software\";
+    const string Uninstall = @"Microsoft\Windows\CurrentVersion\Uninstall\";
+
+    // Removes the keys that the tests write, so that nothing later reads them as installed.
+    public void Dispose()
+    {
+        foreach (string key in new[] { @"Microsoft\NET Framework Setup", "JavaSoft", "Adobe", "Apple Inc.", Uninstall + "{B91110FB-33B4-468B-90C2-4D5E8AE3FAE1}", Uninstall + "{12345678-0000-0000-0000-0000000000AB}", Uninstall + "NoGuid" })
+            Registry.LocalMachine.DeleteSubKeyTree(Software + key, false);
+    }
 
     static void Set(string key, string name, object value)
     {
@@ -120,7 +128,7 @@ public class CommonInfoTests
         Assert.Equal(new object[] { 11, 0, 5, "11.0.5" }, new object[] { adobe.majorVersion, adobe.minorVersion, adobe.updateVersion, adobe.sVersion });
 
         Set(Software + @"Apple Inc.\Bonjour", "Version", "2.0.2");
-        Set(Software + @"Microsoft\Windows\CurrentVersion\Uninstall\{B91110FB-33B4-468B-90C2-4D5E8AE3FAE1}", "DisplayVersion", "2.0.2.0");
+        Set(Software + Uninstall + "{B91110FB-33B4-468B-90C2-4D5E8AE3FAE1}", "DisplayVersion", "2.0.2.0");
         CommonInfo.BonjourInfoClass bonjour = new CommonInfo.BonjourInfoClass();
         Assert.True(bonjour.isInstalled);
         Assert.Equal("2.0.2", bonjour.sVersion);
@@ -130,12 +138,12 @@ public class CommonInfoTests
     [Fact]
     public void UninstallKey_ListsMsiPrograms()
     {
-        string key = Software + @"Microsoft\Windows\CurrentVersion\Uninstall\{12345678-0000-0000-0000-0000000000AB}";
+        string key = Software + Uninstall + "{12345678-0000-0000-0000-0000000000AB}";
         Set(key, "DisplayName", "novaVPort");
         Set(key, "DisplayVersion", "1.2.0");
         Set(key, "VersionMajor", 1);
         Set(key, "VersionMinor", 2);
-        Set(Software + @"Microsoft\Windows\CurrentVersion\Uninstall\NoGuid", "DisplayName", "ignored");
+        Set(Software + Uninstall + "NoGuid", "DisplayName", "ignored");
         List<InstalledObject> list = new List<InstalledObject>();
         Assert.True(CommonInfo.GetInstalledProgramsListMsi(list));
         InstalledObject found = list.Find(o => string.Equals(o.sMSGuid, "{12345678-0000-0000-0000-0000000000AB}", StringComparison.OrdinalIgnoreCase));   // Mono keeps key names in lower case

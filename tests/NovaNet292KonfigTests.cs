@@ -29,6 +29,8 @@ public class NovaNet292KonfigTests : IDisposable
     {
         Ui.Run(() => form.Dispose());
         device.Dispose();
+        Registry.LocalMachine.DeleteSubKeyTree(novaVPortReg.REGISTRY_KEY_DATA_12, false);
+        new novaVPortReg().DeleteAutostartInfo();                                          // the novaVPortN entries that Save wrote
     }
 
     void WriteIpCfg(string text)
@@ -120,15 +122,19 @@ public class NovaNet292KonfigTests : IDisposable
         Assert.Equal("192.168.10.20", Ui.Run(() => Grid.Rows[0].Cells[3].Value));
         Ui.Run(() =>
         {
-            Grid.Rows[0].Cells[1].Value = "1";
-            Grid.Rows.Add("", "1", "11", "127.0.0.1", "50292", "1", "3", "20");
+            Grid.Rows.Add("", null, "11", "127.0.0.1", "50292", null, "3", "20");
             Ui.Call(form, "GridView_novaVport_UserAddedRow", Grid, new DataGridViewRowEventArgs(Grid.Rows[1]));
         });
-        Assert.Empty(Click("buttonSave_Click"));
+        TabControl tabs = Ui.Get<TabControl>(form, "tabCtrlKonfig");
+        Ui.ClickIn(tabs, () => tabs.GetTabRect(1));
+        foreach (int[] cell in new[] { new[] { 1, 0 }, new[] { 1, 1 }, new[] { 5, 1 } })     // Autostart of both rows and Reconnect of the new one, ticked by mouse
+            Ui.ClickIn(Grid, () => Grid.GetCellDisplayRectangle(cell[0], cell[1], false));
+        Button save = Ui.Get<Button>(form, "buttonSave");
+        Assert.Empty(Ui.ClickIn(save, () => save.ClientRectangle));
         ArrayList stored = new ArrayList();
         Assert.Equal(2, new novaVPortReg().ReadNetzInfo(ref stored, novaVPortReg.enumRegistryVersion.VERSION_12));
         nova292RegData second = (nova292RegData)stored[1];
-        Assert.Equal(new object[] { 11, "127.0.0.1", 50292, 3, 20, 1 }, new object[] { second.iComPort, second.strIPAddress, second.iPort, second.iTCP_Repeat, second.iTCP_Sleep, second.iAutoStart });
+        Assert.Equal(new object[] { 11, "127.0.0.1", 50292, 3, 20, 1, 1 }, new object[] { second.iComPort, second.strIPAddress, second.iPort, second.iTCP_Repeat, second.iTCP_Sleep, second.iAutoStart, second.iTCP_Auto });
         using (RegistryKey run = Registry.LocalMachine.OpenSubKey(novaVPortReg.REGISTRY_KEY_ATOSTART))
             Assert.EndsWith(Path.Combine("net48", "novaVPort.exe") + "\" Port 2", (string)run.GetValue("novaVPort2"));
 

@@ -35,6 +35,7 @@ public class NovaVPortTests : IDisposable
     public void Dispose()
     {
         device.Dispose();
+        Registry.LocalMachine.DeleteSubKeyTree(novaVPortReg.REGISTRY_KEY_DATA_12, false);
     }
 
     static void Entry(int n, int com, int port = RouterPort)

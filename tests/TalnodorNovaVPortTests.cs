@@ -173,8 +173,13 @@ public class TalnodorNovaVPortTests : IDisposable
 }
 
 // The other version's socket class and help, in this process.
-public class TalnodorNovaVPortSocketTests
+public class TalnodorNovaVPortSocketTests : IDisposable
 {
+    public void Dispose()
+    {
+        Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Talnodor\CASE", false);           // written by the help test
+    }
+
     [Fact]
     public void Socket_ChecksTheRouterVersionAndSpeaksItsCommands()
     {

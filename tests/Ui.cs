@@ -93,6 +93,31 @@ static class Ui
         Xdotool("mousemove --sync --window " + id + " 5 5 click 1");
     }
 
+    // Shows the control's form and clicks with the mouse into the middle of the area (the control's own
+    // coordinates); the UI thread then handles the click as the program's message loop would. Returns the
+    // message boxes that the click shows, as Answer does.
+    public static List<string> ClickIn(Control control, Func<System.Drawing.Rectangle> area)
+    {
+        System.Drawing.Point point = Run(() =>
+        {
+            control.FindForm().Show();
+            HandleEvents();
+            System.Drawing.Rectangle r = area();
+            return control.PointToScreen(new System.Drawing.Point(r.X + r.Width / 2, r.Y + r.Height / 2));
+        });
+        ClickAt(point.X, point.Y, 1, 1);
+        return Run(() => Answer(HandleEvents));
+    }
+
+    static void HandleEvents()
+    {
+        for (int i = 0; i < 50; i++)
+        {
+            Application.DoEvents();
+            Thread.Sleep(10);
+        }
+    }
+
     // A system tray (trayer) at the top left of the screen, where a program's NotifyIcon then shows.
     public static StandIn Tray()
     {

@@ -2012,7 +2012,7 @@ namespace novaNet292Konfig
 							break;
 						
 						case 1: // Autostart
-							if (strCellValue.CompareTo("1")==0)
+							if (strCellValue.CompareTo("1")==0 || strCellValue.CompareTo(Boolean.TrueString)==0)
 							{
 								vprogData.iAutoStart = 1;
 							}
@@ -2107,9 +2107,9 @@ namespace novaNet292Konfig
 							}
 							break;
 						case 5: // Repeated
-							// The checkbox TrueValue is "1", so only a ticked cell enables the
-							// repeat.
-							if (strCellValue.CompareTo("1")==0)
+							// A ticked cell holds the checkbox TrueValue "1" (Windows) or true (a click
+							// under Mono); either enables the repeat.
+							if (strCellValue.CompareTo("1")==0 || strCellValue.CompareTo(Boolean.TrueString)==0)
 							{
 								vprogData.iTCP_Auto = 1;
 							}
