@@ -48,7 +48,10 @@ public class ConfigFileTests
         Assert.True(cfg.profileList[0].isPreselected);
         Assert.Equal("novaNet292 Konfiguration", ConfigFileClass.displayNames["de.io.novaNet292Konfig"]);
         Assert.Same(konfig, cfg.guidDict["{AAAAAAAA-0000-0000-0000-000000000292}"]);
+        Read(Sample.Replace("JavaRuntime", "dotNetFramework40"), out ok, out shown);   // a launch condition that the config does not use
+        Assert.True(ok, shown);
     }
+
 
     [Fact]
     public void Lookups_AndLanguageFallback()

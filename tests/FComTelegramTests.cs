@@ -46,8 +46,8 @@ public class FComTelegramTests
         CTelDataLQ lq = new CTelDataLQ { AS_Gra = 0x0123, MFA_Start = 60, MFA_End = 60, DW_Start = 8, AnzahlDW = 1 };
         lq.Data[0] = 0x11223344;
         byte[] tel = CFComComKomu.bArrayWriteTelLQ(lq, 63);
-        Assert.Equal(116, tel.Length);
-        AssertFrame(tel, 63, 21);
+        Assert.Equal(111, tel.Length);   // the one data word that the length byte declares
+        AssertFrame(tel, 63, 20);
         Assert.Equal(new byte[] { 0x44, 0x33, 0x22, 0x11 }, Part(tel, (9 + 5 * 19), (9 + 5 * 19 + 4)));
         byte[] s = Scratch(tel);
         Assert.Equal(new byte[] { 0xFF, 4, 9, 0x7C, 0x05, 0x00, 0x01, 0x23, 60, 8 }, new[] { s[3], s[11], s[25], s[64], s[65], s[68], s[72], s[73], s[74], s[75] });
@@ -141,7 +141,8 @@ public class FComTelegramTests
             new CFComDataMultipleDW(62, 4, 64, false, new ArrayList { 7, 8 }),
         };
         CTelDataRandom up = (CTelDataRandom)CFComComKomu.AS_UploadData(items, 5)[0];
-        Assert.Equal(5, up.AnzahlDW);
+        Assert.Equal(6, up.AnzahlDW);
+
         Assert.Equal(new[] { 60, 61, 61, 61, 62, 62 }, Part(up.MFA, 0, 6));
         Assert.Equal(new[] { 1, 10, 11, 12, 4, 5 }, Part(up.DW, 0, 6));
 

@@ -91,17 +91,18 @@ public class NovaNet292KonfigTests : IDisposable
     public void SendSettings_UploadsIpCfgAndRestartsTheDevice()
     {
         Assert.Empty(Read("127.0.0.1"));
-        Ui.Run(() => { Box("textBoxEditTCPIP").Text = "192.168.10.30"; Box("textBoxEditPort292").Text = "50392"; });
+        Ui.Run(() => { Box("textBoxEditTCPIP").Text = "192.168.0.30"; Box("textBoxEditPort292").Text = "50392"; Box("textBoxEditSubNet").Text = "255.255.0.0"; });   // a class B mask over a middle byte of 0
         Assert.Empty(Click("buttonSendReboot_Click"));
-        Assert.Equal("192.168.10.30\r\n50291\r\n50392\r\n255.255.255.0\r\n192.168.10.1\r\n", File.ReadAllText(Path.Combine(root, "app", "ip.cfg")).Replace("\r\n", "\n").Replace("\n", "\r\n"));
+        Assert.Equal("192.168.0.30\r\n50291\r\n50392\r\n255.255.0.0\r\n192.168.10.1\r\n", File.ReadAllText(Path.Combine(root, "app", "ip.cfg")).Replace("\r\n", "\n").Replace("\n", "\r\n"));
         new StandIn("true", "").WaitFor(port: 50392).Dispose();       // restarted: the router now listens on the new port 292
     }
 
     [Theory]
     [InlineData("textBoxEditTCPIP", "127.0.0.5", "Input error: IP address: Addresses beginning with 127 are not allowed.")]
     [InlineData("textBoxEditTCPIP", "230.1.2.3", "Input error: IP address: The first byte of the address must be from 1 to 223.")]
+    [InlineData("textBoxEditTCPIP", "192.168.10", "Input error: IP address: The TCP/IP address is not valid.")]
     [InlineData("textBoxEditPort291", "50292", "Input error: IP address: The two ports must not be equal.")]
-    [InlineData("textBoxEditPort292", "70000", "Port 292 (CASE): The port must be a number from 1 to 65534.")]
+    [InlineData("textBoxEditPort292", "70000", "Port 292 (CASE): The port must be a number from 1 to 65535.")]
     [InlineData("textBoxEditSubNet", "255.255.100.0", "Input error: IP address: The subnet mask is not valid.")]
     [InlineData("textBoxEditGateway", "127.0.0.1", "Input error: gateway: Addresses beginning with 127 are not allowed.")]
     public void SendSettings_RejectsEachWrongField(string box, string value, string message)
@@ -144,6 +145,13 @@ public class NovaNet292KonfigTests : IDisposable
         Assert.Contains("The data were not saved.", shown[0]);
         Ui.Run(() => Grid.Rows[1].Cells[2].Value = "300");
         Assert.Contains("The COM port must be a number from 1 to 255.", Click("buttonSave_Click")[0]);
+        Ui.Run(() =>
+        {
+            Grid.Rows[1].Cells[2].Value = "10";
+            for (int com = 20; com < 30; com++) Grid.Rows.Add("", "0", com.ToString(), "127.0.0.1", "5000", "0", "3", "20");   // ten rows with a port warning
+        });
+        Assert.Contains("The data were not saved.", Click("buttonSave_Click")[0]);       // the clash counts though only ten problems are listed
+
         stored.Clear();
         new novaVPortReg().ReadNetzInfo(ref stored, novaVPortReg.enumRegistryVersion.VERSION_12);
         Assert.Equal(11, ((nova292RegData)stored[1]).iComPort);

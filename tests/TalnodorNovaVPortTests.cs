@@ -52,6 +52,7 @@ public class TalnodorNovaVPortTests : IDisposable
     {
         device.Dispose();
         Registry.LocalMachine.DeleteSubKeyTree(Table, false);
+        new novaVportRegistry.novaVPortReg().DeleteAutostartInfo();          // the Run entries that reading the table wrote
     }
 
     static void Entry(int n, int com, int port = RouterPort)
@@ -178,7 +179,23 @@ public class TalnodorNovaVPortSocketTests : IDisposable
     public void Dispose()
     {
         Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Talnodor\CASE", false);           // written by the help test
+        Registry.LocalMachine.DeleteSubKeyTree(@"software\talnodor\novaVPort\1.3", false);
+        new novaVportRegistry.novaVPortReg().DeleteAutostartInfo();
     }
+
+    [Fact]
+    public void ReadingTheTable_WritesTheMissingAutostartEntryOfAPort()
+    {
+        using (RegistryKey run = Registry.LocalMachine.CreateSubKey(novaVportRegistry.novaVPortReg.REGISTRY_KEY_ATOSTART))
+            run.SetValue("novaVPort9", "other");
+        using (RegistryKey k = Registry.LocalMachine.CreateSubKey(@"software\talnodor\novaVPort\1.3\Port1"))
+            k.SetValue("AutoStart", 1);
+        System.Collections.ArrayList ports = new System.Collections.ArrayList();
+        Assert.Equal(1, new vport26::Talnodor.novaVportRegistry.novaVPortReg().ReadNetzInfo(ref ports, vport26::Talnodor.novaVportRegistry.novaVPortReg.enumRegistryVersion.VERSION_13));
+        using (RegistryKey run = Registry.LocalMachine.OpenSubKey(novaVportRegistry.novaVPortReg.REGISTRY_KEY_ATOSTART))
+            Assert.EndsWith("\" Port 1", (string)run.GetValue("novaVPort1"));
+    }
+
 
     [Fact]
     public void Socket_ChecksTheRouterVersionAndSpeaksItsCommands()

@@ -93,8 +93,15 @@ namespace FCom
             // The file can be closed right after ReadXml because the DataSet then holds all of its
             // content in memory.
             pFile = new FileStream(@sFullQuellFileName, FileMode.Open);
-            pSetDataForTel.ReadXml(pFile);
-            pFile.Close();
+            try
+            {
+                pSetDataForTel.ReadXml(pFile);
+            }
+            finally
+            {
+                pFile.Close();
+            }
+
 
             // Table and row counts are read once before each loop; the DataSet is not changed
             // inside the loops, so the counts stay valid.
@@ -275,10 +282,9 @@ namespace FCom
                 // Only the low 8 bits of MFA_Start and DW_Start are sent, in bytes 74 and 75.
                 TmpBufferSend[75] = (byte)SendDataWrite.DW_Start;
                 iTelLenght = 76;
-                // The bound is inclusive, so AnzahlDW+1 words are staged starting at Data[0]. With
-                // AnzahlDW 1 the loop writes Data[0] and Data[1] and ends at offset 84, so Data
-                // must hold at least AnzahlDW+1 entries.
-                for (inZaehler = 0; inZaehler <= iSendDW; inZaehler++)
+                // AnzahlDW words are staged starting at Data[0], as many as the length byte
+                // declares. With AnzahlDW 1 the loop writes Data[0] and ends at offset 80.
+                for (inZaehler = 0; inZaehler < iSendDW; inZaehler++)
                 {
                     // Each word is staged high byte first, and the group reversal below puts it on
                     // the wire low byte first: 0x11223344 is sent as 44 33 22 11.
@@ -298,8 +304,9 @@ namespace FCom
                 iTelLenght = 9;
                 // Copies scratch bytes 0..AdrGruppentel-1 as 4-byte groups. Since i starts at 2
                 // and AdrGruppentel is a multiple of 4, the <= test stops at the same group as <
-                // would. For AnzahlDW 1, AdrGruppentel is 84, which gives 21 groups, iTelLenght
-                // 114, and j ending at 23.
+                // would. For AnzahlDW 1, AdrGruppentel is 80, which gives 20 groups, iTelLenght
+                // 109, and j ending at 22.
+
                 for (i = 2; i <= AdrGruppentel; i = i + 4)
                 {
                     bSendData[iTelLenght + 0] = (byte)TmpBufferSend[i + 1];
@@ -1316,9 +1323,9 @@ namespace FCom
             }
             if (iCountDW > 0 )
             {
-                // The final block is stored with AnzahlDW set to iCountDW - 1, so 5 filled slots
-                // give 4; when no slot is filled, no final block is added.
-                pRandomData.AnzahlDW = iCountDW-1;
+                // The final block is stored with AnzahlDW set to iCountDW, as a full block is;
+                // when no slot is filled, no final block is added.
+                pRandomData.AnzahlDW = iCountDW;
                 pTelList.Add(pRandomData);
             }
             return pTelList;

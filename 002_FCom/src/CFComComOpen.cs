@@ -272,7 +272,7 @@ namespace FCom
                     catch (Exception e)
                     {
                         m_strErrorText = e.Message;
-                        return Puffer1024;
+                        return null;
                     }
 
                     Module1.Sleep(50);
@@ -294,9 +294,9 @@ namespace FCom
                             dwTimeOutErrrors += 1;
                             if (dwTimeOutErrrors > 10)
                             {
-                                return Puffer1024;
+                                return null;
                             }
-
+                            continue;
                         }
 
                         int iCount = iPack % 5;
@@ -353,7 +353,7 @@ namespace FCom
                     } while (!ende && (TickCount2 < (1000.0 * m_waitForTel)));
 
                     if (TickCount2 >= (1000.0 * m_waitForTel))
-                        return Puffer1024;
+                        return null;
 
 
                     len = 0;
@@ -415,7 +415,7 @@ namespace FCom
             {
                 m_strErrorText = e.Message;
 
-                return Puffer1024;
+                return null;
             }
         }
 
@@ -424,7 +424,9 @@ namespace FCom
         {
             Byte[] desiredData = new Byte[50];
             Byte[] save = new Byte[1024];
-            save = readPeage291(0, true, 0) ?? save;
+            save = readPeage291(0, true, 0);
+            if (save == null)
+                return false;
 
             if (allTell == true)
             {
@@ -451,9 +453,8 @@ namespace FCom
             desiredData[13] = 0xC2;
             m_FComSerialport.Write(desiredData, 0, 14);
             Module1.Sleep(50);
-            ReadQuitt291();
 
-            return true;
+            return ReadQuitt291();
         }
 
 
@@ -516,7 +517,7 @@ namespace FCom
             desiredData[7] = (byte)iSeiteHiByte;
             desiredData[8] = 0xC1;  // ACK
 
-            this.m_waitForTel = 1;
+            int waitForTel = 1;
             try
             {
                 m_FComSerialport.Write(desiredData, 0, 9);
@@ -585,9 +586,9 @@ namespace FCom
                     iPack++;
                     TickCount2 = Environment.TickCount - tickCount1;
 
-                } while ((iCounter != 1) && (TickCount2 < (1000.0 * this.m_waitForTel)));
+                } while ((iCounter != 1) && (TickCount2 < (1000.0 * waitForTel)));
 
-                if (TickCount2 >= (1000.0 * m_waitForTel))
+                if (TickCount2 >= (1000.0 * waitForTel))
                     return -1;
 
                 ende = 0;
@@ -882,17 +883,27 @@ namespace FCom
             {
                 if (m_FComSerialport.IsOpen == true)
                 {
-                    Byte[] dataHangup = System.Text.Encoding.ASCII.GetBytes("ATH\r");
-                    m_FComSerialport.Write(dataHangup, 0, dataHangup.Length);
+                    try
+                    {
+                        Byte[] dataHangup = System.Text.Encoding.ASCII.GetBytes("ATH\r");
+                        m_FComSerialport.Write(dataHangup, 0, dataHangup.Length);
 
-                    //send reset
-                    String str = String.Format("{0}\r", m_strModemReset);
+                        //send reset
+                        String str = String.Format("{0}\r", m_strModemReset);
 
-                    Byte[] dataReset = System.Text.Encoding.ASCII.GetBytes(str);
-                    m_FComSerialport.Write(dataReset, 0, dataReset.Length);
+                        Byte[] dataReset = System.Text.Encoding.ASCII.GetBytes(str);
+                        m_FComSerialport.Write(dataReset, 0, dataReset.Length);
+                    }
+                    catch (Exception e)
+                    {
+                        m_strErrorText = e.Message;
+                    }
                 }
 
                 m_FComSerialport.Close();
+                // the modem's longer wait of ConnectOpen ends with its connection
+                m_waitForTel = m_waitForTel / 5;
+
 
                 m_FComSerialport = null;
                 m_bSerialPort_isOpen = false;

@@ -12,7 +12,8 @@ namespace FCom
         public int DW_Start;
         public int DW_End;
         public int AnzahlDW;
-        // The write builder stages AnzahlDW+1 words from scratch offset 76 of its 1024-byte buffer.
+        // The write builder stages AnzahlDW words from scratch offset 76 of its 1024-byte buffer.
+
         public long[] Data = new long[256];
     }
 

@@ -322,6 +322,7 @@ namespace _CommonInfo
                                 string sTmpPath = Path.Combine(oInst.oInstalled.sCSInstallPath, @"color\version.txt");
                                 StreamReader reader = new StreamReader(sTmpPath);
                                 string sVersion = reader.ReadLine();
+                                reader.Close();
                                 string[] sTmp = sVersion.Split(' ');
 
                                 sTmpVersion = sTmp[3];
@@ -394,20 +395,22 @@ namespace _CommonInfo
                         return;
                     }
                     string sConnectionString = @"Provider=""Microsoft.Jet.OLEDB.4.0"";User ID=CASE;Jet OLEDB:System database=""" + sPathMdw + @""";Data Source=""" + sPathMde + @""";";
-                    OleDbConnection oDBConnection = new OleDbConnection(sConnectionString);
-                    oDBConnection.Open();
-                    string sSql = "SELECT * FROM Info";
-                    OleDbCommand oDBCommand = new OleDbCommand(sSql, oDBConnection);
-                    OleDbDataReader oDBReader = oDBCommand.ExecuteReader();
-                    while (oDBReader.Read())
+                    using (OleDbConnection oDBConnection = new OleDbConnection(sConnectionString))
                     {
-                        string name = oDBReader.GetString(0).ToString();
-                        string value = oDBReader.GetValue(1).ToString();
-                        if (name == "Version")
-                            oInstalled.sCSPgmVersion = value;
+                        oDBConnection.Open();
+                        string sSql = "SELECT * FROM Info";
+                        OleDbCommand oDBCommand = new OleDbCommand(sSql, oDBConnection);
+                        OleDbDataReader oDBReader = oDBCommand.ExecuteReader();
+                        while (oDBReader.Read())
+                        {
+                            string name = oDBReader.GetString(0).ToString();
+                            string value = oDBReader.GetValue(1).ToString();
+                            if (name == "Version")
+                                oInstallable.oInstalled.sCSPgmVersion = value;
+                        }
+                        oDBReader.Close();
+                        oDBConnection.Close();
                     }
-                    oDBReader.Close();
-                    oDBConnection.Close();
 
                 }
             }
@@ -454,20 +457,22 @@ namespace _CommonInfo
                         return;
                     }
                     string sConnectionString = @"Provider=""Microsoft.Jet.OLEDB.4.0"";User ID=CASE;Jet OLEDB:System database=""" + sPathMdw + @""";Data Source=""" + sPathMde + @""";";
-                    OleDbConnection oDBConnection = new OleDbConnection(sConnectionString);
-                    oDBConnection.Open();
-                    string sSql = "SELECT * FROM Info";
-                    OleDbCommand oDBCommand = new OleDbCommand(sSql, oDBConnection);
-                    OleDbDataReader oDBReader = oDBCommand.ExecuteReader();
-                    while (oDBReader.Read())
+                    using (OleDbConnection oDBConnection = new OleDbConnection(sConnectionString))
                     {
-                        string name = oDBReader.GetString(0).ToString();
-                        string value = oDBReader.GetValue(1).ToString();
-                        if (name == "Version")
-                            oInstalled.sCSPgmVersion = value;
+                        oDBConnection.Open();
+                        string sSql = "SELECT * FROM Info";
+                        OleDbCommand oDBCommand = new OleDbCommand(sSql, oDBConnection);
+                        OleDbDataReader oDBReader = oDBCommand.ExecuteReader();
+                        while (oDBReader.Read())
+                        {
+                            string name = oDBReader.GetString(0).ToString();
+                            string value = oDBReader.GetValue(1).ToString();
+                            if (name == "Version")
+                                oInstallable.oInstalled.sCSPgmVersion = value;
+                        }
+                        oDBReader.Close();
+                        oDBConnection.Close();
                     }
-                    oDBReader.Close();
-                    oDBConnection.Close();
 
                 }
             }
@@ -555,10 +560,10 @@ namespace _CommonInfo
 
                 if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, KEY_UNINSTALL_GUID, "InstallLocation", out sKey))
                 {
-                    if (sKey.Length > 0)
+                    if (sKey.EndsWith(@"\"))
                         oInstalled.sMSInstallLocation = sKey.Substring(0, sKey.Length - 1);
                     else
-                        oInstalled.sMSInstallLocation = "";
+                        oInstalled.sMSInstallLocation = sKey;
                 }
 
                 int ic;
@@ -989,7 +994,7 @@ namespace _CommonInfo
                     majorVersion = osEnv.MajorVersion;
 					minorVersion = osEnv.MinorVersion;
 					sServicePack = osEnv.sCSDVersion;
-					isServer = ( (osEnv.wProductType & 3) != 3 );
+					isServer = ( osEnv.wProductType != 1 );
                     
 					platform = OSInfo.Platform;
 
@@ -1652,7 +1657,7 @@ namespace _CommonInfo
 						{
 							majorVersion = Convert.ToInt32(sArray[0]);
 							minorVersion = Convert.ToInt32(sArray[1]);
-							subVersion = Convert.ToInt32(sArray[2]);
+							subVersion = sArray.GetLength(0) > 2 ? Convert.ToInt32(sArray[2]) : 0;
 							isInstalled = (majorVersion > 0);
 						}
 					}
@@ -2093,10 +2098,10 @@ namespace _CommonInfo
 					nKeys = sCorelVersions.GetLength(0);
 					if (nKeys >= 1)
 					{
+						int ivTmp = 0;
 						for (ix = 0; ix < nKeys; ix++)
 						{
 							sVersion = sCorelVersions[ix];
-							int ivTmp = 0;
 							try
 							{
 								string[] sArray = sVersion.Split('.');
@@ -2140,7 +2145,9 @@ namespace _CommonInfo
 								reader = System.IO.File.OpenText(Path.Combine(sMacroDir, "version.txt"));
 								sTmp = "";
 								sTmp = reader.ReadLine();
+								reader.Close();
 								if (!string.IsNullOrEmpty(sTmp))
+
 								{
 									sCorelMacroVersion = sTmp;
 									isInstalledCorelMacros = true;

@@ -294,6 +294,10 @@ namespace _ConfigFile
             this.installablePrograms.Clear();
             this.targetVersions.Clear();
             this.profileList.Clear();
+            this.removeBeforeInstallList.Clear();
+            this.families.Clear();
+            this.copyCommands.Clear();
+            this.guidDict.Clear();
             this.showLicenseAgreement = true;
 
             try {
@@ -1069,7 +1073,9 @@ namespace _ConfigFile
             Dictionary<string,string> list = new Dictionary<string,string>();
             for (int i=0; i<this.knownLaunchConditions.Count; i++) {
                 LaunchCondition oLC = this.knownLaunchConditions[i];
+                if (!oLC.isSelected) continue;
                 if (!list.ContainsKey (oLC.sInternalName)) {
+
                     list.Add (oLC.sInternalName, "");
                 }
                 else {
@@ -1146,7 +1152,7 @@ namespace _ConfigFile
         private void CreateGuidDirectoryInfo() {
             foreach (InstallableObject oInstallable in this.installablePrograms) {
                 try {
-                    if (oInstallable.sGuid != null) this.guidDict[oInstallable.sGuid] = oInstallable;
+                    if (oInstallable.sGuid != null) this.guidDict.Add(oInstallable.sGuid, oInstallable);
                 }
                 catch (Exception) {
                     Helper.Show (oInstallable.sInternalName + ": guid already exists");

@@ -54,9 +54,9 @@ namespace novaNet292Konfig
 		private const int HID_NOVANET292_HARDWARE			= 1004000;
 		private const int HID_NOVANET292_KONFIG				= 1005000;
 		/// <summary>
-		/// Upper bound on grid rows. UserAddedRow turns off adding once RowCount passes it,
-		/// UserDeletedRow turns adding back on, and buttonSave_Click uses it to decide whether the
-		/// last row is the empty new-entry row.
+		/// Upper bound on grid rows. UserAddedRow turns off adding once RowCount passes it and
+		/// UserDeletedRow turns adding back on.
+
 		/// </summary>
 		private const int MAX_VPORT							= 40;
 		// Help-Dokument Rel. 1.2
@@ -906,7 +906,8 @@ namespace novaNet292Konfig
 						strNewMsg[i]=Convert.ToByte(msg[i]);
 					}
 					ProcessOptions(strNewMsg);
-					RespondToOptions();
+					RespondToOptions(client);
+					client.BeginReceive (m_byBuff, 0, m_byBuff.Length, SocketFlags.None, new AsyncCallback(OnRecievedData), client);
 				}
 				catch(Exception ex)
 				{
@@ -992,10 +993,10 @@ namespace novaNet292Konfig
 						}
 						else if(OptionChar==IAC)
 						{
-							// IAC IAC is an escaped 255 data byte: one IAC is dropped and scanning
-							// continues from the second one.
-							m_strOutputLine = m_strUserData.Substring(0,m_nIndexOfIAC);
-							m_strUserData = m_strUserData.Substring(m_nIndexOfIAC+1);
+							// IAC IAC is an escaped 255 data byte: one IAC goes to the output and
+							// scanning continues after the second one.
+							m_strOutputLine = m_strOutputLine + IAC;
+							m_strUserData = m_strUserData.Substring(m_nIndexOfIAC+2);
 						}
 						else if(OptionChar==SB)
 						{
@@ -1006,6 +1007,11 @@ namespace novaNet292Konfig
 							m_strOption = m_strUserData.Substring(m_nIndexOfIAC,m_nIndexOfSubOpt);
 							m_ListOptions.Add(m_strOption);
 							m_strUserData = m_strUserData.Substring(m_nIndexOfSubOpt);
+						}
+						else
+						{
+							// Any other command (NOP, GA, ...) is two chars and carries no option.
+							m_strUserData = m_strUserData.Substring(m_nIndexOfIAC+2);
 						}
 					}
 					else
@@ -1027,21 +1033,24 @@ namespace novaNet292Konfig
 		}
 
 		// ---------------------------------
-		private void RespondToOptions()
+		private void RespondToOptions(Socket client)
 		{
 			int			I;
 			string		TempOption;
 
 			try
 			{
-				// Each listed option adds its reply to m_strResp in list order. Afterwards both
-				// the reply and the list are cleared, so every batch starts empty.
+				// Each listed option adds its reply to m_strResp in list order. The reply is sent,
+				// then both it and the list are cleared, so every batch starts empty.
 				for (I=0;I<m_ListOptions.Count;I++)
 				{
 					TempOption = (string)m_ListOptions[I];
 					ArrangeReply(TempOption);
 				}
+				if (!string.IsNullOrEmpty(m_strResp))
+					client.Send(Encoding.GetEncoding(28591).GetBytes(m_strResp));
 				m_strResp="";
+
 				m_ListOptions.Clear();
 			}
 			catch(Exception ex)
@@ -1190,6 +1199,12 @@ namespace novaNet292Konfig
 			strText = strText.Trim();
 			r = new Regex(@"\.");
 			strSearch = r.Split(strText);
+			// An address has four parts.
+			if (strSearch.Length != 4)
+			{
+				MessageBox.Show(rm.GetString("IDS_ERROR_TCP_ADRESS"),rm.GetString("IDS_ERROR_EDIT_IP"));
+				bError = true;
+			}
 
 			// The address is split at dots and each part is checked in turn; once bError is set,
 			// the loop stops at its next pass.
@@ -1462,10 +1477,12 @@ namespace novaNet292Konfig
 					// DelSubnet is the block size of this octet. For mask 0 and address .20: 256,
 					// 20 mod 256 = 20, so it passes. With address .255, 255+1 = 256 matches and is
 					// rejected as the broadcast address; with address .0 and mask 0 the equality
-					// rejects it.
+					// rejects it. A mask octet of 0 before the last one leaves the host part
+					// spanning the next octets, so there .0 and .255 are valid.
 					DelSubnet= 256 - nSubNetz[i];
 					RestSubnet = (DelSubnet != 0) ? nTCPIP[i] % DelSubnet : 0;
-					if ((RestSubnet+1 == DelSubnet) || (nSubNetz[i] == nTCPIP[i]))
+					if ((nSubNetz[i] != 0 || i == 3) && ((RestSubnet+1 == DelSubnet) || (nSubNetz[i] == nTCPIP[i])))
+
 					{
 						MessageBox.Show(rm.GetString("IDS_ERROR_IP_SUBNET"),rm.GetString("IDS_ERROR_EDIT_IP"));
 						bError = true;
@@ -1664,9 +1681,16 @@ namespace novaNet292Konfig
 			if (bErrorDisplay)
 			{
 				IPHostEntry serveraliase;
-				serveraliase = Dns.GetHostEntry(IPadr.ToString());
-				string[] hostnamealias = serveraliase.Aliases;
-				IPAddress[] serveraddress = serveraliase.AddressList;
+				try
+				{
+					serveraliase = Dns.GetHostEntry(IPadr.ToString());
+					string[] hostnamealias = serveraliase.Aliases;
+					IPAddress[] serveraddress = serveraliase.AddressList;
+				}
+				catch (SocketException)
+				{
+					// An address without a reverse DNS entry is still sent to; the names are not used.
+				}
 
 				// Neue IP braucht die alte
 				// Aufbauen der Verbindung mit der accoriganlen vmServer IP
@@ -1687,6 +1711,8 @@ namespace novaNet292Konfig
 					m_p292Connection.FTP_ConnectCloseDirekt();
 					return;
 				}
+				// The connection failed: the boxes and buttons are turned back on for a retry.
+				EditBoxEnable(true);
 			}
 			else
 			{
@@ -1765,7 +1791,7 @@ namespace novaNet292Konfig
 		private Int32 TestPortNummer(string strPortNummer, Int32 nPort)
 		{
 			// Returns -1 for an empty value, more than five chars, a non-number (read as 0), or
-			// anything outside 1..65534. Ports 1..1023 and 1024..49151 show a warning but are
+			// anything outside 1..65535. Ports 1..1023 and 1024..49151 show a warning but are
 			// still returned; for example, "80" warns and returns 80, and "50000" returns 50000
 			// with no message.
 			int		nTestCompZahl		= 0;
@@ -1785,7 +1811,7 @@ namespace novaNet292Konfig
 			}
 			// Testen, ob nicht Zahl angegeben wurde
 			nTestCompZahl = StringTestZahl(strPortNummer, false);
-			if ((nTestCompZahl<=0) || (nTestCompZahl>=65535))
+			if ((nTestCompZahl<=0) || (nTestCompZahl>65535))
 			{
 				MessageBox.Show(rm.GetString("IDS_ERROR_FAULT_NUMMER_RANGE"),strMessage);
 				return -1;
@@ -1971,12 +1997,13 @@ namespace novaNet292Konfig
 			int		nRow = GridView_novaVport.RowCount;
 
 			// --- Letzte Zeile = leere Zeile, die nicht beachtet werden darf.
-			if (nRow < MAX_VPORT)
+			if (GridView_novaVport.AllowUserToAddRows)
 			{
-				// Below MAX_VPORT the last row is taken as the empty new-entry row and skipped.
+				// While adding is allowed the last row is the empty new-entry row and is skipped.
 				// For example, 3 filled rows plus that row give RowCount 4 and nRow 3.
 				nRow--;
 			}
+
 
 			for (nRowIndex=0; nRowIndex<nRow; nRowIndex++)
 			{
@@ -2211,9 +2238,10 @@ namespace novaNet292Konfig
 								strError += string.Format(rm.GetString("IDS_ERROR_COM_MULTIPLE"),strTestComName,TestVprogData.iComPort.ToString());
 							
 								strError += " " + strComTemp + "\r\n";
-								bError = true;
 							}
 							nErrorCount++;
+							bError = true;
+
 						}
 					}
 				}
@@ -2308,10 +2336,12 @@ namespace novaNet292Konfig
 				if (nErrorRegisterRight == -2)
 				{
 					MessageBox.Show(rm.GetString("IDS_ERROR_REGISTRY_TITEL"), rm.GetString("IDS_ERRPR_NO_RIGHTS"));
-					// On missing rights the grid is filled again from the startup copy of the
-					// registry data.
+					// On missing rights the grid is emptied and filled again from the startup copy
+					// of the registry data.
 					vportDataCopy = RegDataCopy;
+					GridView_novaVport.Rows.Clear();
 					UpdateData(vportDataCopy);
+
 				}
 				else
 				{
@@ -2444,9 +2474,10 @@ namespace novaNet292Konfig
 			string	strHelpFilePath = strCurrCulture + @"\" + strFileName;
 			string	strHelp = "";
 			string	strTest;
-			// The topic depends on the selected tab index: 0 gives the hardware topic and any
-			// other index gives the port-table topic.
-			if (tabCtrlKonfig.SelectedIndex == 0)
+			// The topic depends on the selected tab: the hardware tab gives the hardware topic and
+			// the port table gives the port-table topic.
+			if (tabCtrlKonfig.SelectedTab == tabPageKonfig292)
+
 			{
 				strHelp			= HID_NOVANET292_HARDWARE.ToString();
 			}

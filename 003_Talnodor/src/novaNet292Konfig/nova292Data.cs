@@ -28,7 +28,7 @@ namespace novaNet292Konfig
             }
 
             lPortNummer = StringTestZahl(strPortNummer);
-            if (lPortNummer <= 0 || lPortNummer >= 65535)
+            if (lPortNummer <= 0 || lPortNummer > 65535)
             {
                 errorNr = (int)enumPortError.FAULT_NUMMER_RANGE;
                 return -1;

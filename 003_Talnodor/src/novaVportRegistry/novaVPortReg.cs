@@ -87,7 +87,7 @@ namespace novaVportRegistry
                     if (string.Compare("novaVPort", 0, strNames[i], 0, 9, true) == 0)
                     {
                         rk_autostart.DeleteValue(strNames[i], false);
-                        erg = -1;
+                        erg = 0;
                     }
 
                 }
@@ -116,11 +116,11 @@ namespace novaVportRegistry
 
 			if (Version == enumRegistryVersion.VERSION_10)
 			{
-				subkey = rk.OpenSubKey(REGISTRY_KEY_DATA_10, true);
+				subkey = rk.OpenSubKey(REGISTRY_KEY_DATA_10, false);
 			}
 			if (Version == enumRegistryVersion.VERSION_12)
 			{
-				subkey = rk.OpenSubKey(REGISTRY_KEY_DATA_12, true);
+				subkey = rk.OpenSubKey(REGISTRY_KEY_DATA_12, false);
 			}
 
 			if (subkey == null)
@@ -129,6 +129,7 @@ namespace novaVportRegistry
 			}
 
 			string[] subkeytest = subkey.GetSubKeyNames();
+			subkey.Close();
 
 			string strPort = "";
 			for (int i = 1; i <= subkeytest.Length; i++)
@@ -218,6 +219,7 @@ namespace novaVportRegistry
 						}
 
 					}
+					rk_ip.Close();
 					if( Version == enumRegistryVersion.VERSION_10)
 					{
 						if( sNova292RegData.IPAdress != IPAddress.Any && sNova292RegData.iComPort != 0)
@@ -253,6 +255,7 @@ namespace novaVportRegistry
 				{
 					subkey = rk.CreateSubKey(REGISTRY_KEY_DATA_12);
 				}
+				subkey.Close();
 
 				for (int i = 1; i <= RegData.Count; i++)
 				{
@@ -315,8 +318,9 @@ namespace novaVportRegistry
 				RegistryKey rk_autostart = rk.OpenSubKey(REGISTRY_KEY_DATA_12, true);
 				if (rk_autostart == null)
 				{
-					erg = -1;
+					return -1;
 				}
+
 
 				string[] strNames = rk_autostart.GetSubKeyNames();
 

@@ -29,7 +29,7 @@ namespace Talnodor.novaNet292Konfig
 
 			iTestNr = StringTestZahl(strPortNummer);
 
-			if (iTestNr <= 0 || iTestNr >= 65535)  //ist zahl im Bereich der Ports ?
+			if (iTestNr <= 0 || iTestNr > 65535)  //ist zahl im Bereich der Ports ?
 			{
 				errorNr = (int)enumPortError.FAULT_NUMMER_RANGE;
 				return (int)enumPortError.FAULT_NUMMER_RANGE;

@@ -153,6 +153,7 @@ namespace Talnodor.novaNet292Konfig
 			{
 				do
 				{
+					bIsOK = true;
 					sendBytesToCom("cd /app", null);
 					System.Threading.Thread.Sleep(100);
 					sendBytesToCom("rm ip.cfg", null);
@@ -195,7 +196,11 @@ namespace Talnodor.novaNet292Konfig
 					iCount++;
 
 				} while (!bIsOK && iCount < iMaxCoutn);
+				// the device is restarted only with the written configuration read back unchanged
+				if (!bIsOK)
+					return false;
 				sendBytesToCom("reboot", null);
+
 			}
 			catch (Exception exceptSerial)
 			{

@@ -56,7 +56,8 @@ namespace Talnodor.novaNet292Konfig
 			foreach (MulticastIPAddressInformation adr in listM)
 			{
 				String strU = adr.Address.ToString();
-				if (IPAdress == adr.Address)
+				if (IPAdress.Equals(adr.Address))
+
 				{
 					bFind = true;
 					return bFind;

@@ -57,7 +57,17 @@ namespace Talnodor.novaNet292Konfig
 
 		public void TftpClose()
 		{
-			m_proFTP.CloseMainWindow();
+			// the hidden server has no main window to close: it is ended
+			if (!m_proFTP.CloseMainWindow())
+			{
+				try
+				{
+					m_proFTP.Kill();
+				}
+				catch
+				{
+				}
+			}
 			m_proFTP.Close();
 			m_isFtpStartet = false;
 		}
@@ -71,7 +81,9 @@ namespace Talnodor.novaNet292Konfig
 			catch
 			{
 			}
+			m_proFTP.Close();
 			m_isFtpStartet = false;
+
 		}
 	}
 }

@@ -34,7 +34,9 @@ namespace Talnodor.novaNet292Konfig
 			UpdateDeviceType UpdDevice,
 			System.Resources.ResourceManager rm)
 		{
+			LiSendBef.Clear();
 			if (!readUpdateFile(LiSendBef, UpdDevice, rm))
+
 			{
 				bInitOK = false;
 				return;
@@ -189,7 +191,7 @@ namespace Talnodor.novaNet292Konfig
 					bool bReboot = true;
 					bool bRunning = true;
 
-					List<BefPruef> listBefOK = null;
+					List<BefPruef> listBefOK = new List<BefPruef>();
 					sendBefehl oneBef = null;
 
 					while ((strLine = streamFileReader.ReadLine()) != null)
@@ -306,10 +308,14 @@ namespace Talnodor.novaNet292Konfig
 							}
 						}
 					}
-					oneBef.listBefOK = listBefOK;
-					LiSendBef.Add(oneBef);
+					if (oneBef != null)
+					{
+						oneBef.listBefOK = listBefOK;
+						LiSendBef.Add(oneBef);
+					}
 				}
 				finally
+
 				{
 					if (streamFileReader != null)
 					{
@@ -425,235 +431,241 @@ namespace Talnodor.novaNet292Konfig
 			{
 				commuPort.Open();
 			}
-			List<BefPruef> BefOK = new List<BefPruef>();
-			foreach (sendBefehl sendBef in LiSendBef)
+			try
 			{
+				List<BefPruef> BefOK = new List<BefPruef>();
+				foreach (sendBefehl sendBef in LiSendBef)
+				{
 				
 
-				isOK = false;
-				hasError = false;
-				String strBefehl = sendBef.strSendBefehl;
-				String strRead = null;
-				bSendBefehl = false;
+					isOK = false;
+					hasError = false;
+					String strBefehl = sendBef.strSendBefehl;
+					String strRead = null;
+					bSendBefehl = false;
 
-				bool bUnicode = strBefehl.Contains("flash");
+					bool bUnicode = strBefehl.Contains("flash");
 
-				if (UpdStatus == UpdateDevStatus.IsRunning && sendBef.bSendRunning)
-				{
-					bSendBefehl = true;
-				}
-				if (UpdStatus == UpdateDevStatus.PowerON)
-				{
-					if (sendBef.bSendStartet)
+					if (UpdStatus == UpdateDevStatus.IsRunning && sendBef.bSendRunning)
 					{
 						bSendBefehl = true;
 					}
-				}
-				if (bSendBefehl)
-				{
-					if (strBefehl.CompareTo("null") != 0)
+					if (UpdStatus == UpdateDevStatus.PowerON)
 					{
-						for (int i = 0; i < 5; i++)
+						if (sendBef.bSendStartet)
 						{
-							Thread.Sleep(50);
-							if (bUpdateCancel)
-							{
-								break;
-							}
+							bSendBefehl = true;
 						}
-						startTime = DateTime.Now;
-						sendBytesToCom(strBefehl, commuPort);
 					}
-					else
+					if (bSendBefehl)
 					{
-						bSendBefehl = false;
-						startTime = DateTime.Now;
-						Thread.Sleep(100);
-					}
-
-					do  // BackgreoundWordker Hauptschleife ............................
-					{
-						
-
-						try
+						if (strBefehl.CompareTo("null") != 0)
 						{
-							strRead = commuPort.ReadLine();
-							startTime = DateTime.Now;
-						}
-						catch (Exception exceptSerial)
-						{
-							string strMessage = exceptSerial.ToString();
-							strRead = commuPort.ReadExisting();
-						}
-						if (bUnicode)
-						{
-							strRead = showString(strRead);
-						}
-						else
-						{
-							strRead = strRead.Replace("\r", "");
-							strRead = strRead.Replace("\t", "");
-						}
-						if (strRead.Length > 0)
-						{
-							String[] allLines = regexSplit.Split(strRead);
-							foreach (string word in allLines)
+							for (int i = 0; i < 5; i++)
 							{
-								strRead = word;
-								if (strRead.Length == 0)
-								{
-									continue;
-								}
-								worker.ReportProgress(0, strRead);
-
-								strRead = strRead.ToLower();
-								BefOK = sendBef.listBefOK;
-								for (int i = 0; i < BefOK.Count; i++)
-								{
-									String strTest = BefOK[i].pruefString;
-
-									if (BefOK[i].pruefArt == TestAntwortArt.Antw_OK_all)
-									{
-										if (strRead.CompareTo(strTest) == 0)
-										{
-											isOK = true;
-										}
-									}
-
-									if (BefOK[i].pruefArt == TestAntwortArt.Antw_OK_Start)
-									{
-										if (strRead.StartsWith(strTest))
-										{
-											isOK = true;
-										}
-									}
-
-									if (BefOK[i].pruefArt == TestAntwortArt.Antw_OK_Contains)
-									{
-										if (strRead.Contains(strTest))
-										{
-											isOK = true;
-										}
-									}
-
-									if (BefOK[i].pruefArt == TestAntwortArt.Antw_ERR_all)
-									{
-										if (strRead.CompareTo(strTest) == 0)
-										{
-											hasError = true;
-										}
-									}
-
-
-									if (BefOK[i].pruefArt == TestAntwortArt.Antw_ERR_Start)
-									{
-										if (strRead.StartsWith(strTest))
-										{
-											hasError = true;
-										}
-									}
-
-									if (BefOK[i].pruefArt == TestAntwortArt.Antw_ERR_Contains)
-									{
-										if (strRead.Contains(strTest))
-										{
-											hasError = true;
-										}
-									}
-								}
-							}
-						}
-						DateTime endTime = DateTime.Now;
-						TimeSpan diff = endTime.Subtract(startTime);
-						if (diff.TotalSeconds > 30)
-						{
-							hasError = true;
-						}
-					} while (!isOK && !hasError && !worker.CancellationPending);
-
-					if (hasError || worker.CancellationPending)
-					{
-						break;
-					}
-
-
-					//Test auf "Warten nach Command"
-					for (int u = 0; u < BefOK.Count; u++)
-					{
-						if (BefOK[u].pruefArt == TestAntwortArt.Antw_OK_Wait)
-						{
-							String strMessageWarten = BefOK[u].pruefString;
-							int iMessCount = 0;
-
-							try
-							{
-								iMessCount = Convert.ToInt32(strMessageWarten);
-							}
-							catch (Exception except)
-							{
-								except.ToString();
-								iMessCount = 0;
-							}
-							if (iMessCount < 100)
-							{
-								iMessCount = 100;
-							}
-							if (iMessCount > 10000)
-							{
-								iMessCount = 10000;
-							}
-							DateTime Starttime = DateTime.Now;
-							TimeSpan diffWarten;
-							do
-							{
+								Thread.Sleep(50);
 								if (bUpdateCancel)
 								{
 									break;
 								}
+							}
+							startTime = DateTime.Now;
+							sendBytesToCom(strBefehl, commuPort);
+						}
+						else
+						{
+							bSendBefehl = false;
+							startTime = DateTime.Now;
+							Thread.Sleep(100);
+						}
 
-								DateTime endTime = DateTime.Now;
-								TimeSpan diff = endTime.Subtract(startTime);
-								if (diff.TotalSeconds > 30)
+						do  // BackgreoundWordker Hauptschleife ............................
+						{
+						
+
+							try
+							{
+								strRead = commuPort.ReadLine();
+								startTime = DateTime.Now;
+							}
+							catch (Exception exceptSerial)
+							{
+								string strMessage = exceptSerial.ToString();
+								strRead = commuPort.ReadExisting();
+							}
+							if (bUnicode)
+							{
+								strRead = showString(strRead);
+							}
+							else
+							{
+								strRead = strRead.Replace("\r", "");
+								strRead = strRead.Replace("\t", "");
+							}
+							if (strRead.Length > 0)
+							{
+								String[] allLines = regexSplit.Split(strRead);
+								foreach (string word in allLines)
 								{
-									hasError = true;
+									strRead = word;
+									if (strRead.Length == 0)
+									{
+										continue;
+									}
+									worker.ReportProgress(0, strRead);
+
+									strRead = strRead.ToLower();
+									BefOK = sendBef.listBefOK;
+									for (int i = 0; i < BefOK.Count; i++)
+									{
+										String strTest = BefOK[i].pruefString;
+
+										if (BefOK[i].pruefArt == TestAntwortArt.Antw_OK_all)
+										{
+											if (strRead.CompareTo(strTest) == 0)
+											{
+												isOK = true;
+											}
+										}
+
+										if (BefOK[i].pruefArt == TestAntwortArt.Antw_OK_Start)
+										{
+											if (strRead.StartsWith(strTest))
+											{
+												isOK = true;
+											}
+										}
+
+										if (BefOK[i].pruefArt == TestAntwortArt.Antw_OK_Contains)
+										{
+											if (strRead.Contains(strTest))
+											{
+												isOK = true;
+											}
+										}
+
+										if (BefOK[i].pruefArt == TestAntwortArt.Antw_ERR_all)
+										{
+											if (strRead.CompareTo(strTest) == 0)
+											{
+												hasError = true;
+											}
+										}
+
+
+										if (BefOK[i].pruefArt == TestAntwortArt.Antw_ERR_Start)
+										{
+											if (strRead.StartsWith(strTest))
+											{
+												hasError = true;
+											}
+										}
+
+										if (BefOK[i].pruefArt == TestAntwortArt.Antw_ERR_Contains)
+										{
+											if (strRead.Contains(strTest))
+											{
+												hasError = true;
+											}
+										}
+									}
 								}
+							}
+							DateTime endTime = DateTime.Now;
+							TimeSpan diff = endTime.Subtract(startTime);
+							if (diff.TotalSeconds > 30)
+							{
+								hasError = true;
+							}
+						} while (!isOK && !hasError && !worker.CancellationPending);
+
+						if (hasError || worker.CancellationPending)
+						{
+							break;
+						}
+
+
+						//Test auf "Warten nach Command"
+						for (int u = 0; u < BefOK.Count; u++)
+						{
+							if (BefOK[u].pruefArt == TestAntwortArt.Antw_OK_Wait)
+							{
+								String strMessageWarten = BefOK[u].pruefString;
+								int iMessCount = 0;
+
 								try
 								{
-									strRead = commuPort.ReadLine();
-									startTime = DateTime.Now;
+									iMessCount = Convert.ToInt32(strMessageWarten);
 								}
-								catch (Exception exceptSerial)
+								catch (Exception except)
 								{
-									string strMessage = exceptSerial.ToString();
-									strRead = commuPort.ReadExisting();
+									except.ToString();
+									iMessCount = 0;
 								}
+								if (iMessCount < 100)
+								{
+									iMessCount = 100;
+								}
+								if (iMessCount > 10000)
+								{
+									iMessCount = 10000;
+								}
+								DateTime Starttime = DateTime.Now;
+								TimeSpan diffWarten;
+								do
+								{
+									if (bUpdateCancel)
+									{
+										break;
+									}
 
-								if (strRead.Length > 0)
-								{
-									strRead = strRead.Replace("\r", "");
-									strRead = strRead.Replace("\t", "");
-									worker.ReportProgress(0, strRead);
-								}
-								Thread.Sleep(50);
-								diffWarten = DateTime.Now.Subtract(Starttime);
-							} while (diffWarten.TotalMilliseconds < iMessCount);
+									DateTime endTime = DateTime.Now;
+									TimeSpan diff = endTime.Subtract(startTime);
+									if (diff.TotalSeconds > 30)
+									{
+										hasError = true;
+									}
+									try
+									{
+										strRead = commuPort.ReadLine();
+										startTime = DateTime.Now;
+									}
+									catch (Exception exceptSerial)
+									{
+										string strMessage = exceptSerial.ToString();
+										strRead = commuPort.ReadExisting();
+									}
+
+									if (strRead.Length > 0)
+									{
+										strRead = strRead.Replace("\r", "");
+										strRead = strRead.Replace("\t", "");
+										worker.ReportProgress(0, strRead);
+									}
+									Thread.Sleep(50);
+									diffWarten = DateTime.Now.Subtract(Starttime);
+								} while (diffWarten.TotalMilliseconds < iMessCount);
+							}
 						}
 					}
 				}
+				if (hasError)
+				{
+					worker.ReportProgress(1, "ERROR");
+				}
+				else if (worker.CancellationPending)
+				{
+					worker.ReportProgress(2, "CANCEL");
+				}
+				else
+				{
+					worker.ReportProgress(3, "OK");
+				}
 			}
-			if (hasError)
+			finally
 			{
-				worker.ReportProgress(1, "ERROR");
+				commuPort.Close();
 			}
-			else if (worker.CancellationPending)
-			{
-				worker.ReportProgress(2, "CANCEL");
-			}
-			else
-			{
-				worker.ReportProgress(3, "OK");
-			}
-			commuPort.Close();
 			worker.ReportProgress(10, "END");
 		}
 

@@ -84,7 +84,8 @@ namespace Talnodor.novaVportRegistry {
 		/// Sucht die Information für das Autostart des Ports
 		///
 		/// </summary>
-		/// <param name="iCuontVPort">Zu suchende Stelle, Zählung beginnt bei 0</param>
+		/// <param name="iCuontVPort">Lfd. Nr. des vPorts, dessen Eintrag novaVPort&lt;Nr&gt; gesucht wird</param>
+
 		/// <returns>
 		/// Gibt den Registry-Schlüssel für den Aplikationsaufruf und den COM-Port zurück
 		/// </returns>
@@ -109,7 +110,7 @@ namespace Talnodor.novaVportRegistry {
 				if (zweig != null) {
 					string[] strHeliosName = zweig.GetValueNames();
 					for (int i=0; i < strHeliosName.Length; i++) {
-						if (string.Compare("novaVPort",0,strHeliosName[iCuontVPort],0,9,true) == 0) {
+						if (string.Compare("novaVPort" + iCuontVPort.ToString(),strHeliosName[i],true) == 0) {
 							iRetValue = 1;
 						}
 					}
@@ -131,14 +132,14 @@ namespace Talnodor.novaVportRegistry {
 			try {
 				RegistryKey zweig = LocalKey.OpenSubKey(REGISTRY_KEY_ATOSTART,true);
 				if (zweig == null) {
-					iRetValue = -1;
+					return -1;
 				}
 
 				string[] strHeliosName = zweig.GetValueNames();
 				for (int i=0; i < strHeliosName.Length; i++) {
 					if (string.Compare("novaVPort",0,strHeliosName[i],0,9,true) == 0) {
 						zweig.DeleteValue(strHeliosName[i],false);
-						iRetValue = -1;
+						iRetValue = 0;
 					}
 				}
 				zweig.Close();
@@ -170,13 +171,13 @@ namespace Talnodor.novaVportRegistry {
 			#endregion
 
 			if (Version == enumRegistryVersion.VERSION_10) {
-				zweig = LocalKey.OpenSubKey(REGISTRY_KEY_DATA_10,true);
+				zweig = LocalKey.OpenSubKey(REGISTRY_KEY_DATA_10,false);
 			}
 			if (Version == enumRegistryVersion.VERSION_12) {
-				zweig = LocalKey.OpenSubKey(REGISTRY_KEY_DATA_12,true);
+				zweig = LocalKey.OpenSubKey(REGISTRY_KEY_DATA_12,false);
 			}
 			if (Version == enumRegistryVersion.VERSION_13) {
-				zweig = LocalKey.OpenSubKey(REGISTRY_KEY_DATA_13,true);
+				zweig = LocalKey.OpenSubKey(REGISTRY_KEY_DATA_13,false);
 			}
 
 			if (zweig == null) {
@@ -184,6 +185,7 @@ namespace Talnodor.novaVportRegistry {
 			}
 
 			string[] strVPort = zweig.GetSubKeyNames();
+			zweig.Close();
 			string strZweigName = "";
 			// Alle vorhandenen Zweige positionieren
 			for (int i = 1; i <= strVPort.Length; i++) {
@@ -258,6 +260,7 @@ namespace Talnodor.novaVportRegistry {
 							strRegData.strDecription = System.Convert.ToString(zweigPort.GetValue(strPortName[o]));
 						}
 					}
+					zweigPort.Close();
 					if (Version == enumRegistryVersion.VERSION_10) {
 						if (strRegData.IPAdress != IPAddress.Any && strRegData.iComPort != 0) {
 							iVPortCount ++;
@@ -281,7 +284,7 @@ namespace Talnodor.novaVportRegistry {
 			RegistryKey			LocalKey = Registry.LocalMachine;
 			RegistryKey			zweig = null;
 
-			zweig = LocalKey.OpenSubKey(REGISTRY_KEY_DATA_13,true);
+			zweig = LocalKey.OpenSubKey(REGISTRY_KEY_DATA_13,false);
 			#endregion
 
 			if (zweig == null) {
@@ -302,6 +305,7 @@ namespace Talnodor.novaVportRegistry {
 					}
 				}
 			}
+			zweig.Close();
 			return iTrace;
 		}
 
@@ -314,7 +318,7 @@ namespace Talnodor.novaVportRegistry {
 			RegistryKey			LocalKey = Registry.LocalMachine;
 			RegistryKey			zweig = null;
 
-			zweig = LocalKey.OpenSubKey(REGISTRY_KEY_DATA_13,true);
+			zweig = LocalKey.OpenSubKey(REGISTRY_KEY_DATA_13,false);
 			#endregion
 
 			if (zweig == null) {
@@ -357,6 +361,7 @@ namespace Talnodor.novaVportRegistry {
 				}
 				
 			}
+			zweig.Close();
 		}
 		
 		public string ReadInstPath() {
@@ -366,7 +371,7 @@ namespace Talnodor.novaVportRegistry {
 			RegistryKey			LocalKey = Registry.LocalMachine;
 			RegistryKey			zweig = null;
 
-			zweig = LocalKey.OpenSubKey(REGISTRY_KEY_INSTPATH,true);
+			zweig = LocalKey.OpenSubKey(REGISTRY_KEY_INSTPATH,false);
 			#endregion
 
 			if (zweig == null) {
@@ -378,6 +383,7 @@ namespace Talnodor.novaVportRegistry {
 					strInstPath = System.Convert.ToString(zweig.GetValue(strKeyValue[o]));
 				}
 			}
+			zweig.Close();
 			return strInstPath;
 		}
 		/// <summary>
@@ -396,6 +402,7 @@ namespace Talnodor.novaVportRegistry {
 				if (zweig == null) {
 					zweig = LocalKey.CreateSubKey(REGISTRY_KEY_DATA_13);
 				}
+				zweig.Close();
 
 				for (int i = 1; i <= RegData.Count; i++) {
 					Talnodor.novaNet292Konfig.nova292RegData strLineInfo = new Talnodor.novaNet292Konfig.nova292RegData();
@@ -406,23 +413,26 @@ namespace Talnodor.novaVportRegistry {
 						zweigPort = LocalKey.CreateSubKey(strRegistryPath);
 					}
 					if (zweigPort != null)	{
-						zweigPort.SetValue("ComPort",strLineInfo.iComPort.ToString());
-						zweigPort.SetValue("IP_Port",strLineInfo.strIPAddress);
-						zweigPort.SetValue("Port",strLineInfo.iPort.ToString());
-						zweigPort.SetValue("Description",strLineInfo.strDecription);
-						if (strLineInfo.iTCP_Auto != 0) {
-							zweigPort.SetValue("TCP_Auto","1");
-						} else {
-							zweigPort.SetValue("TCP_Auto","0");
+						try {
+							zweigPort.SetValue("ComPort",strLineInfo.iComPort.ToString());
+							zweigPort.SetValue("IP_Port",strLineInfo.strIPAddress);
+							zweigPort.SetValue("Port",strLineInfo.iPort.ToString());
+							zweigPort.SetValue("Description",strLineInfo.strDecription);
+							if (strLineInfo.iTCP_Auto != 0) {
+								zweigPort.SetValue("TCP_Auto","1");
+							} else {
+								zweigPort.SetValue("TCP_Auto","0");
+							}
+							if (strLineInfo.iAutoStart != 0) {
+								zweigPort.SetValue("AutoStart","1");
+							} else {
+								zweigPort.SetValue("AutoStart","0");
+							}
+							zweigPort.SetValue("TCP_Repeat",strLineInfo.iTCP_Repeat.ToString());
+							zweigPort.SetValue("TCP_Sleep",strLineInfo.iTCP_Sleep.ToString());
+						} finally {
+							zweigPort.Close();
 						}
-						if (strLineInfo.iAutoStart != 0) {
-							zweigPort.SetValue("AutoStart","1");
-						} else {
-							zweigPort.SetValue("AutoStart","0");
-						}
-						zweigPort.SetValue("TCP_Repeat",strLineInfo.iTCP_Repeat.ToString());
-						zweigPort.SetValue("TCP_Sleep",strLineInfo.iTCP_Sleep.ToString());
-						zweigPort.Close();
 					} else {
 						return -1;
 					}
@@ -449,6 +459,7 @@ namespace Talnodor.novaVportRegistry {
 				zweigPort.SetValue("SecurityLevelVPort","0");
 				zweigPort.SetValue("SecurityLevelKonfig","0");
 				zweigPort.SetValue("SecurityLevelUpdate","0");
+				zweigPort.Close();
 				return true;
 			}
 			#endregion
@@ -467,10 +478,11 @@ namespace Talnodor.novaVportRegistry {
 			try {
 				RegistryKey zweig = LocalKey.OpenSubKey(REGISTRY_KEY_DATA_13,true);
 				if (zweig == null) {
-					iRetValue = -1;
+					return -1;
 				}
 
 				string[] strRegistryKey = zweig.GetSubKeyNames();
+
 				for (int i=0; i < strRegistryKey.Length; i++) {
 					if (string.Compare("Port",0,strRegistryKey[i],0,4,true) == 0) {
 						zweig.DeleteSubKey(strRegistryKey[i],false);
