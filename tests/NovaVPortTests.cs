@@ -88,8 +88,22 @@ public class NovaVPortTests : IDisposable
             Assert.Equal(0xF7, answer[1]);
             Assert.Equal(65, answer[13]);
             Assert.Equal(0xC0 | 9, answer[answer.Length - 1]);
+
+            byte[] init = CFComComKomu.bArrayAS_Init(3, 2), joined = new byte[init.Length + 10], rest = new byte[init.Length - 10];
+            init.CopyTo(joined, 0);
+            Array.Copy(init, 0, joined, init.Length, 10);              // a telegram and the start of the next in one chunk: the first is dropped
+            Array.Copy(init, 10, rest, 0, rest.Length);
+            com.GetStream().Write(joined, 0, joined.Length);
+            Thread.Sleep(300);
+            Assert.Equal(16, Exchange(com, rest).Length);              // the rest completes the second
+            com.GetStream().Write(init, 0, 5);
+            Thread.Sleep(2500);
+            com.GetStream().Write(new byte[2], 0, 2);                  // 2.5 s after the fragment began: both are dropped
+            Thread.Sleep(500);
+            Assert.Equal(16, Exchange(com, init).Length);
         }
         string log = Log(7);
+        Assert.Contains("Error in the COM input buffer", log);
         Assert.StartsWith("This is a NovaVPort Lock File", log);
         Assert.Contains("Program started", File.ReadAllText(Path.Combine(Dir, "LogFileNovaVPort_7.bak")));
         Assert.Contains("TCP/IP connection is open", log);
@@ -183,6 +197,8 @@ public class NovaVPortTests : IDisposable
     {
         novaVPortStatus form = Form(9, RouterPort);
         Assert.True(Ui.Run(() => form.initFransonVPort()));
+        typeof(novaVPortStatus).GetField("m_pConnection", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        Ui.Run(() => Ui.Call(form, "buttonCloseTCP_Click", form, EventArgs.Empty));     // no connection yet: nothing to close
         Ui.Run(() => Ui.Call(form, "buttonOpenTCP_Click", form, EventArgs.Empty));
         Assert.True(Static<bool>("bIsOpenTCPIP"));
         Assert.Equal("open", Ui.Run(() => Ui.Get<TextBox>(form, "textBoxTCPIPStatus").Text));
@@ -226,6 +242,8 @@ public class NovaVPortTests : IDisposable
         List<string> shown = Ui.Run(() => Ui.Answer(() => Ui.Call(form, "menuItem1_Click", form, EventArgs.Empty)));
         Assert.Equal(new[] { "novaVPort: The COM port or the TCP/IP connection is still open. Close the program that uses the COM port first." }, shown);
         Assert.False(Ui.Run(() => form.IsDisposed));
+        Assert.False(((BackgroundWorker)typeof(novaVPortStatus).GetField("backgroundWatchCom", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).CancellationPending);   // it goes on forwarding
+
         typeof(novaVPortStatus).GetField("bIsOpenCom", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         Set(form, "notifyIcon1", new NotifyIcon());
         Ui.Run(() => Ui.Call(form, "menuItem1_Click", form, EventArgs.Empty));

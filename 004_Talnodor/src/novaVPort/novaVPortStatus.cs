@@ -831,13 +831,12 @@ namespace novaVPort
              // Command-line form: port <n> [open], compared without regard to case. n is one-based
              // (0 behaves like 1) and indexes the registry list directly, including entries
              // without a COM port. "open" connects TCP right after startup, and any other first
-             // argument leaves bGet false, so the application closes.
+             // argument, or "port" without a number, leaves bGet false, so the application closes.
              if (param.Length > 1)
              {
-                 if( String.Compare(param[1], "port", true)==0 )
+                 if( String.Compare(param[1], "port", true)==0 && param.Length > 2 && int.TryParse(param[2], out int iIndex))
                  {   
                     // entnehme Port-Konfiguration 
-                    int iIndex = System.Convert.ToInt32(param[2]);
 
                     if (param.Length > 3)
                     {
@@ -1282,6 +1281,7 @@ namespace novaVPort
                     {
                         // irgendwas ist faul im Staate Dänemark
                         bReturn = false;
+                        m_pConnection.FTP_ConnectCloseDirekt();
                     }
                 }
 
@@ -1382,8 +1382,10 @@ namespace novaVPort
                             + "\r\n" + sError1 + "\r\n" + m_pConnection.GetErrorText();
 
                         textBoxStatus292.Update();
+                        m_pConnection.FTP_ConnectCloseDirekt();
 
                     }
+
                 }
 
             return bReturn;
@@ -1746,8 +1748,9 @@ namespace novaVPort
                         case (0xC0):
                             iNext  = iNextTestByte +1;
                             // If a new 55 55 55 55 sync follows straight after the end byte, the
-                            // bytes from there are moved to the front and scanning restarts at 8
-                            // without sending; iSendStatus is 0.
+                            // bytes from there are moved to the front, the read pointer shrinks
+                            // by as many, and scanning restarts at 8 without sending; iSendStatus
+                            // is 0.
                             if (  (bar_VonCom[iNext] == 0x55)
                                 &&(bar_VonCom[iNext+1]==0x55)
                                 &&(bar_VonCom[iNext+2]==0x55)
@@ -1756,8 +1759,10 @@ namespace novaVPort
                             {   // Das Endbyte ist an falscher Stelle 
                                 // nach vorn verschieben
                                 Array.Copy(bar_VonCom, iNext, bar_VonCom, 0, bar_VonCom.Length-iNext);
+                                iLesePointer     -= iNext;
 
                                 iNextTestByte    = 8;
+
 
                                 iSendStatus = 0;
 
@@ -2086,9 +2091,12 @@ namespace novaVPort
                             if (bIsOpenTCPIP)
                             {
                                 // When local software releases the port, an open TCP link is
-                                // closed as well.
+                                // closed as well. As on a TCP fault, the flag is cleared here at
+                                // once so that later passes send nothing while the UI closes it.
                                 worker.ReportProgress((int)enumDefineMessage.TCPClosePort, "TCP Close");
+                                bIsOpenTCPIP = false;
                             }
+
                         }
                         bPortStatus = bloc_Status;
 
@@ -2134,7 +2142,10 @@ namespace novaVPort
                         {
                             Trace.Write("loop --> Data in \r\n");
 
-                            TimeComDataIn = System.DateTime.Now;
+                            // The time counts from the first byte that the buffer holds unsent.
+                            if (iLesePointer == 0)
+                                TimeComDataIn = System.DateTime.Now;
+
                             bSendInput = false;
 
                             // Without a TCP link the incoming bytes are not forwarded, and the
@@ -2346,8 +2357,10 @@ namespace novaVPort
             // down while COM or TCP is open, and then clears the flag again.
             bAppClosing = true;
 
-            // Cancellation is only requested; the worker stops at the end of its current pass.
-            backgroundWatchCom.CancelAsync();
+            // Cancellation is only requested, and only when Dispose will not refuse the shutdown
+            // for an open COM port or TCP link; the worker stops at the end of its current pass.
+            if (!bIsOpenTCPIP && !bIsOpenCom)
+                backgroundWatchCom.CancelAsync();
             WriteLogFile(rm.GetString("IDS_ENTRY_LOCK_PRG_STOP"));
             Close();
         }
@@ -2383,8 +2396,9 @@ namespace novaVPort
 
         private void buttonCloseTCP_Click(object sender, EventArgs e)
         {
-            // Acts only while the current connection object reports connected.
-            if (m_pConnection.Is_FTP_Connect())
+            // Acts only while a connection object exists and reports connected.
+            if (m_pConnection != null && m_pConnection.Is_FTP_Connect())
+
             {
                 TCP_Close();
                 textBoxStatus292.Text = rm.GetString("IDS_MESSAGE_CLOSE_TCP");
@@ -2464,6 +2478,11 @@ namespace novaVPort
 
                         } while ((iCount1 < iTCP_Sleep) && (bBlockComStatus != false));
                     }
+                    else
+                    {
+                        // Without a wait the COM port is still polled once per attempt.
+                        bBlockComStatus = vport.PortStatus(true, 10);
+                    }
 
                     if (bBlockComStatus)
                     {
@@ -2538,10 +2557,11 @@ namespace novaVPort
 
                 // TCP kann nicht geöffnet werden
 
-                if (iCount_Times > iTCP_Repeat)
+                if ((iCount_Times > iTCP_Repeat) && (bIsOpenTCPIP == false))
                 {
                     MessageBox.Show(
                     rm.GetString("IDS_ERROR_OPEN_REPEAT"),
+
                     rm.GetString("IDS_ERROR_OPENTCP_TITLE"));
                 }
 
@@ -2572,7 +2592,9 @@ namespace novaVPort
 
         /// <summary>
         /// Public-Method to Write a Line to the LogFile 
+        /// The worker and the UI thread both log, so one call writes at a time.
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static bool WriteLogFile(string strWriteString)
         {
 
@@ -2617,11 +2639,11 @@ namespace novaVPort
 					// File exist and is valid so...
                     // Append new information to logfile
 
-					LogFileSw = File.AppendText(strLogFileName);
-
-					// write line to LogFile
-				    LogFileSw.WriteLine(strLocalString);
-				    LogFileSw.Close();
+					using (LogFileSw = File.AppendText(strLogFileName))
+					{
+						// write line to LogFile
+						LogFileSw.WriteLine(strLocalString);
+					}
 
                     
                     FileInfo fileinfo = new FileInfo(strLogFileName);
@@ -2641,13 +2663,15 @@ namespace novaVPort
 			}
 			
 			// Datei neu anlegen
-			LogFileSw = File.CreateText(strLogFileName);
-			// A missing file is created with a header line; this is the only case that returns
-			// false.
-			LogFileSw.WriteLine("This is a NovaVPort Lock File");
-			LogFileSw.WriteLine(strLocalString);
-			LogFileSw.Close();
+			using (LogFileSw = File.CreateText(strLogFileName))
+			{
+				// A missing file is created with a header line; this is the only case that
+				// returns false.
+				LogFileSw.WriteLine("This is a NovaVPort Lock File");
+				LogFileSw.WriteLine(strLocalString);
+			}
 			return(false);
+
 
         }
 

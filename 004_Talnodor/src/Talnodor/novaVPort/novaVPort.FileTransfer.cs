@@ -91,6 +91,7 @@ namespace Talnodor.novaVPort
                      if (strInput.StartsWith("ERROR"))
                      {
                          strError = strInput;
+                         VPortSock.Close();
                          VPortSock = null;
                          iAbort = -1;
                          bIsTCPconnect = false;
@@ -100,6 +101,7 @@ namespace Talnodor.novaVPort
 
              catch (System.Net.Sockets.SocketException e)
              {
+                 VPortSock.Close();
                  VPortSock = null;
                  iAbort = -1;
                  bIsTCPconnect = false;
@@ -108,11 +110,20 @@ namespace Talnodor.novaVPort
 
              catch (System.Exception e)
              {
+                 VPortSock.Close();
                  VPortSock = null;
                  iAbort = -1;
                  bIsTCPconnect = false;
                  strError = e.Message.ToString();
              }
+
+            // An older router or another greeting is refused: its connection is closed, so the
+            // next open starts on a new socket.
+            if (iAbort != 0 && VPortSock != null)
+            {
+                VPortSock.Close();
+                VPortSock = null;
+            }
 
             return iAbort;
         }
@@ -261,12 +272,21 @@ namespace Talnodor.novaVPort
         {
             if (VPortSock != null)
             {
-                VPortSock.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+                try
+                {
+                    VPortSock.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    // the peer has already dropped the connection
+                }
                 VPortSock.Close();
                 VPortSock = null;
             }
+            bIsTCPconnect = false;
 
             return 0;
+
         }
         
         private static int CopmareProgVersion(string sVersionVPort, string sVersionNova292)

@@ -1001,8 +1001,10 @@ namespace Talnodor.novaVPort
 							string.Format(" (COM{0})\r\n", iComPort)+
 								e.Message.ToString();
 				MessageBox.Show(strException,rm.GetString("IDS_ERROR_COM_INIT"));
-				vport.Created = false;
+				if (vport != null)
+					vport.Created = false;
 				ret = false;
+
 			}
 
 			// Bytebuffer-Buffer zuweisen
@@ -1065,7 +1067,7 @@ namespace Talnodor.novaVPort
 			}
 			if(novaVPSock.VPortSendCommand(str_sendData292, ref  strRetAntwort) < 0)
 			{
-				return (retvalue);
+				return (false);
 			}
 
 			if(eFrageType == enumSendCommand.EYTelegramm) b_AntwortGedraeht = true;
@@ -1224,10 +1226,12 @@ namespace Talnodor.novaVPort
 						&& !iDataOK);			// keine Antwort erhalten
 
 				// ERROR Datenanfrage an 292
-				if(iDataCount == -1)
+				if(iDataCount == -1 || !iDataOK)
 				{
-					// iDataCount is -1 when the loop ended through the 30-second timeout.
+					// iDataCount is -1 when the loop ended through the 30-second timeout; three
+					// malformed replies end it without a valid one either.
 					return (-2);  // OK-No Response by nova292
+
 				}
 
 				byte[] bar_Von292Buffer; // Show in Debug
@@ -1586,8 +1590,8 @@ namespace Talnodor.novaVPort
 						}
 						else
 						{
+							// A deferred VERSION request (bStopCont) stays for the next pass.
 							bTCP_Senden = false;
-							bStopCont = false;
 						}
 						// bSocketNeuOpen asks for an immediate VERSION query right after a
 						// successful open.
@@ -1673,9 +1677,10 @@ namespace Talnodor.novaVPort
 							do
 							{
 								Thread.Sleep(25);
-								diff = DateTime.Now.Subtract(TimeTCPopenWrite);
+								diff = DateTime.Now.Subtract(TimenowForCompare);
 							}
-							while(diff.Milliseconds < 200);
+							while(diff.TotalMilliseconds < 200);
+
 						}
 					}
 					else
@@ -2250,21 +2255,14 @@ namespace Talnodor.novaVPort
 
 		private void buttonCloseTCP_Click(object sender, EventArgs e)
 		{
-			// Sets the flag the worker consumes; if a socket exists and is connected or
-			// connecting, it is also closed right away on the UI thread.
+			// Sets the flag the worker consumes: between two of its passes it has the socket
+			// closed (SocketClose), so the socket is never closed under a send or an open of the
+			// worker.
 			bSocketHandClose = true;
 			bSocketHandOpen = false;
 			buttonCloseTCP.Enabled =false;
-			if(novaVPSock != null &&
-				(novaVPSock.bIsTCPconnect || novaVPSock.bTCPconnecting))
-			{
-				Socket_Close();
-				textBoxStatus292.Text = rm.GetString("IDS_MESSAGE_CLOSE_TCP");
-				textBoxStatus292.Update();
-				buttonOpenTCP.Enabled = true;
-				buttonCloseTCP.Enabled = false;
-			}
 		}
+
 
 		private void novaVPortStatus_Load(object sender, EventArgs e)
 		{
