@@ -89,13 +89,14 @@ public class NovaVPortTests : IDisposable
             Assert.Equal(65, answer[13]);
             Assert.Equal(0xC0 | 9, answer[answer.Length - 1]);
 
-            byte[] init = CFComComKomu.bArrayAS_Init(3, 2), joined = new byte[init.Length + 10], rest = new byte[init.Length - 10];
+            byte[] init = CFComComKomu.bArrayAS_Init(3, 2), next = CFComComKomu.bArrayAS_Init(3, 5), joined = new byte[init.Length + 10], rest = new byte[next.Length - 10];
             init.CopyTo(joined, 0);
-            Array.Copy(init, 0, joined, init.Length, 10);              // a telegram and the start of the next in one chunk: the first is dropped
-            Array.Copy(init, 10, rest, 0, rest.Length);
+            Array.Copy(next, 0, joined, init.Length, 10);              // a telegram and the start of the next in one chunk: the first is dropped
+            Array.Copy(next, 10, rest, 0, rest.Length);
             com.GetStream().Write(joined, 0, joined.Length);
             Thread.Sleep(300);
-            Assert.Equal(16, Exchange(com, rest).Length);              // the rest completes the second
+            Assert.Equal(6, Exchange(com, rest)[8]);                   // the rest completes the second: the answer names its next job
+
             com.GetStream().Write(init, 0, 5);
             Thread.Sleep(2500);
             com.GetStream().Write(new byte[2], 0, 2);                  // 2.5 s after the fragment began: both are dropped
