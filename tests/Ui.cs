@@ -73,8 +73,9 @@ static class Ui
     {
         using (StandIn program = new StandIn("mono", exe + " " + arguments))
         {
-            string id = Xdotool("search --sync --onlyvisible --name .").Split('\n')[0];
+            string id = Xdotool("search --sync --onlyvisible --maxdepth 1 --name .").Split('\n')[0];   // top-level: Mono names child windows too
             return new[] { Xdotool("getwindowname " + id), Xdotool("getwindowgeometry " + id) };
+
         }
     }
 
