@@ -52,7 +52,6 @@ public class ConfigFileTests
         Assert.True(ok, shown);
     }
 
-
     [Fact]
     public void Lookups_AndLanguageFallback()
     {

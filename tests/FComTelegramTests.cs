@@ -142,7 +142,6 @@ public class FComTelegramTests
         };
         CTelDataRandom up = (CTelDataRandom)CFComComKomu.AS_UploadData(items, 5)[0];
         Assert.Equal(6, up.AnzahlDW);
-
         Assert.Equal(new[] { 60, 61, 61, 61, 62, 62 }, Part(up.MFA, 0, 6));
         Assert.Equal(new[] { 1, 10, 11, 12, 4, 5 }, Part(up.DW, 0, 6));
 

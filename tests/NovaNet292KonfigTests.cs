@@ -151,7 +151,6 @@ public class NovaNet292KonfigTests : IDisposable
             for (int com = 20; com < 30; com++) Grid.Rows.Add("", "0", com.ToString(), "127.0.0.1", "5000", "0", "3", "20");   // ten rows with a port warning
         });
         Assert.Contains("The data were not saved.", Click("buttonSave_Click")[0]);       // the clash counts though only ten problems are listed
-
         stored.Clear();
         new novaVPortReg().ReadNetzInfo(ref stored, novaVPortReg.enumRegistryVersion.VERSION_12);
         Assert.Equal(11, ((nova292RegData)stored[1]).iComPort);

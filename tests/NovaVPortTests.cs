@@ -96,7 +96,6 @@ public class NovaVPortTests : IDisposable
             com.GetStream().Write(joined, 0, joined.Length);
             Thread.Sleep(300);
             Assert.Equal(6, Exchange(com, rest)[8]);                   // the rest completes the second: the answer names its next job
-
             com.GetStream().Write(init, 0, 5);
             Thread.Sleep(2500);
             com.GetStream().Write(new byte[2], 0, 2);                  // 2.5 s after the fragment began: both are dropped
@@ -244,7 +243,6 @@ public class NovaVPortTests : IDisposable
         Assert.Equal(new[] { "novaVPort: The COM port or the TCP/IP connection is still open. Close the program that uses the COM port first." }, shown);
         Assert.False(Ui.Run(() => form.IsDisposed));
         Assert.False(((BackgroundWorker)typeof(novaVPortStatus).GetField("backgroundWatchCom", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).CancellationPending);   // it goes on forwarding
-
         typeof(novaVPortStatus).GetField("bIsOpenCom", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         Set(form, "notifyIcon1", new NotifyIcon());
         Ui.Run(() => Ui.Call(form, "menuItem1_Click", form, EventArgs.Empty));

@@ -196,7 +196,6 @@ public class TalnodorNovaVPortSocketTests : IDisposable
             Assert.EndsWith("\" Port 1", (string)run.GetValue("novaVPort1"));
     }
 
-
     [Fact]
     public void Socket_ChecksTheRouterVersionAndSpeaksItsCommands()
     {

@@ -75,7 +75,6 @@ static class Ui
         {
             string id = Xdotool("search --sync --onlyvisible --maxdepth 1 --name .").Split('\n')[0];   // top-level: Mono names child windows too
             return new[] { Xdotool("getwindowname " + id), Xdotool("getwindowgeometry " + id) };
-
         }
     }
 

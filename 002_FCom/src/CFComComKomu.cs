@@ -102,7 +102,6 @@ namespace FCom
                 pFile.Close();
             }
 
-
             // Table and row counts are read once before each loop; the DataSet is not changed
             // inside the loops, so the counts stay valid.
             iTableCount = pSetDataForTel.Tables.Count;
@@ -306,7 +305,6 @@ namespace FCom
                 // and AdrGruppentel is a multiple of 4, the <= test stops at the same group as <
                 // would. For AnzahlDW 1, AdrGruppentel is 80, which gives 20 groups, iTelLenght
                 // 109, and j ending at 22.
-
                 for (i = 2; i <= AdrGruppentel; i = i + 4)
                 {
                     bSendData[iTelLenght + 0] = (byte)TmpBufferSend[i + 1];

@@ -904,7 +904,6 @@ namespace FCom
                 // the modem's longer wait of ConnectOpen ends with its connection
                 m_waitForTel = m_waitForTel / 5;
 
-
                 m_FComSerialport = null;
                 m_bSerialPort_isOpen = false;
 

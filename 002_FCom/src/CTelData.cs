@@ -13,7 +13,6 @@ namespace FCom
         public int DW_End;
         public int AnzahlDW;
         // The write builder stages AnzahlDW words from scratch offset 76 of its 1024-byte buffer.
-
         public long[] Data = new long[256];
     }
 

@@ -2147,7 +2147,6 @@ namespace _CommonInfo
 								sTmp = reader.ReadLine();
 								reader.Close();
 								if (!string.IsNullOrEmpty(sTmp))
-
 								{
 									sCorelMacroVersion = sTmp;
 									isInstalledCorelMacros = true;

@@ -1075,7 +1075,6 @@ namespace _ConfigFile
                 LaunchCondition oLC = this.knownLaunchConditions[i];
                 if (!oLC.isSelected) continue;
                 if (!list.ContainsKey (oLC.sInternalName)) {
-
                     list.Add (oLC.sInternalName, "");
                 }
                 else {

@@ -56,7 +56,6 @@ namespace novaNet292Konfig
 		/// <summary>
 		/// Upper bound on grid rows. UserAddedRow turns off adding once RowCount passes it and
 		/// UserDeletedRow turns adding back on.
-
 		/// </summary>
 		private const int MAX_VPORT							= 40;
 		// Help-Dokument Rel. 1.2
@@ -1050,7 +1049,6 @@ namespace novaNet292Konfig
 				if (!string.IsNullOrEmpty(m_strResp))
 					client.Send(Encoding.GetEncoding(28591).GetBytes(m_strResp));
 				m_strResp="";
-
 				m_ListOptions.Clear();
 			}
 			catch(Exception ex)
@@ -1482,7 +1480,6 @@ namespace novaNet292Konfig
 					DelSubnet= 256 - nSubNetz[i];
 					RestSubnet = (DelSubnet != 0) ? nTCPIP[i] % DelSubnet : 0;
 					if ((nSubNetz[i] != 0 || i == 3) && ((RestSubnet+1 == DelSubnet) || (nSubNetz[i] == nTCPIP[i])))
-
 					{
 						MessageBox.Show(rm.GetString("IDS_ERROR_IP_SUBNET"),rm.GetString("IDS_ERROR_EDIT_IP"));
 						bError = true;
@@ -2004,7 +2001,6 @@ namespace novaNet292Konfig
 				nRow--;
 			}
 
-
 			for (nRowIndex=0; nRowIndex<nRow; nRowIndex++)
 			{
 				vprogData = new nova292RegData();
@@ -2241,7 +2237,6 @@ namespace novaNet292Konfig
 							}
 							nErrorCount++;
 							bError = true;
-
 						}
 					}
 				}
@@ -2341,7 +2336,6 @@ namespace novaNet292Konfig
 					vportDataCopy = RegDataCopy;
 					GridView_novaVport.Rows.Clear();
 					UpdateData(vportDataCopy);
-
 				}
 				else
 				{
@@ -2477,7 +2471,6 @@ namespace novaNet292Konfig
 			// The topic depends on the selected tab: the hardware tab gives the hardware topic and
 			// the port table gives the port-table topic.
 			if (tabCtrlKonfig.SelectedTab == tabPageKonfig292)
-
 			{
 				strHelp			= HID_NOVANET292_HARDWARE.ToString();
 			}

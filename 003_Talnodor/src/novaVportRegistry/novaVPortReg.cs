@@ -321,7 +321,6 @@ namespace novaVportRegistry
 					return -1;
 				}
 
-
 				string[] strNames = rk_autostart.GetSubKeyNames();
 
 				for (int i = 0; i < strNames.Length; i++)

@@ -1385,7 +1385,6 @@ namespace novaVPort
                         m_pConnection.FTP_ConnectCloseDirekt();
 
                     }
-
                 }
 
             return bReturn;
@@ -1763,7 +1762,6 @@ namespace novaVPort
 
                                 iNextTestByte    = 8;
 
-
                                 iSendStatus = 0;
 
 
@@ -2096,7 +2094,6 @@ namespace novaVPort
                                 worker.ReportProgress((int)enumDefineMessage.TCPClosePort, "TCP Close");
                                 bIsOpenTCPIP = false;
                             }
-
                         }
                         bPortStatus = bloc_Status;
 
@@ -2145,7 +2142,6 @@ namespace novaVPort
                             // The time counts from the first byte that the buffer holds unsent.
                             if (iLesePointer == 0)
                                 TimeComDataIn = System.DateTime.Now;
-
                             bSendInput = false;
 
                             // Without a TCP link the incoming bytes are not forwarded, and the
@@ -2398,7 +2394,6 @@ namespace novaVPort
         {
             // Acts only while a connection object exists and reports connected.
             if (m_pConnection != null && m_pConnection.Is_FTP_Connect())
-
             {
                 TCP_Close();
                 textBoxStatus292.Text = rm.GetString("IDS_MESSAGE_CLOSE_TCP");
@@ -2561,7 +2556,6 @@ namespace novaVPort
                 {
                     MessageBox.Show(
                     rm.GetString("IDS_ERROR_OPEN_REPEAT"),
-
                     rm.GetString("IDS_ERROR_OPENTCP_TITLE"));
                 }
 
@@ -2671,7 +2665,6 @@ namespace novaVPort
 				LogFileSw.WriteLine(strLocalString);
 			}
 			return(false);
-
 
         }
 

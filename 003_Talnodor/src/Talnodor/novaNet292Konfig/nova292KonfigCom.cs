@@ -200,7 +200,6 @@ namespace Talnodor.novaNet292Konfig
 				if (!bIsOK)
 					return false;
 				sendBytesToCom("reboot", null);
-
 			}
 			catch (Exception exceptSerial)
 			{

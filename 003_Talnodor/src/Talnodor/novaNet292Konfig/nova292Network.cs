@@ -57,7 +57,6 @@ namespace Talnodor.novaNet292Konfig
 			{
 				String strU = adr.Address.ToString();
 				if (IPAdress.Equals(adr.Address))
-
 				{
 					bFind = true;
 					return bFind;

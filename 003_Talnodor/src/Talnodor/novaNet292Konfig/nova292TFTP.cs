@@ -60,13 +60,8 @@ namespace Talnodor.novaNet292Konfig
 			// the hidden server has no main window to close: it is ended
 			if (!m_proFTP.CloseMainWindow())
 			{
-				try
-				{
-					m_proFTP.Kill();
-				}
-				catch
-				{
-				}
+				TftpKill();
+				return;
 			}
 			m_proFTP.Close();
 			m_isFtpStartet = false;
@@ -83,7 +78,6 @@ namespace Talnodor.novaNet292Konfig
 			}
 			m_proFTP.Close();
 			m_isFtpStartet = false;
-
 		}
 	}
 }

@@ -36,7 +36,6 @@ namespace Talnodor.novaNet292Konfig
 		{
 			LiSendBef.Clear();
 			if (!readUpdateFile(LiSendBef, UpdDevice, rm))
-
 			{
 				bInitOK = false;
 				return;
@@ -315,7 +314,6 @@ namespace Talnodor.novaNet292Konfig
 					}
 				}
 				finally
-
 				{
 					if (streamFileReader != null)
 					{

@@ -85,7 +85,6 @@ namespace Talnodor.novaVportRegistry {
 		///
 		/// </summary>
 		/// <param name="iCuontVPort">Lfd. Nr. des vPorts, dessen Eintrag novaVPort&lt;Nr&gt; gesucht wird</param>
-
 		/// <returns>
 		/// Gibt den Registry-Schlüssel für den Aplikationsaufruf und den COM-Port zurück
 		/// </returns>
@@ -482,7 +481,6 @@ namespace Talnodor.novaVportRegistry {
 				}
 
 				string[] strRegistryKey = zweig.GetSubKeyNames();
-
 				for (int i=0; i < strRegistryKey.Length; i++) {
 					if (string.Compare("Port",0,strRegistryKey[i],0,4,true) == 0) {
 						zweig.DeleteSubKey(strRegistryKey[i],false);

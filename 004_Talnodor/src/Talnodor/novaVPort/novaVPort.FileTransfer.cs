@@ -286,7 +286,6 @@ namespace Talnodor.novaVPort
             bIsTCPconnect = false;
 
             return 0;
-
         }
         
         private static int CopmareProgVersion(string sVersionVPort, string sVersionNova292)

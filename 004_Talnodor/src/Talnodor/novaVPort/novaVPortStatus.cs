@@ -1004,7 +1004,6 @@ namespace Talnodor.novaVPort
 				if (vport != null)
 					vport.Created = false;
 				ret = false;
-
 			}
 
 			// Bytebuffer-Buffer zuweisen
@@ -1231,7 +1230,6 @@ namespace Talnodor.novaVPort
 					// iDataCount is -1 when the loop ended through the 30-second timeout; three
 					// malformed replies end it without a valid one either.
 					return (-2);  // OK-No Response by nova292
-
 				}
 
 				byte[] bar_Von292Buffer; // Show in Debug
@@ -1680,7 +1678,6 @@ namespace Talnodor.novaVPort
 								diff = DateTime.Now.Subtract(TimenowForCompare);
 							}
 							while(diff.TotalMilliseconds < 200);
-
 						}
 					}
 					else
@@ -2262,7 +2259,6 @@ namespace Talnodor.novaVPort
 			bSocketHandOpen = false;
 			buttonCloseTCP.Enabled =false;
 		}
-
 
 		private void novaVPortStatus_Load(object sender, EventArgs e)
 		{
