@@ -60,7 +60,7 @@ public class NovaNet292KonfigTests : IDisposable
     [Fact]
     public void StartModes_ChooseTabsTitleAndWidth()
     {
-        string exe = Path.Combine(StandIn.Root, "003_Talnodor", "bin", "Debug", "net48", "novaNet292Konfig.exe");
+        string exe = Path.Combine(StandIn.Root, "Talnodor", "src", "novaNet292Konfig", "bin", "Debug", "net48", "novaNet292Konfig.exe");
         string[] config = Ui.WindowOf(exe, "config"), all = Ui.WindowOf(exe, "");
         Assert.Equal("novaNet292 configuration 1.2", config[0]);
         Assert.Equal("novaNet292 configuration and virtual COM ports 1.2", all[0]);

@@ -18,7 +18,7 @@ using Xunit;
 public class NovaVPortTests : IDisposable
 {
     const int RouterPort = 50492;
-    static readonly string Dir = Path.Combine(StandIn.Root, "004_Talnodor", "bin", "Debug", "net48");
+    static readonly string Dir = Path.Combine(StandIn.Root, "Talnodor", "src", "novaVPort", "bin", "Debug", "net48");
     StandIn device;
 
     public NovaVPortTests()

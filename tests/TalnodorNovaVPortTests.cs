@@ -12,7 +12,7 @@ public class TalnodorNovaVPortTests : IDisposable
 {
     const int RouterPort = 50592;
     const string Table = @"software\talnodor\novaVPort\1.3";
-    static readonly string Dir = Path.Combine(StandIn.Root, "004_Talnodor", "src", "Talnodor", "novaVPort", "bin", "Debug", "net48");
+    static readonly string Dir = Path.Combine(StandIn.Root, "Talnodor", "src", "Talnodor", "novaVPort", "bin", "Debug", "net48");
     StandIn device;
 
     public TalnodorNovaVPortTests()
