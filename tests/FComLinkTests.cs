@@ -42,12 +42,12 @@ public class FComSerialTests
             int[] values = new int[256];
             Assert.Equal(0, link.ReadAntwortAufFrage(3, 64, values));
             Assert.Equal(new[] { 1234, -5 }, new[] { values[0], values[1] });
-            Assert.Equal(67, link.m_iFoundPeageNr);
+            Assert.Equal(67, link.m_iFoundPageNr);
 
             Assert.Equal(0, link.readAntwort291(200, values));     // no telegram stored from page 200 on
-            byte[] log = link.readPeage291(64, false, 0);           // the write telegram as kept in the log
+            byte[] log = link.readPage291(64, false, 0);           // the write telegram as kept in the log
             Assert.True(log[1023] > 0);
-            byte[] param = link.readPeage291(0, false, 8);
+            byte[] param = link.readPage291(0, false, 8);
             Assert.Equal(new byte[] { 0x00, 0x7C }, new[] { param[12], param[13] });   // the bus address that ConnectOpen set
             Assert.True(link.SetBitAlleTel(true));
 

@@ -16,7 +16,6 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 
-using System.Runtime.InteropServices;
 namespace FCom
 {
 
@@ -26,9 +25,9 @@ namespace FCom
     /// </summary>
     public class CFComComKomu : IDisposable
     {
-        #region Publis
+        #region Public
         public int waitForTel;
-        public static unsafe ATL.z* m_strErrorText;
+        public static string m_strErrorText;
         /// <summary>
         /// Sending group address written into scratch bytes 64-65 of every telegram, high byte
         /// first. Only values of at least 31*1024 (31744, 0x7C00) are used; anything lower leaves
@@ -307,10 +306,10 @@ namespace FCom
                 // 109, and j ending at 22.
                 for (i = 2; i <= AdrGruppentel; i = i + 4)
                 {
-                    bSendData[iTelLenght + 0] = (byte)TmpBufferSend[i + 1];
-                    bSendData[iTelLenght + 1] = (byte)TmpBufferSend[i + 0];
-                    bSendData[iTelLenght + 2] = (byte)TmpBufferSend[i - 1];
-                    bSendData[iTelLenght + 3] = (byte)TmpBufferSend[i - 2];
+                    bSendData[iTelLenght + 0] = TmpBufferSend[i + 1];
+                    bSendData[iTelLenght + 1] = TmpBufferSend[i + 0];
+                    bSendData[iTelLenght + 2] = TmpBufferSend[i - 1];
+                    bSendData[iTelLenght + 3] = TmpBufferSend[i - 2];
                     bSendData[iTelLenght + 4] = (byte)j;
                     iTelLenght = iTelLenght + 5;
                     j++;
@@ -477,10 +476,10 @@ namespace FCom
                 // its 0x80 end marker.
                 for (i = 2; i < 76; i = i + 4)
                 {
-                    bSendData[iTelLenght + 0] = (byte)TmpBufferSend[i + 1];
-                    bSendData[iTelLenght + 1] = (byte)TmpBufferSend[i + 0];
-                    bSendData[iTelLenght + 2] = (byte)TmpBufferSend[i - 1];
-                    bSendData[iTelLenght + 3] = (byte)TmpBufferSend[i - 2];
+                    bSendData[iTelLenght + 0] = TmpBufferSend[i + 1];
+                    bSendData[iTelLenght + 1] = TmpBufferSend[i + 0];
+                    bSendData[iTelLenght + 2] = TmpBufferSend[i - 1];
+                    bSendData[iTelLenght + 3] = TmpBufferSend[i - 2];
                     bSendData[iTelLenght + 4] = (byte)j;
                     j++;
                     iTelLenght = iTelLenght + 5;
@@ -594,10 +593,10 @@ namespace FCom
                 // block number 24 at the end, and closing byte 0xD8.
                 for (i = 2; i <= AdrGruppentel; i = i + 4)
                 {
-                    bSendData[iTelLenght + 0] = (byte)TmpBufferSend[i + 1];
-                    bSendData[iTelLenght + 1] = (byte)TmpBufferSend[i + 0];
-                    bSendData[iTelLenght + 2] = (byte)TmpBufferSend[i - 1];
-                    bSendData[iTelLenght + 3] = (byte)TmpBufferSend[i - 2];
+                    bSendData[iTelLenght + 0] = TmpBufferSend[i + 1];
+                    bSendData[iTelLenght + 1] = TmpBufferSend[i + 0];
+                    bSendData[iTelLenght + 2] = TmpBufferSend[i - 1];
+                    bSendData[iTelLenght + 3] = TmpBufferSend[i - 2];
                     bSendData[iTelLenght + 4] = (byte)(j);
                     // This parses as (j + 1) & 0x3F, because + binds tighter than &, so the block
                     // number wraps from 63 to 0.
@@ -640,8 +639,8 @@ namespace FCom
             int iTelLenght;
             byte OARh;
             byte OARl;
-            int iLenghtAS;
-            int AdrGruppentel;
+            int iAS_Gra;
+            int iAnzahlZulesendeDW;
             int iBlockNr;
 
             TmpBufferSend = new byte[1024];
@@ -649,7 +648,7 @@ namespace FCom
             OARh = 0;
             OARl = 0;
             // Prüfen auf gültiges nextAuftragsnummer
-            iLenghtAS = ReadRandom.AS_Gra[0];
+            iAS_Gra = ReadRandom.AS_Gra[0];
             if (CountNextAuftrag >= 2 && CountNextAuftrag <= 63)
             {
 
@@ -685,8 +684,8 @@ namespace FCom
                 TmpBufferSend[69] = 0x00;
                 TmpBufferSend[70] = 0x00;
                 TmpBufferSend[71] = 0x00;
-                TmpBufferSend[72] = (byte)(iLenghtAS >> 8);
-                TmpBufferSend[73] = (byte)(iLenghtAS);
+                TmpBufferSend[72] = (byte)(iAS_Gra >> 8);
+                TmpBufferSend[73] = (byte)(iAS_Gra);
                 TmpBufferSend[74] = (byte)(ReadRandom.MFA[0]);
                 // Bit 7 of every DW byte is set, so DW 40 is sent as 0xA8; DWs therefore must stay
                 // below 128 to keep their value.
@@ -721,16 +720,16 @@ namespace FCom
                 {
                     // j/2 is AnzahlDW/2 when there is more than one entry and 0 for a single
                     // entry. The length byte below is this value plus 3, so 17 entries give 11.
-                    AdrGruppentel = j / 2; // iAnzahlZulesendeDW
+                    iAnzahlZulesendeDW = j / 2;
                     TmpBufferSend[i] = 0;
                     TmpBufferSend[i + 1] = 0;
                     i = i + 2;
                 }
                 else
                 {
-                    AdrGruppentel = j / 2; // iAnzahlZulesendeDW
+                    iAnzahlZulesendeDW = j / 2;
                 }
-                TmpBufferSend[11] = (byte)(AdrGruppentel + 3);
+                TmpBufferSend[11] = (byte)(iAnzahlZulesendeDW + 3);
 
                 // im DW2 stehen die Daten 
                 // Tel zusammenbauen
@@ -770,7 +769,7 @@ namespace FCom
         }
         #endregion
 
-        #region  publis Methoden
+        #region  public Methoden
         /// <summary>
         /// Initialisierungstelegramm erzeugen
         /// </summary>
@@ -871,10 +870,10 @@ namespace FCom
                 // The bound is fixed at 76, covering bytes 0..75 in 19 groups; j ends at 21.
                 for (i = 2; i < 76; i = i + 4)
                 {
-                    bSendData[iTelLenght + 0] = (byte)TmpBufferSend[i + 1];
-                    bSendData[iTelLenght + 1] = (byte)TmpBufferSend[i + 0];
-                    bSendData[iTelLenght + 2] = (byte)TmpBufferSend[i - 1];
-                    bSendData[iTelLenght + 3] = (byte)TmpBufferSend[i - 2];
+                    bSendData[iTelLenght + 0] = TmpBufferSend[i + 1];
+                    bSendData[iTelLenght + 1] = TmpBufferSend[i + 0];
+                    bSendData[iTelLenght + 2] = TmpBufferSend[i - 1];
+                    bSendData[iTelLenght + 3] = TmpBufferSend[i - 2];
                     bSendData[iTelLenght + 4] = (byte)j;
                     j++;
                     iTelLenght = iTelLenght + 5;
@@ -898,7 +897,7 @@ namespace FCom
         /// Automantenstationen Freigeben oder sperren
         /// </summary>
         public static ArrayList AS_FreigebenSperren(
-                                [MarshalAs(UnmanagedType.U1)] bool bSperen,
+                                bool bSperen,
                                 int AS_Gruppennummer,
                                 ArrayList pAr)
         {
@@ -982,8 +981,6 @@ namespace FCom
 
 
             ArrayList pGroupeSendList = new ArrayList();
-            DateTime mindate;
-            mindate = DateTime.MinValue;
             pGroupeSendList.Clear();
             int newAStime;
             if (pAr != null)
@@ -1573,19 +1570,19 @@ namespace FCom
                 }
                 if (pDataRec.get_DataKind() == enumFComDataKind.MultipleDW)
                 {
-                    bool iWriteTelRichtungDW;
+                    bool bWriteTelRichtungDW;
                     // Wertezeiger ausrichten
                     pMultiData = pDataRec as CFComDataMultipleDW;
                     if (pMultiData != null)
                     {
-                        iWriteTelRichtungDW = pMultiData.get_TelRichtungDW();
+                        bWriteTelRichtungDW = pMultiData.get_TelRichtungDW();
                         iAnzahlZulesendeDW = pMultiData.get_WidthDW_inBit() / 32;
                         // AnzahlDW drives both the length byte and the number of words
                         // bArrayWriteTelLQ stages.
                         pLQData.AnzahlDW = iAnzahlZulesendeDW;
                         // Along MFA the end differs from the start, so bArrayWriteTelLQ sets 0x01
                         // instead of 0x00 in byte 68.
-                        if (iWriteTelRichtungDW == bsende)
+                        if (bWriteTelRichtungDW == bsende)
                         {
                             pLQData.AS_Gra = GrupAdr;
                             pLQData.MFA_Start = pMultiData.get_Mfa();
@@ -1666,7 +1663,7 @@ namespace FCom
         /// Cleanup through Aufraeumen runs only when bDisposing is true, that is, on an explicit
         /// Dispose call.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool bDisposing)
+        protected virtual void Dispose(bool bDisposing)
         {
             if (bDisposing)
             {

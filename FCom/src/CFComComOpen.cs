@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.IO.Ports;   
-using System.Runtime.InteropServices;
 
 namespace FCom
 {
@@ -34,7 +33,7 @@ namespace FCom
         private int m_ReadSysStatus291;
         public int m_CounterNextTelEingang_form291;
         public int m_CounterNextAuftrag_form291;
-        public int m_iFoundPeageNr;
+        public int m_iFoundPageNr;
         public int m_iTelFehlerStatus;
 
         private sbyte Index291;
@@ -66,8 +65,7 @@ namespace FCom
         {
             int iErr = 0;
 
-            bool m_bModemVerbind_local = true;
-            if (m_bModemVerbind == m_bModemVerbind_local)
+            if (m_bModemVerbind)
             {
                 m_waitForTel = m_waitForTel * 5;
                 iErr = ConnectModem();
@@ -86,8 +84,7 @@ namespace FCom
 
         public override void ConnectClose()
         {
-            bool m_bModemVerbind_local = true;
-            if (m_bModemVerbind == m_bModemVerbind_local)
+            if (m_bModemVerbind)
             {
                 ConnectModemClose();
             }
@@ -99,7 +96,7 @@ namespace FCom
 
 
 
-        [return: MarshalAs(UnmanagedType.U1)]public override bool IsConnected()
+        public override bool IsConnected()
         {
             m_bSerialPort_isOpen = false;
             if (m_FComSerialport != null)
@@ -111,7 +108,7 @@ namespace FCom
         public unsafe CFComSerialTelDaten* m_TelDaten;
 
 
-        [return: MarshalAs(UnmanagedType.U1)]public bool ReadQuitt291()
+        public bool ReadQuitt291()
         {
             int iPack = 0;   //Paket 
             int temp;
@@ -141,8 +138,7 @@ namespace FCom
                             m_CounterNextTelEingang_form291 = temp;
                             break;
                         case 7:
-                            int v1 = temp * 256 + m_CounterNextTelEingang_form291;
-                            m_CounterNextTelEingang_form291 = v1;
+                            m_CounterNextTelEingang_form291 = temp * 256 + m_CounterNextTelEingang_form291;
                             break;
                         case 8:
                             m_CounterNextAuftrag_form291 = temp;
@@ -155,7 +151,7 @@ namespace FCom
                     {
                         if ((iPack % 5) == 0)
                         {
-                            if ((temp & (int)(REMOTE_OLD_ACK)) == REMOTE_OLD_ACK)
+                            if ((temp & REMOTE_OLD_ACK) == REMOTE_OLD_ACK)
                             {
                                 if (temp == (Quitt | REMOTE_OLD_ACK))
                                 {
@@ -191,7 +187,7 @@ namespace FCom
             }
         }
 
-        public Byte[] readPeage291(int Seite, [MarshalAs(UnmanagedType.U1)] bool nur_Param, int AnzBytes)
+        public Byte[] readPage291(int Seite, bool nur_Param, int AnzBytes)
         {
             Byte[] desiredData = new Byte[11];
             Byte[] Read_Puffer = new Byte[1024];
@@ -200,7 +196,7 @@ namespace FCom
             int sollpack;
             int len;
             int iSeiteHiByte, iSeiteLoByte;
-            byte REMOTE_DEVICE_READ_MEMORY = 0xf4;    // Read peage
+            byte REMOTE_DEVICE_READ_MEMORY = 0xf4;    // Read page
             byte REMOTE_PREPARE_READ_LOG_MEMORY = 0xf5;   // Read log
             bool ende = false;
             int temp = 0;
@@ -279,7 +275,7 @@ namespace FCom
 
                     sollpack = 0;
                     temp = 0;
-                    int dwTimeOutErrrors = 0;
+                    int dwTimeOutErrors = 0;
                     int Quitt = 0;
                     do
                     {
@@ -291,8 +287,8 @@ namespace FCom
                         catch (Exception e)
                         {
                             m_strErrorText = e.Message;
-                            dwTimeOutErrrors += 1;
-                            if (dwTimeOutErrrors > 10)
+                            dwTimeOutErrors += 1;
+                            if (dwTimeOutErrors > 10)
                             {
                                 return null;
                             }
@@ -313,11 +309,8 @@ namespace FCom
                                 m_CounterNextTelEingang_form291 = temp;
                                 break;
                             case 7:
-                                {
-                                    int v = temp * 256 + m_CounterNextTelEingang_form291;
-                                    m_CounterNextTelEingang_form291 = v;
-                                    break;
-                                }
+                                m_CounterNextTelEingang_form291 = temp * 256 + m_CounterNextTelEingang_form291;
+                                break;
                             case 8:
                                 m_CounterNextAuftrag_form291 = temp;
                                 break;
@@ -419,16 +412,14 @@ namespace FCom
             }
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
-        public bool SetBitAlleTel([MarshalAs(UnmanagedType.U1)] bool allTell)
+        public bool SetBitAlleTel(bool allTel)
         {
             Byte[] desiredData = new Byte[50];
-            Byte[] save = new Byte[1024];
-            save = readPeage291(0, true, 0);
+            Byte[] save = readPage291(0, true, 0);
             if (save == null)
                 return false;
 
-            if (allTell == true)
+            if (allTel == true)
             {
                 save[3] = (byte)(save[3] | 0x80);
             }
@@ -458,7 +449,7 @@ namespace FCom
         }
 
 
-        [return: MarshalAs(UnmanagedType.U1)]public bool WriteTelTo291(Byte[] TelData)
+        public bool WriteTelTo291(Byte[] TelData)
         {
             ResetDateOfLastUse();
 
@@ -478,19 +469,17 @@ namespace FCom
             return ret;
         }
 
-        public unsafe int readAntwort291(int Startpeage, int[] WertList)
+        public unsafe int readAntwort291(int Startpage, int[] WertList)
         {
 
             Byte[] puffer;
             int iTemp;
             int ende;
-            int iTe;
 
             int iPack = 0;   //Paket 
             int iSeiteHiByte, iSeiteLoByte;
             int pos;
-            long v31024, v1024;
-            const int DEVICE_READ_LOG_MEMORY = 0xf4;   // Read peage für Aufträge
+            const int DEVICE_READ_LOG_MEMORY = 0xf4;   // Read page für Aufträge
 
             int tickCount1, TickCount2;
             TickCount2 = 0;
@@ -500,11 +489,11 @@ namespace FCom
 
             ResetDateOfLastUse();
 
-            //Peage-Nummer umrechnen
+            //Page-Nummer umrechnen
             m_TelDaten->reset();
 
-            iSeiteHiByte = (byte)(Startpeage >> 8);
-            iSeiteLoByte = (byte)Startpeage;
+            iSeiteHiByte = (byte)(Startpage >> 8);
+            iSeiteLoByte = (byte)Startpage;
 
             Byte[] desiredData = new Byte[9];
             desiredData[0] = 0x55; // Kommunikations-Datenpaket für Remote-Device-Abfrage
@@ -542,8 +531,7 @@ namespace FCom
                             m_CounterNextTelEingang_form291 = iTemp;
                             break;
                         case 7:
-                            v31024 = iTemp * 256 + m_CounterNextTelEingang_form291;
-                            m_CounterNextTelEingang_form291 = (int)v31024;
+                            m_CounterNextTelEingang_form291 = iTemp * 256 + m_CounterNextTelEingang_form291;
                             break;
                         case 8:
                             m_CounterNextAuftrag_form291 = iTemp;
@@ -552,10 +540,10 @@ namespace FCom
                             m_ReadSysStatus291 = iTemp;
                             break;
                         case 13:
-                            m_iFoundPeageNr = iTemp;
+                            m_iFoundPageNr = iTemp;
                             break;
-                        case 14: v1024 = iTemp * 256 + m_iFoundPeageNr;
-                            m_iFoundPeageNr = (int)v1024;
+                        case 14:
+                            m_iFoundPageNr = iTemp * 256 + m_iFoundPageNr;
                             break;
                     }
 
@@ -595,14 +583,10 @@ namespace FCom
                 do
                 {
                     Read_Puffer[ende] = puffer[ende];
-                    iTe = ende + 4;
-                    iTemp = ende + 1;
-                    Read_Puffer[iTemp] = puffer[iTe];
-                    int temp311 = ende + 3;
-                    int temp211 = ende + 2;
-                    Read_Puffer[temp211] = puffer[temp311];
-                    Read_Puffer[temp311] = puffer[temp211];
-                    Read_Puffer[iTe] = puffer[iTemp];
+                    Read_Puffer[ende + 1] = puffer[ende + 4];
+                    Read_Puffer[ende + 2] = puffer[ende + 3];
+                    Read_Puffer[ende + 3] = puffer[ende + 2];
+                    Read_Puffer[ende + 4] = puffer[ende + 1];
                     ende = ende + 5;
                 } while (ende < pos);
 
@@ -650,7 +634,7 @@ namespace FCom
             return -1;
         }
 
-        public unsafe int ReadAntwortAufFrage(int Auftragsnummer, int Startpeage, int[] WertList)
+        public unsafe int ReadAntwortAufFrage(int Auftragsnummer, int Startpage, int[] WertList)
         {
             double x;
             int tickCount1;
@@ -659,7 +643,7 @@ namespace FCom
 
             tickCount1 = Environment.TickCount;
 
-            int TelPointer = Startpeage - 1;
+            int TelPointer = Startpage - 1;
             TestZaehlTel = 0;
 
             ResetDateOfLastUse();
@@ -688,7 +672,7 @@ namespace FCom
                     {
                         if (m_TelDaten->getTelArt() != 0x20)
                         {
-                            TelPointer = m_iFoundPeageNr + 1;
+                            TelPointer = m_iFoundPageNr + 1;
                             if (TelPointer == 2048) TelPointer = 64;
                         }
                         else
@@ -696,13 +680,13 @@ namespace FCom
                             TestZaehlTel = m_TelDaten->getProbsatzCounter();
                             if (TestZaehlTel < Auftragsnummer)
                             {
-                                TelPointer = m_iFoundPeageNr + 1;
+                                TelPointer = m_iFoundPageNr + 1;
                             }
                         }
                     }
 
                     TickCount2 = Environment.TickCount;
-                    x = (double)(TickCount2 - tickCount1) / 1000.0;
+                    x = (TickCount2 - tickCount1) / 1000.0;
                     Module1.Sleep(50);
 
                 } while ((Auftragsnummer != TestZaehlTel) && (x < m_waitForTel));
@@ -769,8 +753,7 @@ namespace FCom
                             m_CounterNextTelEingang_form291 = iIndex;
                             break;
                         case 7:
-                            int v2 = iIndex * 256 + m_CounterNextTelEingang_form291;
-                            m_CounterNextTelEingang_form291 = v2;
+                            m_CounterNextTelEingang_form291 = iIndex * 256 + m_CounterNextTelEingang_form291;
                             break;
                         case 8:
                             m_CounterNextAuftrag_form291 = iIndex;
@@ -780,8 +763,8 @@ namespace FCom
                             break;
                     }
 
-                    int hilf13 = pack % 5;
-                    if ((hilf13 == 0) && (pack > 0))  //Zähler runter
+                    int iCount = pack % 5;
+                    if ((iCount == 0) && (pack > 0))  //Zähler runter
                     {
                         quitt++;
                         quitt = quitt & 0x3f;
@@ -790,7 +773,7 @@ namespace FCom
 
                     if (pack >= 10)
                     {
-                        if (hilf13 == 0)
+                        if (iCount == 0)
                         {
                             byte REMOTE_OLD_ACK = 0xC0;
                             if ((iIndex & REMOTE_OLD_ACK) == REMOTE_OLD_ACK)
@@ -817,7 +800,7 @@ namespace FCom
             }
             catch (Exception e)
             {
-                m_strErrorText = String.Format("{0}", e.Message);
+                m_strErrorText = e.Message;
                 return 0;
             }
 
@@ -869,9 +852,8 @@ namespace FCom
                 return 1;
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string strLog = String.Format("{0}", e.Message);
                 return 0;
             }
 
@@ -931,7 +913,7 @@ namespace FCom
 
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
