@@ -151,7 +151,7 @@ public class CommonInfoTests : IDisposable
         InstalledObject found = list.Find(o => string.Equals(o.sMSGuid, "{12345678-0000-0000-0000-0000000000AB}", StringComparison.OrdinalIgnoreCase));   // Mono keeps key names in lower case
         Assert.NotNull(found);
         Assert.Equal("novaVPort", found.sMSDisplayName);
-        Assert.Equal(new object[] { "1.2.0", 1, 2 }, new object[] { found.sMSDisplayVersion, found.majorVerson, found.minorVersion });
+        Assert.Equal(new object[] { "1.2.0", 1, 2 }, new object[] { found.sMSDisplayVersion, found.majorVersion, found.minorVersion });
         Assert.DoesNotContain(list, o => o.sMSDisplayName == "ignored");
     }
 

@@ -102,8 +102,8 @@ namespace _CommonInfo
 
         public bool GetInstalledCSPrograms()
         {
-            List<InstalledObject> dummyInstalledProgramsListMsi = new List<InstalledObject>();	// Used to list installed programs.
-            GetInstalledProgramsListMsi(dummyInstalledProgramsListMsi);
+            List<InstalledObject> installedProgramsListMsi = new List<InstalledObject>();	// Used to list installed programs.
+            GetInstalledProgramsListMsi(installedProgramsListMsi);
 
             AddInfoFromCSRegistry();
 
@@ -113,11 +113,10 @@ namespace _CommonInfo
                 InstalledObject oInstalled;
                 int mdacMajorVersion;
                 int mdacMinorVersion;
-                int mdacSum;
 
                 for (int ix = 0; ix < cfg.installablePrograms.Count; ix++)
                 {
-                    oInst = (InstallableObject)cfg.installablePrograms[ix];
+                    oInst = cfg.installablePrograms[ix];
                     if (string.IsNullOrEmpty(oInst.sInternalName))
                         continue;
 
@@ -136,11 +135,11 @@ namespace _CommonInfo
                             break;
 
                         case "JavaRuntime":
-                            mdacSum = javaInfoClass.majorVersion * 10000
+                            int javaSum = javaInfoClass.majorVersion * 10000
                                 + javaInfoClass.minorVersion * 1000
                                 + javaInfoClass.version3 * 100
                                 + javaInfoClass.version4;
-                            if (mdacSum >= 16005)
+                            if (javaSum >= 16005)
                                 oInst.isAlreadyInstalled = true;
                             if (javaInfoClass.sVersion.Length > 0)
                                 oInst.oInstalled.sCSPgmVersion = javaInfoClass.sVersion.Replace("_", ".");
@@ -173,9 +172,9 @@ namespace _CommonInfo
 
                         case "AccessRuntime":
                             oInst.showInAlreadyInstalled = false;
-                            for(int ix1=0; ix1 < dummyInstalledProgramsListMsi.Count; ix1++)
+                            for(int ix1=0; ix1 < installedProgramsListMsi.Count; ix1++)
                             {
-                                oInstalled = (InstalledObject)dummyInstalledProgramsListMsi[ix1];
+                                oInstalled = installedProgramsListMsi[ix1];
                                 if (oInstalled.sMSDisplayName == "Microsoft Access 2002 Runtime")
                                 {
                                     oInst.isAlreadyInstalled = true;
@@ -236,9 +235,9 @@ namespace _CommonInfo
 
                         case "CASEMonitorDataServer":
                             string sSearchString = "CASE-Monitor DataServer";
-                            for (int ix2 = 0; ix2 < dummyInstalledProgramsListMsi.Count; ix2++)
+                            for (int ix2 = 0; ix2 < installedProgramsListMsi.Count; ix2++)
                             {
-                                oInstalled = (InstalledObject)dummyInstalledProgramsListMsi[ix2];
+                                oInstalled = installedProgramsListMsi[ix2];
                                 if (sSearchString.Length > 0 &&
                                     oInstalled.sMSDisplayName.IndexOf(sSearchString) >= 0)
                                 {
@@ -248,8 +247,7 @@ namespace _CommonInfo
                                     string rKey = @"Software\Talnodor\CASE-Monitor\1.0\";
                                     string sTmpInstallPath;
 
-                                    bool x = RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, rKey, "InstallPathDataServer", out sTmpInstallPath);
-                                    if (x)
+                                    if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, rKey, "InstallPathDataServer", out sTmpInstallPath))
                                     {
                                         try
                                         {
@@ -266,9 +264,9 @@ namespace _CommonInfo
                         case "CASEMonitorWebServer":
                             sSearchString = "CASE-Monitor WebServer";
 
-                            for (int ix2 = 0; ix2 < dummyInstalledProgramsListMsi.Count; ix2++)
+                            for (int ix2 = 0; ix2 < installedProgramsListMsi.Count; ix2++)
                             {
-                                oInstalled = (InstalledObject)dummyInstalledProgramsListMsi[ix2];
+                                oInstalled = installedProgramsListMsi[ix2];
                                 if (sSearchString.Length > 0 &&
                                     oInstalled.sMSDisplayName.IndexOf(sSearchString) >= 0)
                                 {
@@ -278,8 +276,7 @@ namespace _CommonInfo
                                     string rKey = @"Software\Talnodor\CASE-Monitor\1.0\";
                                     string sTmpInstallPath;
 
-                                    bool x = RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, rKey, "InstallPathWebServer", out sTmpInstallPath);
-                                    if (x)
+                                    if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, rKey, "InstallPathWebServer", out sTmpInstallPath))
                                     {
                                         try
                                         {
@@ -295,12 +292,12 @@ namespace _CommonInfo
 
                         case "CASEOffer":
                             if (oInst.isCaseSuiteProgram)
-                                GetCOInfo(oInst, dummyInstalledProgramsListMsi);
+                                GetCOInfo(oInst, installedProgramsListMsi);
                             break;
 
                         case "CASEBuilder":
                             if (oInst.isCaseSuiteProgram)
-                                GetCBInfo(oInst, dummyInstalledProgramsListMsi);
+                                GetCBInfo(oInst, installedProgramsListMsi);
                             break;
 
                         case "CorelDrawMacros":
@@ -362,13 +359,12 @@ namespace _CommonInfo
         {
             InstalledObject oInstalled = null;
             bool found = false;
-            OleDbConnection oConnection = new OleDbConnection();
             try
             {
                 // Check if found in installedProgramsListMsi
                 for (int ix = 0; ix < installedProgramsListMsi.Count; ix++)
                 {
-                    oInstalled = (InstalledObject)installedProgramsListMsi[ix];
+                    oInstalled = installedProgramsListMsi[ix];
                     if (oInstalled.sMSDisplayName.IndexOf("CASE-Offer") >= 0)
                     {
                         found = true;
@@ -403,7 +399,7 @@ namespace _CommonInfo
                         OleDbDataReader oDBReader = oDBCommand.ExecuteReader();
                         while (oDBReader.Read())
                         {
-                            string name = oDBReader.GetString(0).ToString();
+                            string name = oDBReader.GetString(0);
                             string value = oDBReader.GetValue(1).ToString();
                             if (name == "Version")
                                 oInstallable.oInstalled.sCSPgmVersion = value;
@@ -424,13 +420,12 @@ namespace _CommonInfo
         {
             InstalledObject oInstalled = null;
             bool found = false;
-            OleDbConnection oConnection = new OleDbConnection();
             try
             {
                 // Check if found in installedProgramsListMsi
                 for (int ix = 0; ix < installedProgramsListMsi.Count; ix++)
                 {
-                    oInstalled = (InstalledObject)installedProgramsListMsi[ix];
+                    oInstalled = installedProgramsListMsi[ix];
                     if (oInstalled.sMSDisplayName.IndexOf("CASE-Builder") >= 0)
                     {
                         found = true;
@@ -465,7 +460,7 @@ namespace _CommonInfo
                         OleDbDataReader oDBReader = oDBCommand.ExecuteReader();
                         while (oDBReader.Read())
                         {
-                            string name = oDBReader.GetString(0).ToString();
+                            string name = oDBReader.GetString(0);
                             string value = oDBReader.GetValue(1).ToString();
                             if (name == "Version")
                                 oInstallable.oInstalled.sCSPgmVersion = value;
@@ -501,29 +496,27 @@ namespace _CommonInfo
                 return false;
             }
 
-            string sKey;
-            string sVal;
+            string sDisplayName;
             string path;
             string SubKey;
-            sVal = "DisplayName";
 
             int nItems = subKeys.GetLength(0);
             for (int ix = 0; ix < nItems; ix++)
             {
                 SubKey = subKeys[ix];
                 path = KEY_UNINSTALL + SubKey;
-                bool found1 = RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, path, sVal, out sKey);
+                bool found1 = RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, path, "DisplayName", out sDisplayName);
 
                 if (found1)
-                    if (sKey != "")
+                    if (sDisplayName != "")
                         if (SubKey.IndexOf("{") >= 0)
                         {
                             InstalledObject oInstalled = new InstalledObject();
                             oInstalled.sMSGuid = SubKey;
-                            bool bFound = GetInstalledObjectProperties(oInstalled, sKey);
+                            bool bFound = GetInstalledObjectProperties(oInstalled, sDisplayName);
                             if (bFound)
                             {
-                                oInstalled.sMSDisplayName = sKey;
+                                oInstalled.sMSDisplayName = sDisplayName;
                                 installedProgramsListMsi.Add(oInstalled);
                             }
                         }
@@ -537,39 +530,39 @@ namespace _CommonInfo
 
             if (KEY_UNINSTALL_GUID != "")
             {
-                string sKey;
-                if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, KEY_UNINSTALL_GUID, "UninstallString", out sKey))
+                string sValue;
+                if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, KEY_UNINSTALL_GUID, "UninstallString", out sValue))
                 {
-                    oInstalled.sMSUninstallString = sKey.ToLower();
+                    oInstalled.sMSUninstallString = sValue.ToLower();
                 }
 
-                if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, KEY_UNINSTALL_GUID, "DisplayName", out sKey))
+                if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, KEY_UNINSTALL_GUID, "DisplayName", out sValue))
                 {
-                    oInstalled.sMSDisplayName = sKey;
+                    oInstalled.sMSDisplayName = sValue;
                 }
 
-                if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, KEY_UNINSTALL_GUID, "DisplayVersion", out sKey))
+                if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, KEY_UNINSTALL_GUID, "DisplayVersion", out sValue))
                 {
-                    oInstalled.sCSPgmVersion = oInstalled.sMSDisplayVersion = sKey;
+                    oInstalled.sCSPgmVersion = oInstalled.sMSDisplayVersion = sValue;
                 }
 
-                if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, KEY_UNINSTALL_GUID, "InstallDate", out sKey))
+                if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, KEY_UNINSTALL_GUID, "InstallDate", out sValue))
                 {
-                    oInstalled.sMSInstallDate = sKey;
+                    oInstalled.sMSInstallDate = sValue;
                 }
 
-                if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, KEY_UNINSTALL_GUID, "InstallLocation", out sKey))
+                if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, KEY_UNINSTALL_GUID, "InstallLocation", out sValue))
                 {
-                    if (sKey.EndsWith(@"\"))
-                        oInstalled.sMSInstallLocation = sKey.Substring(0, sKey.Length - 1);
+                    if (sValue.EndsWith(@"\"))
+                        oInstalled.sMSInstallLocation = sValue.Substring(0, sValue.Length - 1);
                     else
-                        oInstalled.sMSInstallLocation = sKey;
+                        oInstalled.sMSInstallLocation = sValue;
                 }
 
                 int ic;
                 if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, KEY_UNINSTALL_GUID, "VersionMajor", out ic))
                 {
-                    oInstalled.majorVerson = ic;
+                    oInstalled.majorVersion = ic;
                 }
 
                 if (RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, KEY_UNINSTALL_GUID, "VersionMinor", out ic))
@@ -593,7 +586,7 @@ namespace _CommonInfo
 
             for(int ix = 0; ix < cfg.installablePrograms.Count; ix ++)
             {
-                oInstallable = (InstallableObject)cfg.installablePrograms[ix];
+                oInstallable = cfg.installablePrograms[ix];
                 if (oInstallable.oInstalled != null)
                 {
                     sTmpInstallPath = oInstallable.oInstalled.sMSInstallLocation;
@@ -670,11 +663,7 @@ namespace _CommonInfo
                                                 }
                                                 else
                                                 {
-                                                    char[] separator = new char[]
-                                                    {
-                                                        ';'
-                                                    };
-                                                    List<string> splitPackageVersions = new List<string>(sPackageVersion.Split(separator));
+                                                    List<string> splitPackageVersions = new List<string>(sPackageVersion.Split(';'));
                                                     if (splitPackageVersions.Contains(oInstallable.sPackageVersion))
                                                         selectedKeys.Add(key);
                                                 }
@@ -821,7 +810,6 @@ namespace _CommonInfo
 		{
 			int installable;
 			int installed;
-			string sTmp;
 			string[] sArray;
 			int maxitems;
 
@@ -829,9 +817,7 @@ namespace _CommonInfo
 			try
 			{
 				installable = 0;
-				sTmp = ".";
-				char[] PERIOD = sTmp.ToCharArray();
-				sArray = sVersionInstallable.Split(PERIOD);
+				sArray = sVersionInstallable.Split('.');
 				maxitems = sArray.GetLength(0);
 				if (maxitems == 0)
 				{
@@ -857,9 +843,7 @@ namespace _CommonInfo
 			try
 			{
 				installed = 0;
-				sTmp = ".";
-				char[] PERIOD = sTmp.ToCharArray();
-				string[] sArray1 = sVersionInstalled.Split(PERIOD);
+				string[] sArray1 = sVersionInstalled.Split('.');
 				maxitems = sArray1.GetLength(0);
 				if (maxitems == 0)
 				{
@@ -1003,7 +987,7 @@ namespace _CommonInfo
 					isMe = (majorVersion == 4 && minorVersion == 90);
 					isNt = (majorVersion == 4 && minorVersion == 0 && platform == PlatformID.Win32NT);
 					isW2K = (majorVersion == 5 && minorVersion == 0);
-					isXP = (majorVersion == 5 && minorVersion >= 1 && (int)osEnv.wProductType == 1);
+					isXP = (majorVersion == 5 && minorVersion >= 1 && osEnv.wProductType == 1);
 					
 					isXP64 = (isXP && RegistryFunctions.Is64Bit());
 
@@ -1022,17 +1006,17 @@ namespace _CommonInfo
 					}
 					catch { }
 					isXPSP2 = (isXP && nSPMajorVersion == 2);
-					isServer2003 = (majorVersion == 5 && minorVersion == 2 && (int)osEnv.wProductType != 1);
+					isServer2003 = (majorVersion == 5 && minorVersion == 2 && osEnv.wProductType != 1);
 					if (isServer2003)
 						if (nSPMajorVersion >= 2)
 							isServer2003SP2Plus = true;
-					isVista = (majorVersion == 6 && minorVersion == 0 && (int)osEnv.wProductType == 1);
-					isWin7 = (majorVersion == 6 && minorVersion == 1 && (int)osEnv.wProductType == 1);
-                    isServer2008 = (majorVersion == 6 && minorVersion == 0 && (int)osEnv.wProductType != 1);
-                    isServer2008R2 = (majorVersion == 6 && minorVersion == 1 && (int)osEnv.wProductType != 1);
+					isVista = (majorVersion == 6 && minorVersion == 0 && osEnv.wProductType == 1);
+					isWin7 = (majorVersion == 6 && minorVersion == 1 && osEnv.wProductType == 1);
+                    isServer2008 = (majorVersion == 6 && minorVersion == 0 && osEnv.wProductType != 1);
+                    isServer2008R2 = (majorVersion == 6 && minorVersion == 1 && osEnv.wProductType != 1);
                     isFutureVersion = ((majorVersion  > 6) || (majorVersion == 6 && minorVersion > 1));
 
-                    isXPPro = ((osEnv.wSuiteMask & 512) == 0)? (true): (false); //XP Professional does not have  512 mask
+                    isXPPro = (osEnv.wSuiteMask & 512) == 0; //XP Professional does not have  512 mask
 
 					isXPPlus = (isXP || isServer2003 || isVista || isWin7 || isServer2008 || isServer2008R2 || isFutureVersion);
 					isNtPlus = (isNt || isW2K || isXPPlus);
@@ -1182,8 +1166,7 @@ namespace _CommonInfo
 					{
 						FileVersionInfo oFVI = FileVersionInfo.GetVersionInfo(msiPath);
 						sVersion = oFVI.FileVersion;
-						string s = ".";
-						string[] sArray = sVersion.Split(s.ToCharArray());
+						string[] sArray = sVersion.Split('.');
 						if (sArray.GetLength(0) >= 2)
 						{
 							majorVersion = Convert.ToInt32(sArray[0]);
@@ -1221,12 +1204,11 @@ namespace _CommonInfo
 				{
 					string sKey1 = @"Software\Microsoft\Internet Explorer";
 					string sVarname = "Version";
-					string sTmpInstallPath;
+					string sTmpVersion;
 
-					bool b2 = RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, sKey1, sVarname, out sTmpInstallPath);
-					sVersion = sTmpInstallPath;
-					char[] PERIOD = new char[] { '.' };
-					string[] sArray = sTmpInstallPath.Split(PERIOD);
+					RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, sKey1, sVarname, out sTmpVersion);
+					sVersion = sTmpVersion;
+					string[] sArray = sTmpVersion.Split('.');
 					if (sArray.GetLength(0) >= 2)
 					{
 						majorVersion = Convert.ToInt32(sArray[0]);
@@ -1320,13 +1302,12 @@ namespace _CommonInfo
 				{
 					string sKey1 = @"Software\Microsoft\DataAccess";
 					string sVarname = "FullInstallVer";
-					string sTmpInstallPath;
-					bool b = RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, sKey1, sVarname, out sTmpInstallPath);
+					string sTmpVersion;
+					bool b = RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, sKey1, sVarname, out sTmpVersion);
 					if (b)
 					{
-						sVersion = sTmpInstallPath;
-						char[] PERIOD = new char[] { '.' };
-						string[] sArray = sTmpInstallPath.Split(PERIOD);
+						sVersion = sTmpVersion;
+						string[] sArray = sTmpVersion.Split('.');
 						if (sArray.GetLength(0) >= 2)
 						{
 							majorVersion = Convert.ToInt32(sArray[0]);
@@ -1421,7 +1402,7 @@ namespace _CommonInfo
 				try
 				{
 					string sKey1 = @"Software\JavaSoft\Java Runtime Environment\";
-                    string sTmpInstallPath;
+                    string sTmpVersion;
 					majorVersion = 0;
 					minorVersion = 0;
 					version3 = 0;
@@ -1434,25 +1415,17 @@ namespace _CommonInfo
 						int maxitems = sJREVersions.Length;
 						if (maxitems > 0)
 						{
-							sTmpInstallPath = sJREVersions[maxitems - 1];
-							sVersion = sTmpInstallPath;
-							string s1 = sTmpInstallPath;
-							char[] SEPARATOR1;
-							SEPARATOR1 = new char[1];
-							SEPARATOR1[0] = '.';
-							string[] sArray2 = s1.Split(SEPARATOR1);
+							sTmpVersion = sJREVersions[maxitems - 1];
+							sVersion = sTmpVersion;
+							string[] sArray2 = sTmpVersion.Split('.');
 							if (sArray2.GetLength(0) >= 2)
 							{
 								majorVersion = Convert.ToInt32(sArray2[0]);
 								minorVersion = Convert.ToInt32(sArray2[1]);
 								if (sArray2.GetLength(0) >= 3)
 								{
-									sTmpInstallPath = sArray2[2];
-									string s = sTmpInstallPath;
-									char[] SEPARATOR;
-									SEPARATOR = new char[1];
-									SEPARATOR[0] = '_';
-									string[] sArray = s.Split(SEPARATOR);
+									sTmpVersion = sArray2[2];
+									string[] sArray = sTmpVersion.Split('_');
 									if (sArray.GetLength(0) >= 1)
 									{
 										version3 = Convert.ToInt32(sArray[0]);
@@ -1505,7 +1478,7 @@ namespace _CommonInfo
 					string[] subkeys;
 					string sKey1 = @"Software\Adobe\Acrobat Reader\";
 					int nItems;
-					string sTmpInstallPath;
+					string sTmpVersion;
 					majorVersion = 0;
 					minorVersion = 0;
 					updateVersion = 0;
@@ -1516,10 +1489,9 @@ namespace _CommonInfo
 						nItems = subkeys.GetLength(0);
 						if (nItems > 0)
 						{
-							sTmpInstallPath = subkeys[nItems - 1];
-							sVersion = sTmpInstallPath;
-							char[] PERIOD = new char[] { '.' };
-							string[] sArray = sTmpInstallPath.Split(PERIOD);
+							sTmpVersion = subkeys[nItems - 1];
+							sVersion = sTmpVersion;
+							string[] sArray = sTmpVersion.Split('.');
 							if (sArray.GetLength(0) >= 2)
 							{
 								majorVersion = Convert.ToInt32(sArray[0]);
@@ -1531,8 +1503,8 @@ namespace _CommonInfo
 									nItems = subkeys.GetLength(0);
 									if (nItems > 0)
 									{
-										sTmpInstallPath = subkeys[nItems - 1];
-										int ic = Convert.ToInt32(sTmpInstallPath);
+										sTmpVersion = subkeys[nItems - 1];
+										int ic = Convert.ToInt32(sTmpVersion);
 										if (ic >= 100)
 										{
 											updateVersion = ic % 10;
@@ -1581,16 +1553,15 @@ namespace _CommonInfo
 				{
 					string sKey1;
 					string sVarname;
-					string sTmpInstallPath;
+					string sTmpVersion;
 
 					sKey1 = @"Software\Aladdin Knowledge Systems\HASP\Driver\Installer";
 					sVarname = "Version";
-					bool b = RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, sKey1, sVarname, out sTmpInstallPath);
+					bool b = RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, sKey1, sVarname, out sTmpVersion);
 					if (b)
 					{
-						sVersion = sTmpInstallPath;
-						string s = ".";
-						string[] sArray = sTmpInstallPath.Split(s.ToCharArray());
+						sVersion = sTmpVersion;
+						string[] sArray = sTmpVersion.Split('.');
 						if (sArray.GetLength(0) >= 2)
 						{
 							majorVersion = Convert.ToInt32(sArray[0]);
@@ -1651,8 +1622,7 @@ namespace _CommonInfo
 					if (b)
 					{
 						sVersion = sValue;
-						string s = ".";
-						string[] sArray = sValue.Split(s.ToCharArray());
+						string[] sArray = sValue.Split('.');
 						if (sArray.GetLength(0) >= 2)
 						{
 							majorVersion = Convert.ToInt32(sArray[0]);
@@ -1665,7 +1635,7 @@ namespace _CommonInfo
 					{
                         sKey = @"Software\Apple Inc.\Bonjour";
 						sVarname = "GUID";
-						bool retval = RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, sKey, sVarname, out sGuid);
+						RegistryFunctions.GetRegVal(RegistryFunctions.Regkind.hklm, sKey, sVarname, out sGuid);
 					}
 				}
 				catch (Exception e)
@@ -1956,7 +1926,7 @@ namespace _CommonInfo
 
 				for (int ix = 0; ix < CommonInfo.cfg.installablePrograms.Count; ix++)
 				{
-					oI = (InstallableObject)CommonInfo.cfg.installablePrograms[ix];
+					oI = CommonInfo.cfg.installablePrograms[ix];
 					sName = oI.sInternalName;
 					if (sName == "CASEMonitorDataServer")
 					{
@@ -1991,13 +1961,12 @@ namespace _CommonInfo
 				string sName;
 
 				InstallableObject oI;
-				InstalledObject sO;
 
 				for (int ix = 0; ix < CommonInfo.cfg.installablePrograms.Count; ix++)
 				{
-					oI = (InstallableObject)CommonInfo.cfg.installablePrograms[ix];
-					sO = (InstalledObject)oI.oInstalled;
-					sName = sO.sMSDisplayName;
+					oI = CommonInfo.cfg.installablePrograms[ix];
+					InstalledObject oInstalled = oI.oInstalled;
+					sName = oInstalled.sMSDisplayName;
 					if (sName.IndexOf("CASE-Monitor Web") >= 0)
 					{
                         string sSubKeyPath = @"Software\Talnodor\CASE\CASE-Monitor";
@@ -2129,11 +2098,11 @@ namespace _CommonInfo
 
 			private bool CheckInstalledCorelMacros()
 			{
-                List<_ConfigFile.InstalledObject> dummyInstalledProgramsListMsi = new List<_ConfigFile.InstalledObject>();	// Used to list installed programs.
-                CommonInfo.GetInstalledProgramsListMsi(dummyInstalledProgramsListMsi);
+                List<InstalledObject> installedProgramsListMsi = new List<InstalledObject>();	// Used to list installed programs.
+                CommonInfo.GetInstalledProgramsListMsi(installedProgramsListMsi);
 				StreamReader reader;
 				string sTmp;
-				foreach (InstalledObject oI in dummyInstalledProgramsListMsi)
+				foreach (InstalledObject oI in installedProgramsListMsi)
 				{
 					if (oI.sMSDisplayName == "CASE Corel")
 					{
@@ -2181,11 +2150,11 @@ namespace _CommonInfo
 				{
 					try
 					{
-						string Path1 = Environment.GetFolderPath(Environment.SpecialFolder.System);
-						string Path2 = Path.Combine(Path1, @"CaseSuiteInterface.Dll");
-						if (File.Exists(Path2))
+						string sSystemPath = Environment.GetFolderPath(Environment.SpecialFolder.System);
+						string sDllPath = Path.Combine(sSystemPath, @"CaseSuiteInterface.Dll");
+						if (File.Exists(sDllPath))
 						{
-							FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(Path2);
+							FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(sDllPath);
 							string sTmp = fvi.FileVersion;
 							if (sTmp == null)
 								caseSuiteInterfaceDllVersion = "";
@@ -2338,7 +2307,7 @@ namespace _CommonInfo
 						dictInstalledsByGuid.Add(oInstalled.sMSGuid, oInstalled);
 				}
 
-				string PACKAGE_VERSION = "";
+				string sSuitePackageVersion = "";
 
 				foreach (InstallableObject oI in CommonInfo.cfg.installablePrograms)
 				{
@@ -2353,19 +2322,19 @@ namespace _CommonInfo
 						{
 							if (oI.sRegistryName == @"CASE-Suite")		// It's a CaseSuite Engine to configure the installer. Don't try to uninstall it. Save packageVersion.
 							{
-								PACKAGE_VERSION = oI.sPackageVersion;
+								sSuitePackageVersion = oI.sPackageVersion;
 								CommonInfo.actuallyUninstallablePrograms.Add(oI);
 							}
 							else
 							{
-								if (oI.sPackageVersion == PACKAGE_VERSION)
+								if (oI.sPackageVersion == sSuitePackageVersion)
 								{
 									CommonInfo.actuallyUninstallablePrograms.Add(oI);		// Program with right numbers and right CaseSuite Version
 								}
 								else
 								{
 									bool otherpgmfound = false;
-									if (PACKAGE_VERSION.Length > 0)
+									if (sSuitePackageVersion.Length > 0)
 									{
 										foreach (InstallableObject oI2 in CommonInfo.cfg.installablePrograms)
 										{
@@ -2376,7 +2345,7 @@ namespace _CommonInfo
 												continue;	// These are not part of CaseSuite installations
 											if (oC.sGuid == oI.sGuid && oC != oI)
 											{
-												if (oI.oInstalled.sMSDisplayVersion == oC.sNewPgmVersion && oC.sPackageVersion == PACKAGE_VERSION)
+												if (oI.oInstalled.sMSDisplayVersion == oC.sNewPgmVersion && oC.sPackageVersion == sSuitePackageVersion)
 												{
 													otherpgmfound = true;
 													break;		// There is program with same GUID and same MSDisplayVersion and PackageVersion as expected
@@ -2398,7 +2367,7 @@ namespace _CommonInfo
 							bool otherpgmfound = false;
 							foreach (InstallableObject oI2 in CommonInfo.cfg.installablePrograms)
 							{
-								InstallableObject oC = (InstallableObject)oI2;
+								InstallableObject oC = oI2;
                                 if (oC.sGuid == null || oC.sGuid.Length <= 0)
                                     continue;
 								if (oC.kindOfFeature == InstallableObject.KindOfFeature.commonProgram)
@@ -2408,7 +2377,7 @@ namespace _CommonInfo
 									if (oI.oInstalled.sMSDisplayVersion == oC.sNewPgmVersion)
 									{
 										if (oC.sRegistryName == @"CASE-Suite")
-											PACKAGE_VERSION = oC.sPackageVersion;			// continue to get the correct PackageVersion
+											sSuitePackageVersion = oC.sPackageVersion;			// continue to get the correct PackageVersion
 										otherpgmfound = true;
 										break;		// There is program with same GUID and same MSDisplayVersion as expected
 									}

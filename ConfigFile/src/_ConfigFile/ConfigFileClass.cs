@@ -872,8 +872,8 @@ namespace _ConfigFile
                             switch (oMainNode.Name) {
                             case "Copy":
                                 try {
-                                    sSource = (string) oMainNode.Attributes["Source"].InnerText;
-                                    sDestination = (string) oMainNode.Attributes["Destination"].InnerText;
+                                    sSource = oMainNode.Attributes["Source"].InnerText;
+                                    sDestination = oMainNode.Attributes["Destination"].InnerText;
                                 }
                                 catch (Exception ex) {
                                     Helper.Show ("wrong Copy command: " + ex.Message);
@@ -896,7 +896,7 @@ namespace _ConfigFile
                                     if (oFileNode.Attributes.Count == 0) 
                                         isWin32 = false;
                                     else {
-                                        string sMode = (string) oFileNode.Attributes["mode"].Value;
+                                        string sMode = oFileNode.Attributes["mode"].Value;
                                         isWin32 = sMode == "win32";
                                     }
                                     break;
@@ -1038,9 +1038,9 @@ namespace _ConfigFile
                 else {
                     if (oInstallable.commonPgmList != null) {
                         for (int j=0; j<oInstallable.commonPgmList.Count; j++) {
-                            string sCommonPglInternalName = oInstallable.commonPgmList[j];
-                            if (this.GetInstallableObjectFromInternalName (sCommonPglInternalName) == null) {
-                                Helper.Show ("Configuration-file, Features: unknown Common Program: " + oInstallable.sInternalName + ", " + sCommonPglInternalName);
+                            string sCommonPgmInternalName = oInstallable.commonPgmList[j];
+                            if (this.GetInstallableObjectFromInternalName (sCommonPgmInternalName) == null) {
+                                Helper.Show ("Configuration-file, Features: unknown Common Program: " + oInstallable.sInternalName + ", " + sCommonPgmInternalName);
                                 return false;
                             }
                         }

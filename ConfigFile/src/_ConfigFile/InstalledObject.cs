@@ -13,7 +13,7 @@ namespace _ConfigFile {
             sMSInstallDate     = "";
             sMSInstallLocation = "";
             sMSUninstallString = "";
-            majorVerson        = -1;
+            majorVersion       = -1;
             minorVersion       = -1;
 
             sCSPgmVersion      = "";
@@ -28,7 +28,7 @@ namespace _ConfigFile {
         public string sMSInstallDate;
         public string sMSInstallLocation;
         public string sMSUninstallString;
-        public int  majorVerson;
+        public int  majorVersion;
         public int  minorVersion;
 
         public string sCSPgmVersion;
