@@ -18,7 +18,7 @@ public class NovaNet292KonfigTests : IDisposable
     public NovaNet292KonfigTests()
     {
         Registry.LocalMachine.DeleteSubKeyTree(novaVPortReg.REGISTRY_KEY_DATA_12, false);
-        Registry.LocalMachine.CreateSubKey(novaVPortReg.REGISTRY_KEY_ATOSTART).Close();     // as on Windows
+        Registry.LocalMachine.CreateSubKey(novaVPortReg.REGISTRY_KEY_AUTOSTART).Close();     // as on Windows
         Directory.CreateDirectory(Path.Combine(root, "app"));
         WriteIpCfg("192.168.10.20\n50291\n50292\n255.255.255.0\n192.168.10.1\n");
         device = StandIn.Python("stubs/nova292/nova292.py", "--root " + root + " --password \"" + Password + "\"").WaitFor(port: 50292);
@@ -136,7 +136,7 @@ public class NovaNet292KonfigTests : IDisposable
         Assert.Equal(2, new novaVPortReg().ReadNetzInfo(ref stored, novaVPortReg.enumRegistryVersion.VERSION_12));
         nova292RegData second = (nova292RegData)stored[1];
         Assert.Equal(new object[] { 11, "127.0.0.1", 50292, 3, 20, 1, 1 }, new object[] { second.iComPort, second.strIPAddress, second.iPort, second.iTCP_Repeat, second.iTCP_Sleep, second.iAutoStart, second.iTCP_Auto });
-        using (RegistryKey run = Registry.LocalMachine.OpenSubKey(novaVPortReg.REGISTRY_KEY_ATOSTART))
+        using (RegistryKey run = Registry.LocalMachine.OpenSubKey(novaVPortReg.REGISTRY_KEY_AUTOSTART))
             Assert.EndsWith(Path.Combine("net48", "novaVPort.exe") + "\" Port 2", (string)run.GetValue("novaVPort2"));
 
         Ui.Run(() => Grid.Rows[1].Cells[2].Value = "10");         // the same COM port as row 1, both autostart

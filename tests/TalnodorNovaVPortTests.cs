@@ -186,13 +186,13 @@ public class TalnodorNovaVPortSocketTests : IDisposable
     [Fact]
     public void ReadingTheTable_WritesTheMissingAutostartEntryOfAPort()
     {
-        using (RegistryKey run = Registry.LocalMachine.CreateSubKey(novaVportRegistry.novaVPortReg.REGISTRY_KEY_ATOSTART))
+        using (RegistryKey run = Registry.LocalMachine.CreateSubKey(novaVportRegistry.novaVPortReg.REGISTRY_KEY_AUTOSTART))
             run.SetValue("novaVPort9", "other");
         using (RegistryKey k = Registry.LocalMachine.CreateSubKey(@"software\talnodor\novaVPort\1.3\Port1"))
             k.SetValue("AutoStart", 1);
         System.Collections.ArrayList ports = new System.Collections.ArrayList();
         Assert.Equal(1, new vport26::Talnodor.novaVportRegistry.novaVPortReg().ReadNetzInfo(ref ports, vport26::Talnodor.novaVportRegistry.novaVPortReg.enumRegistryVersion.VERSION_13));
-        using (RegistryKey run = Registry.LocalMachine.OpenSubKey(novaVportRegistry.novaVPortReg.REGISTRY_KEY_ATOSTART))
+        using (RegistryKey run = Registry.LocalMachine.OpenSubKey(novaVportRegistry.novaVPortReg.REGISTRY_KEY_AUTOSTART))
             Assert.EndsWith("\" Port 1", (string)run.GetValue("novaVPort1"));
     }
 

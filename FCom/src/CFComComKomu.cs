@@ -36,7 +36,7 @@ namespace FCom
         public static int novanetGruppenadresse291;
         public int AS_Softstand;
         public int AS_Stationscode;
-        public int AS_SationsIndex;
+        public int AS_StationsIndex;
         /// <summary>
         /// Priority copied into scratch byte 25 by every builder except bArrayAS_Init, which always
         /// uses 0x0F. Only the low 8 bits are kept, and because the field is static a change
@@ -106,7 +106,6 @@ namespace FCom
             iTableCount = pSetDataForTel.Tables.Count;
             for (iTableIndex = 0; iTableIndex < iTableCount; iTableIndex++)
             {
-                pTableLQData = new DataTable();
                 pTableLQData = pSetDataForTel.Tables[iTableIndex];
                 iRowCount = pTableLQData.Rows.Count;
                 for (iRowIndex = 0; iRowIndex < iRowCount; iRowIndex++)
@@ -181,7 +180,7 @@ namespace FCom
             byte[] bSendData = new byte[1024];
             int j=0;
             int i=0;
-            int iTelLenght=0;
+            int iTelLength=0;
             byte OARh = 0;
             byte OARl = 0;
             byte[] rSendData;
@@ -279,39 +278,39 @@ namespace FCom
                 TmpBufferSend[74] = (byte)SendDataWrite.MFA_Start;
                 // Only the low 8 bits of MFA_Start and DW_Start are sent, in bytes 74 and 75.
                 TmpBufferSend[75] = (byte)SendDataWrite.DW_Start;
-                iTelLenght = 76;
+                iTelLength = 76;
                 // AnzahlDW words are staged starting at Data[0], as many as the length byte
                 // declares. With AnzahlDW 1 the loop writes Data[0] and ends at offset 80.
                 for (inZaehler = 0; inZaehler < iSendDW; inZaehler++)
                 {
                     // Each word is staged high byte first, and the group reversal below puts it on
                     // the wire low byte first: 0x11223344 is sent as 44 33 22 11.
-                    TmpBufferSend[iTelLenght + 3] = (byte)(SendDataWrite.Data[inZaehler]);
-                    TmpBufferSend[iTelLenght + 2] = (byte)(SendDataWrite.Data[inZaehler] >> 8);
-                    TmpBufferSend[iTelLenght + 1] = (byte)(SendDataWrite.Data[inZaehler] >> 16);
-                    TmpBufferSend[iTelLenght + 0] = (byte)(SendDataWrite.Data[inZaehler] >> 24);
-                    iTelLenght = iTelLenght + 4;
+                    TmpBufferSend[iTelLength + 3] = (byte)(SendDataWrite.Data[inZaehler]);
+                    TmpBufferSend[iTelLength + 2] = (byte)(SendDataWrite.Data[inZaehler] >> 8);
+                    TmpBufferSend[iTelLength + 1] = (byte)(SendDataWrite.Data[inZaehler] >> 16);
+                    TmpBufferSend[iTelLength + 0] = (byte)(SendDataWrite.Data[inZaehler] >> 24);
+                    iTelLength = iTelLength + 4;
                 }
 
                 // im SAR stehen jetzt die MFA, Anzahl DW siehe oben 
                 // im DW2 stehen die Daten 
                 // LQ-Telegramme zusammen bauen
-                AdrGruppentel = iTelLenght;
+                AdrGruppentel = iTelLength;
                 // Output grows by 5 bytes per group from offset 9. After the loop, the top bit of
                 // the last block number is set to mark the final group.
-                iTelLenght = 9;
+                iTelLength = 9;
                 // Copies scratch bytes 0..AdrGruppentel-1 as 4-byte groups. Since i starts at 2
                 // and AdrGruppentel is a multiple of 4, the <= test stops at the same group as <
-                // would. For AnzahlDW 1, AdrGruppentel is 80, which gives 20 groups, iTelLenght
+                // would. For AnzahlDW 1, AdrGruppentel is 80, which gives 20 groups, iTelLength
                 // 109, and j ending at 22.
                 for (i = 2; i <= AdrGruppentel; i = i + 4)
                 {
-                    bSendData[iTelLenght + 0] = TmpBufferSend[i + 1];
-                    bSendData[iTelLenght + 1] = TmpBufferSend[i + 0];
-                    bSendData[iTelLenght + 2] = TmpBufferSend[i - 1];
-                    bSendData[iTelLenght + 3] = TmpBufferSend[i - 2];
-                    bSendData[iTelLenght + 4] = (byte)j;
-                    iTelLenght = iTelLenght + 5;
+                    bSendData[iTelLength + 0] = TmpBufferSend[i + 1];
+                    bSendData[iTelLength + 1] = TmpBufferSend[i + 0];
+                    bSendData[iTelLength + 2] = TmpBufferSend[i - 1];
+                    bSendData[iTelLength + 3] = TmpBufferSend[i - 2];
+                    bSendData[iTelLength + 4] = (byte)j;
+                    iTelLength = iTelLength + 5;
                     j++;
                     // Block numbers run from 2 to 63 and then wrap to 0, so they always fit in six
                     // bits beside the 0x80 end marker and the 0xC0 closing flag.
@@ -322,7 +321,7 @@ namespace FCom
                 }
 
                 // letzes Byte markieren
-                bSendData[iTelLenght - 1] |= 0x80;
+                bSendData[iTelLength - 1] |= 0x80;
                 // IA+Priorität
                 inZaehler = 0xC0 | j;
 
@@ -333,15 +332,15 @@ namespace FCom
                 // straight to the next build.
                 if (i==64)
                     i = 2;
-                bSendData[iTelLenght] = (byte)i;
+                bSendData[iTelLength] = (byte)i;
                 // The closing byte is 0xC0 combined with the next block number; after 21 groups
                 // that is 23, giving 0xD7.
-                bSendData[iTelLenght + 1] = (byte)inZaehler;
-                iTelLenght = iTelLenght + 2;
+                bSendData[iTelLength + 1] = (byte)inZaehler;
+                iTelLength = iTelLength + 2;
                 // Only the filled bytes are returned; the 1024-byte working buffers limit the
                 // largest telegram that can be built.
-                rSendData = new byte[iTelLenght];
-                Array.Copy(bSendData, rSendData, iTelLenght);
+                rSendData = new byte[iTelLength];
+                Array.Copy(bSendData, rSendData, iTelLength);
                 return rSendData;
             }
             return null;
@@ -358,7 +357,7 @@ namespace FCom
             byte[] bSendData;
             int j=0;
             int i;
-            int iTelLenght;
+            int iTelLength;
             byte OARh;
             byte OARl;
             byte[] rSendData;
@@ -470,35 +469,35 @@ namespace FCom
                 // im SAR stehen jetzt die MFA, Anzahl DW siehe oben 
                 // im DW2 stehen die Daten 
                 // Tel zusammenbauen
-                iTelLenght = 9;
-                // Always exactly 19 groups covering scratch bytes 0..75, so iTelLenght reaches 9 +
+                iTelLength = 9;
+                // Always exactly 19 groups covering scratch bytes 0..75, so iTelLength reaches 9 +
                 // 19*5 = 104 and j ends at 21 without wrapping. The last block number then gets
                 // its 0x80 end marker.
                 for (i = 2; i < 76; i = i + 4)
                 {
-                    bSendData[iTelLenght + 0] = TmpBufferSend[i + 1];
-                    bSendData[iTelLenght + 1] = TmpBufferSend[i + 0];
-                    bSendData[iTelLenght + 2] = TmpBufferSend[i - 1];
-                    bSendData[iTelLenght + 3] = TmpBufferSend[i - 2];
-                    bSendData[iTelLenght + 4] = (byte)j;
+                    bSendData[iTelLength + 0] = TmpBufferSend[i + 1];
+                    bSendData[iTelLength + 1] = TmpBufferSend[i + 0];
+                    bSendData[iTelLength + 2] = TmpBufferSend[i - 1];
+                    bSendData[iTelLength + 3] = TmpBufferSend[i - 2];
+                    bSendData[iTelLength + 4] = (byte)j;
                     j++;
-                    iTelLenght = iTelLenght + 5;
+                    iTelLength = iTelLength + 5;
                 }
                 // letzes Byte markieren
-                bSendData[iTelLenght - 1] |= 0x80;
+                bSendData[iTelLength - 1] |= 0x80;
                 // IA+Priorität
                 i = CountNextAuftrag + 1;
                 // The next job number wraps 63 to 2, as in the write builder.
                 if (i == 64)
                     i = 2;
-                bSendData[iTelLenght] = (byte)(i);
+                bSendData[iTelLength] = (byte)(i);
                 // 0xC0 | 21 gives a fixed closing byte of 0xD5.
-                bSendData[iTelLenght + 1] = (byte)(0xc0 | j);
+                bSendData[iTelLength + 1] = (byte)(0xc0 | j);
                 // The length advances by 3, one more than the two trailer bytes written, so the
                 // returned 107-byte array ends with a zero byte from the fresh buffer.
-                iTelLenght = iTelLenght + 3;
-                rSendData = new byte[iTelLenght];
-                Array.Copy(bSendData, rSendData, iTelLenght);
+                iTelLength = iTelLength + 3;
+                rSendData = new byte[iTelLength];
+                Array.Copy(bSendData, rSendData, iTelLength);
                 return rSendData;
             }
             return null;
@@ -519,7 +518,7 @@ namespace FCom
             int k;
             byte[] rSendData;
             int AdrGruppentel;
-            int iTelLenght;
+            int iTelLength;
             byte OARh;
             byte OARl;
 
@@ -588,36 +587,36 @@ namespace FCom
                 AdrGruppentel = i;
                 // AdrGruppentel is 72 + 8*entries and always a multiple of 4, so the copy below
                 // ends exactly at the last staged byte.
-                iTelLenght = 9;
-                // With 2 entries, AdrGruppentel is 88, which gives 22 groups, iTelLenght 119,
+                iTelLength = 9;
+                // With 2 entries, AdrGruppentel is 88, which gives 22 groups, iTelLength 119,
                 // block number 24 at the end, and closing byte 0xD8.
                 for (i = 2; i <= AdrGruppentel; i = i + 4)
                 {
-                    bSendData[iTelLenght + 0] = TmpBufferSend[i + 1];
-                    bSendData[iTelLenght + 1] = TmpBufferSend[i + 0];
-                    bSendData[iTelLenght + 2] = TmpBufferSend[i - 1];
-                    bSendData[iTelLenght + 3] = TmpBufferSend[i - 2];
-                    bSendData[iTelLenght + 4] = (byte)(j);
+                    bSendData[iTelLength + 0] = TmpBufferSend[i + 1];
+                    bSendData[iTelLength + 1] = TmpBufferSend[i + 0];
+                    bSendData[iTelLength + 2] = TmpBufferSend[i - 1];
+                    bSendData[iTelLength + 3] = TmpBufferSend[i - 2];
+                    bSendData[iTelLength + 4] = (byte)(j);
                     // This parses as (j + 1) & 0x3F, because + binds tighter than &, so the block
                     // number wraps from 63 to 0.
                     j = j + 0x01 & 0x3F;
-                    iTelLenght = iTelLenght + 5;
+                    iTelLength = iTelLength + 5;
                 }
                 // letzes Byte markieren
-                bSendData[iTelLenght - 1] |= 0x80;
+                bSendData[iTelLength - 1] |= 0x80;
 
                 // IA+Priorität
                 i = CountNextAuftrag + 1;
                 // The next job number wraps 63 to 2.
                 if (i == 64)
                     i = 2;
-                bSendData[iTelLenght] = (byte)(i);
-                bSendData[iTelLenght + 1] = (byte)(0xc0 | j);
+                bSendData[iTelLength] = (byte)(i);
+                bSendData[iTelLength + 1] = (byte)(0xc0 | j);
                 // The returned array holds exactly the frame, the groups and the two trailer
                 // bytes.
-                iTelLenght = iTelLenght + 2;
-                rSendData = new byte[iTelLenght];
-                Array.Copy(bSendData, rSendData, iTelLenght);
+                iTelLength = iTelLength + 2;
+                rSendData = new byte[iTelLength];
+                Array.Copy(bSendData, rSendData, iTelLength);
                 return rSendData;
             }
             return null;
@@ -636,7 +635,7 @@ namespace FCom
             int j=0;
             int i;
             byte[] rSendData;
-            int iTelLenght;
+            int iTelLength;
             byte OARh;
             byte OARl;
             int iAS_Gra;
@@ -733,36 +732,36 @@ namespace FCom
 
                 // im DW2 stehen die Daten 
                 // Tel zusammenbauen
-                iTelLenght = 9;
+                iTelLength = 9;
                 // The inclusive bound i + 2 copies one group of zero bytes past the staged data.
                 // For AS_AbfrageType's 17 entries, i ends at 108 and the loop makes 28 groups over
-                // bytes 0..111. iTelLenght becomes 149, the block number ends at 30, and the
+                // bytes 0..111. iTelLength becomes 149, the block number ends at 30, and the
                 // closing byte is 0xDE.
                 for (j = 2; j <= i + 2; j = j + 4)
                 {
-                    bSendData[iTelLenght + 0] = TmpBufferSend[j + 1];
-                    bSendData[iTelLenght + 1] = TmpBufferSend[j + 0];
-                    bSendData[iTelLenght + 2] = TmpBufferSend[j - 1];
-                    bSendData[iTelLenght + 3] = TmpBufferSend[j - 2];
-                    bSendData[iTelLenght + 4] = (byte)(iBlockNr);
+                    bSendData[iTelLength + 0] = TmpBufferSend[j + 1];
+                    bSendData[iTelLength + 1] = TmpBufferSend[j + 0];
+                    bSendData[iTelLength + 2] = TmpBufferSend[j - 1];
+                    bSendData[iTelLength + 3] = TmpBufferSend[j - 2];
+                    bSendData[iTelLength + 4] = (byte)(iBlockNr);
                     // This parses as (iBlockNr + 1) & 0x3F, so the number wraps from 63 to 0.
                     iBlockNr = iBlockNr + 0x01 & 0x3F;
-                    iTelLenght = iTelLenght + 5;
+                    iTelLength = iTelLength + 5;
                 }
                 // letzes Byte markieren
-                bSendData[iTelLenght - 1] = (byte)(bSendData[iTelLenght - 1] | 0x80);
+                bSendData[iTelLength - 1] = (byte)(bSendData[iTelLength - 1] | 0x80);
 
                 // IA+Priorität
                 i = CountNextAuftrag + 1;
                 if (i == 64)
                     i = 2;
-                bSendData[iTelLenght] = (byte)(i);
-                bSendData[iTelLenght + 1] = (byte)(0xc0 | iBlockNr);
-                iTelLenght = iTelLenght + 2;
-                // Copies iTelLenght + 1 bytes, so the array ends with one extra zero byte; the
+                bSendData[iTelLength] = (byte)(i);
+                bSendData[iTelLength + 1] = (byte)(0xc0 | iBlockNr);
+                iTelLength = iTelLength + 2;
+                // Copies iTelLength + 1 bytes, so the array ends with one extra zero byte; the
                 // 17-entry example gives 152 bytes.
-                rSendData = new byte[iTelLenght + 1];
-                Array.Copy(bSendData, rSendData, iTelLenght + 1);
+                rSendData = new byte[iTelLength + 1];
+                Array.Copy(bSendData, rSendData, iTelLength + 1);
                 return rSendData;
             }
             return null;
@@ -866,29 +865,29 @@ namespace FCom
                 TmpBufferSend[75] = 0x00;
                 // im DW2 stehen die Daten 
                 // Tel zusammenbauen
-                int iTelLenght = 9;
+                int iTelLength = 9;
                 // The bound is fixed at 76, covering bytes 0..75 in 19 groups; j ends at 21.
                 for (i = 2; i < 76; i = i + 4)
                 {
-                    bSendData[iTelLenght + 0] = TmpBufferSend[i + 1];
-                    bSendData[iTelLenght + 1] = TmpBufferSend[i + 0];
-                    bSendData[iTelLenght + 2] = TmpBufferSend[i - 1];
-                    bSendData[iTelLenght + 3] = TmpBufferSend[i - 2];
-                    bSendData[iTelLenght + 4] = (byte)j;
+                    bSendData[iTelLength + 0] = TmpBufferSend[i + 1];
+                    bSendData[iTelLength + 1] = TmpBufferSend[i + 0];
+                    bSendData[iTelLength + 2] = TmpBufferSend[i - 1];
+                    bSendData[iTelLength + 3] = TmpBufferSend[i - 2];
+                    bSendData[iTelLength + 4] = (byte)j;
                     j++;
-                    iTelLenght = iTelLenght + 5;
+                    iTelLength = iTelLength + 5;
                 }
                 // letzes Byte markieren
-                bSendData[iTelLenght - 1] |= 0x80;
+                bSendData[iTelLength - 1] |= 0x80;
                 // IA+Priorität
                 i = CountNextAuftrag + 1;
                 if (i == 64)
                     i = 2;
-                bSendData[iTelLenght] = (byte)(i);
-                bSendData[iTelLenght + 1] = (byte)(0xc0 | j);
-                iTelLenght = iTelLenght + 2;
-                rSendData = new byte[iTelLenght];
-                Array.Copy(bSendData, rSendData, iTelLenght);
+                bSendData[iTelLength] = (byte)(i);
+                bSendData[iTelLength + 1] = (byte)(0xc0 | j);
+                iTelLength = iTelLength + 2;
+                rSendData = new byte[iTelLength];
+                Array.Copy(bSendData, rSendData, iTelLength);
                 return rSendData;
             }
             return null;
@@ -1406,8 +1405,8 @@ namespace FCom
                         AnzZuschreibDW = pMultiData.get_WidthDW_inBit() / 32;
                         int iStartDw;
                         iStartDw = pMultiData.get_DW();
-                        int iListeLenght;
-                        iListeLenght = pMultiData.m_pArValues.Count;
+                        int iListeLength;
+                        iListeLength = pMultiData.m_pArValues.Count;
                         // jetzt die Daten aus der Werteliste nach vorne rücken, 
                         // die nach geschrieben werden sollen
                         // wenn große Tels erzeugt werden, dann nicht auf eine Adresse 

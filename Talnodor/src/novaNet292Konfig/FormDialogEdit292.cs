@@ -127,7 +127,7 @@ namespace novaNet292Konfig
 		private string	m_strResp;
 		/// <summary>
 		/// Receive buffer shared by ConnectCallback, which hands it to BeginReceive, and
-		/// OnRecievedData, which reads the first iRx bytes from it.
+		/// OnReceivedData, which reads the first iRx bytes from it.
 		/// </summary>
 		private byte[]	m_byBuff  = new byte[32767];
 
@@ -823,15 +823,15 @@ namespace novaNet292Konfig
 		public void ConnectCallback(IAsyncResult ar)
 		{
 			// When the socket passed as AsyncState is connected, this starts an asynchronous
-			// receive into m_byBuff and passes the same socket on as state to OnRecievedData.
+			// receive into m_byBuff and passes the same socket on as state to OnReceivedData.
 			// Errors are shown in a message box and not rethrown.
 			try
 			{
 				Socket Client = (Socket) ar.AsyncState;
 				if (Client.Connected)
 				{
-					AsyncCallback recieveData = new AsyncCallback(OnRecievedData);
-					Client.BeginReceive (m_byBuff, 0, m_byBuff.Length, SocketFlags.None, recieveData , Client);
+					AsyncCallback receiveData = new AsyncCallback(OnReceivedData);
+					Client.BeginReceive (m_byBuff, 0, m_byBuff.Length, SocketFlags.None, receiveData , Client);
 				}
 			}
 			catch(Exception SocketException)
@@ -843,7 +843,7 @@ namespace novaNet292Konfig
 
 
 		// ------------------------------------
-		public void OnRecievedData(IAsyncResult ar)
+		public void OnReceivedData(IAsyncResult ar)
 		{
 			// EndReceive is called only while connected; if it throws, iRx stays 0 and the code
 			// falls into the disconnect branch below.
@@ -906,7 +906,7 @@ namespace novaNet292Konfig
 					}
 					ProcessOptions(strNewMsg);
 					RespondToOptions(client);
-					client.BeginReceive (m_byBuff, 0, m_byBuff.Length, SocketFlags.None, new AsyncCallback(OnRecievedData), client);
+					client.BeginReceive (m_byBuff, 0, m_byBuff.Length, SocketFlags.None, new AsyncCallback(OnReceivedData), client);
 				}
 				catch(Exception ex)
 				{
@@ -1729,8 +1729,8 @@ namespace novaNet292Konfig
 			// The file is written to the current working directory, where FTP_FileSendASCII then
 			// picks up "ip.cfg". The five lines use the same order that buttonReadData292_Click
 			// reads back. The return value is always 1.
-			string				strIP_cgf		= "ip.cfg";
-			StreamWriter		fs				= new StreamWriter(strIP_cgf,false,System.Text.Encoding.ASCII);
+			string				strIP_cfg		= "ip.cfg";
+			StreamWriter		fs				= new StreamWriter(strIP_cfg,false,System.Text.Encoding.ASCII);
 
 
 			fs.WriteLine(textBoxEditTCPIP.Text);
@@ -1864,8 +1864,7 @@ namespace novaNet292Konfig
 
 			for (int i=0;i<RegData.Count;i++)
 			{
-				nova292RegData regData = new nova292RegData();
-				regData = (nova292RegData)RegData[i];
+				nova292RegData regData = (nova292RegData)RegData[i];
 
 				strRepeatText = "";
 				// A repeat count of 0 is shown as the localized unlimited text; buttonSave_Click

@@ -168,7 +168,7 @@ namespace novaVPort
         /// <summary>
         /// When false, WriteLogFile returns true without touching the file.
         /// </summary>
-        static private bool bAppLockbuch = true;         // Ist das LogBuch aktiv?
+        static private bool bAppLogbuch = true;         // Ist das LogBuch aktiv?
 
         /// <summary>
         /// Connection settings copied from the chosen nova292RegData entry in VorbereiteStart and
@@ -577,7 +577,7 @@ namespace novaVPort
 
 
         // Programmstart
-        void InitializeBackgoundWorker()
+        void InitializeBackgroundWorker()
         {
             // For Thread Manager
             backgroundWatchCom.DoWork +=
@@ -1051,7 +1051,7 @@ namespace novaVPort
              backgroundWatchCom = new System.ComponentModel.BackgroundWorker( );
              // The handlers must be attached before RunWorkerAsync. From here on WatchVirtCom
              // polls the port in the background.
-             InitializeBackgoundWorker();
+             InitializeBackgroundWorker();
              backgroundWatchCom.RunWorkerAsync();
 
              // With the "open" argument the first connection is attempted at once on the UI
@@ -1419,7 +1419,7 @@ namespace novaVPort
                 bReturn = true; // Send nur über COM
 
             // Warte eine vernünftige Antwort ab
-            string strLocalE8 = "";
+            string strLocalText = "";
             string str_ChangeANSW;
             byte[] bar_LocalAnsw;
 
@@ -1433,11 +1433,11 @@ namespace novaVPort
                 str_ChangeANSW = m_pConnection.ReadAnswer(5);
 
                 // The answer is converted to bytes and back with SerialNET's Port helpers;
-                // strLocalE8 is the text that is compared and forwarded.
+                // strLocalText is the text that is compared and forwarded.
                 bar_LocalAnsw = new byte[str_ChangeANSW.Length];
                 bar_LocalAnsw = Port.StringToByteArray(str_ChangeANSW);
 
-                strLocalE8 = Port.ByteArrayToString(bar_LocalAnsw);
+                strLocalText = Port.ByteArrayToString(bar_LocalAnsw);
 
 
                 if (str_ChangeANSW.StartsWith("ERROR"))
@@ -1453,7 +1453,7 @@ namespace novaVPort
                     case enumSendCommand.Livetest:
                         // The expected reply includes the trailing newline, and the comparison
                         // ignores case.
-                        if (String.Compare(strLocalE8, "MESSAGE LIVE OK\n", true) == 0)
+                        if (String.Compare(strLocalText, "MESSAGE LIVE OK\n", true) == 0)
                         {
                             bLocalReturn = true;
                         }
@@ -1466,7 +1466,7 @@ namespace novaVPort
                     case (enumSendCommand.CloseConnnect):
                         // The CLOSE request counts as done only on this exact reply, which decides
                         // in TCP_Close between a logged close and a direct drop.
-                        if (String.Compare(strLocalE8, "MESSAGE ROUTER CONNECTION CLOSE\n", true) == 0)
+                        if (String.Compare(strLocalText, "MESSAGE ROUTER CONNECTION CLOSE\n", true) == 0)
                         {
                             bLocalReturn = true;
                         }
@@ -1486,7 +1486,7 @@ namespace novaVPort
                         }
                         else
                         {
-                            str_nova292Version = strLocalE8;
+                            str_nova292Version = strLocalText;
                         }
                         break;
 
@@ -1520,7 +1520,7 @@ namespace novaVPort
                 {
                     if (bStatus)
                     {
-                        vport.DataToPort(strLocalE8);
+                        vport.DataToPort(strLocalText);
                     }
                 }
             }
@@ -1581,17 +1581,17 @@ namespace novaVPort
                         byte[] bLocal = new byte[iRead];
                         Array.Copy(bAnswer, 0, bLocal, 0, iRead);
 
-                        string strLocalE8 = Port.ByteArrayToString(bLocal);
+                        string strLocalText = Port.ByteArrayToString(bLocal);
 
                         bool bStatus;
                         bStatus = vport.PortStatus(true, 10);
 
                         if (bStatus)
                         {
-                            i = vport.DataToPort(strLocalE8);
+                            i = vport.DataToPort(strLocalText);
 
                             // A short write is only logged; the result stays 1.
-                            if (i != strLocalE8.Length)
+                            if (i != strLocalText.Length)
                             {
                                 novaVPortStatus.WriteLogFile("ERROR wrong send to COM");
                             }
@@ -1639,8 +1639,7 @@ namespace novaVPort
             try
             {
 
-                byte[] LocalBa_Bin = new byte[strGelesen.Length];
-                LocalBa_Bin = Port.StringToByteArray(strGelesen);
+                byte[] bar_Gelesen = Port.StringToByteArray(strGelesen);
 
 
                 // Size guard: if this chunk would push the buffer past 1000 bytes, filling
@@ -1651,12 +1650,12 @@ namespace novaVPort
                     iLesePointer = 0;
                     iNextTestByte = 8;
                     strGelesen = "";
-                    LocalBa_Bin.Initialize();
+                    bar_Gelesen.Initialize();
                     bReturn = true;
                 }
 
                 // New bytes are placed directly after the ones kept from earlier calls.
-                Array.Copy(LocalBa_Bin, 0, bar_VonCom, iLesePointer, LocalBa_Bin.Length);
+                Array.Copy(bar_Gelesen, 0, bar_VonCom, iLesePointer, bar_Gelesen.Length);
 
                 iLesePointer += strGelesen.Length;
 
@@ -2301,8 +2300,8 @@ namespace novaVPort
 
                     // Splits on "\n" and writes each line back with "\r\n". Example: "A\n\nBad
                     // telegram x\nB\n" shows as "A" and "B".
-                    Regex TextPurer = new Regex(@"\n");
-                    String[] PureText = TextPurer.Split(str_nova292Version);
+                    Regex regexLines = new Regex(@"\n");
+                    String[] PureText = regexLines.Split(str_nova292Version);
 
                     for (int i = 0; i < PureText.Length; i++)
                     {
@@ -2535,9 +2534,9 @@ namespace novaVPort
  
 
 
-                             Thread showmsthr =
+                             Thread showMessageThread =
                                      new Thread(new ThreadStart(threadShowMessage.ZeigMeldung));
-                             showmsthr.Start();
+                             showMessageThread.Start();
                         }
                    
                         
@@ -2594,7 +2593,7 @@ namespace novaVPort
 
              // Logging is off or no file name is set yet (before VorbereiteStart sets it): nothing
              // is written and true is returned.
-             if (bAppLockbuch==false)
+             if (bAppLogbuch==false)
                  return true;
                 // Wenn nicht gewünscht, nicht machen
              
@@ -2806,9 +2805,9 @@ namespace novaVPort
 
 
                  // Lese aktuell eingestellte Culture aus dem System
-                 CultureInfo currd = Thread.CurrentThread.CurrentUICulture;
+                 CultureInfo currCulture = Thread.CurrentThread.CurrentUICulture;
                  // The name is lowercased to match the folder names, which are lowercased as well.
-                 string cultureString = currd.Name.ToLower();
+                 string cultureString = currCulture.Name.ToLower();
 
 
                  // Bilde als erstes die Liste der noch gültigen Culture Directorys
@@ -2832,7 +2831,7 @@ namespace novaVPort
                      try
                      {
                          // Folder names that are not valid culture names throw and are skipped.
-                         currd = new CultureInfo(dir);
+                         currCulture = new CultureInfo(dir);
                      }
                      catch (Exception)
                      {
@@ -2841,7 +2840,7 @@ namespace novaVPort
                      }
 
                      // hole Culture der aufgefundenen Directory
-                     string name = currd.NativeName;
+                     string name = currCulture.NativeName;
 
                      // Add in Liste
                      cultureParentDirs.Add(dir);
@@ -2868,10 +2867,10 @@ namespace novaVPort
                  if (setToDefaultCulture < 0)
                  {
                      //Sprache ist nicht vorhanden, also weise auf Englisch um
-                     currd = new CultureInfo("en");
+                     currCulture = new CultureInfo("en");
                      // Only the UI culture changes; the formatting culture stays as the system set
                      // it.
-                     Thread.CurrentThread.CurrentUICulture = currd;
+                     Thread.CurrentThread.CurrentUICulture = currCulture;
 
                  }
 

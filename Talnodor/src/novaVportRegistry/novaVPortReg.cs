@@ -26,7 +26,7 @@ namespace novaVportRegistry
         }
         public const string REGISTRY_KEY_DATA_10  = @"software\talnodor\novaVPort\1.0";
         public const string REGISTRY_KEY_DATA_12  = @"software\talnodor\novaVPort\1.2";
-        public const string REGISTRY_KEY_ATOSTART = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+        public const string REGISTRY_KEY_AUTOSTART = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
 		#endregion	
 
         public novaVPortReg()
@@ -34,7 +34,7 @@ namespace novaVportRegistry
         }
 
 		#region Autostart
-		public int WriteAutostartInfo(int iCuontVPort, int iPortrNr)
+		public int WriteAutostartInfo(int iCountVPort, int iPortNr)
         {
             int erg = 0;
             RegistryKey rk = Registry.LocalMachine;
@@ -42,11 +42,11 @@ namespace novaVportRegistry
             string strPortExe;
             string strBasePath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 			strPath = Path.Combine(strBasePath, "novaVPort.exe");
-            strPortExe = string.Format("Port {0}", iPortrNr);
+            strPortExe = string.Format("Port {0}", iPortNr);
             strPath = string.Format(@"""{0}"" {1}",strPath, strPortExe);
             try
             {
-                RegistryKey rk_autostart = rk.OpenSubKey(REGISTRY_KEY_ATOSTART, true);
+                RegistryKey rk_autostart = rk.OpenSubKey(REGISTRY_KEY_AUTOSTART, true);
 
                 if (rk_autostart == null)
                 {
@@ -54,7 +54,7 @@ namespace novaVportRegistry
                 }
                 if (rk_autostart != null)
                 {
-                    rk_autostart.SetValue("novaVPort" + iCuontVPort.ToString(), strPath);
+                    rk_autostart.SetValue("novaVPort" + iCountVPort.ToString(), strPath);
                     rk_autostart.Close();
                     erg = 1;
                 }
@@ -74,7 +74,7 @@ namespace novaVportRegistry
             RegistryKey rk = Registry.LocalMachine;
             try
             {
-                RegistryKey rk_autostart = rk.OpenSubKey(REGISTRY_KEY_ATOSTART, true);
+                RegistryKey rk_autostart = rk.OpenSubKey(REGISTRY_KEY_AUTOSTART, true);
                 if (rk_autostart == null)
                 {
                     erg = -1;
@@ -259,8 +259,7 @@ namespace novaVportRegistry
 
 				for (int i = 1; i <= RegData.Count; i++)
 				{
-					nova292RegData sVportRegData = new nova292RegData();
-					sVportRegData = (nova292RegData)RegData[i-1];
+					nova292RegData sVportRegData = (nova292RegData)RegData[i-1];
 					strPort = REGISTRY_KEY_DATA_12 + @"\" + "Port" + i.ToString();
 					RegistryKey rk_ip=rk.OpenSubKey(strPort, true);
 					if (rk_ip==null)
@@ -315,25 +314,25 @@ namespace novaVportRegistry
 			RegistryKey rk = Registry.LocalMachine;
 			try
 			{
-				RegistryKey rk_autostart = rk.OpenSubKey(REGISTRY_KEY_DATA_12, true);
-				if (rk_autostart == null)
+				RegistryKey subkey = rk.OpenSubKey(REGISTRY_KEY_DATA_12, true);
+				if (subkey == null)
 				{
 					return -1;
 				}
 
-				string[] strNames = rk_autostart.GetSubKeyNames();
+				string[] strNames = subkey.GetSubKeyNames();
 
 				for (int i = 0; i < strNames.Length; i++)
 				{
 					if (string.Compare("Port", 0, strNames[i], 0, 4, true) == 0)
 					{
-						rk_autostart.DeleteSubKey(strNames[i], false);
+						subkey.DeleteSubKey(strNames[i], false);
 						erg = 0;
 					}
 
 				}
 
-				rk_autostart.Close();
+				subkey.Close();
 				return erg;
 			}
 			catch (Exception exep)

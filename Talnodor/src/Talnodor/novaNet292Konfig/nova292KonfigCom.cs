@@ -147,7 +147,7 @@ namespace Talnodor.novaNet292Konfig
 
 			byte[] strCTRC = { 0x03 };
 			bool bIsOK = true;
-			int iMaxCoutn = 2;
+			int iMaxCount = 2;
 			int iCount = 0;
 			try
 			{
@@ -195,7 +195,7 @@ namespace Talnodor.novaNet292Konfig
 
 					iCount++;
 
-				} while (!bIsOK && iCount < iMaxCoutn);
+				} while (!bIsOK && iCount < iMaxCount);
 				// the device is restarted only with the written configuration read back unchanged
 				if (!bIsOK)
 					return false;

@@ -8,8 +8,8 @@ namespace Talnodor.novaNet292Konfig
 	{
 		public IPAddress IPAdress = IPAddress.Any;
 		public string strIPAddress = String.Empty;
-		public string iOrderNr = "00";
-		public string strDecription = String.Empty;
+		public string strOrderNr = "00";
+		public string strDescription = String.Empty;
 		public int iPort = 0;
 		public int iComPort = 0;
 		public int iTCP_Repeat = 0;
@@ -21,8 +21,8 @@ namespace Talnodor.novaNet292Konfig
 		{
 			IPAdress = System.Net.IPAddress.Any;
 			strIPAddress = String.Empty;
-			strDecription = String.Empty;
-			iOrderNr = "00";
+			strDescription = String.Empty;
+			strOrderNr = "00";
 			iPort = 0;
 			iComPort = 0;
 			iTCP_Repeat = 0;

@@ -59,13 +59,13 @@ namespace Talnodor.novaNet292Konfig
 			commuPort.Handshake = Handshake.None;
 			commuPort.NewLine = "\n";
 
-			int iFindDubleIP = 0;
+			int iFindDoubleIP = 0;
 
 			if (!prgTFTPserver.isFtpStartet)
 			{
 				nova292Network IPtest = new nova292Network();
 				IPtest.IPAdress = System.Net.IPAddress.Parse(TFTP_IP_ADRESS);
-				if (!IPtest.IfExistIP(ref iFindDubleIP))
+				if (!IPtest.IfExistIP(ref iFindDoubleIP))
 				{
 					String strMessageIP = String.Format(rm.GetString("IDS_ERROR_IP_ADRESS"), IPtest.IPAdress.ToString());
 					MessageBox.Show(strMessageIP, rm.GetString("IDS_ERROR_IP_TITEL"));
@@ -112,7 +112,7 @@ namespace Talnodor.novaNet292Konfig
 			{
 				bFTPopen = prgTFTPserver.isFtpStartet;
 			}
-			if (iFindDubleIP > 0)
+			if (iFindDoubleIP > 0)
 			{
 				MessageBox.Show(rm.GetString("IDS_TEXT_MULTI_IP_MESSAGE"), rm.GetString("IDS_TEXT_MULTI_IP_TITLE"));
 			}

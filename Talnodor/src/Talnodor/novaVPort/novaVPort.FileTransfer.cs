@@ -39,7 +39,7 @@ namespace Talnodor.novaVPort
         public int VPortOpenSocket(  System.Net.IPAddress ip_IPAdress , int iPort , ref int iVersion , ref string strError)
         {
             int iAbort = -1;
-            int iReceiveLenght = 0;
+            int iReceiveLength = 0;
 
             string strInput = null;
             byte[] KeyBuffer = new byte[2048];
@@ -72,14 +72,14 @@ namespace Talnodor.novaVPort
                  }
                  else
                  {
-                     iReceiveLenght = VPortSock.Receive(KeyBuffer, KeyBuffer.Length, System.Net.Sockets.SocketFlags.None);
-                     strInput = ASCII.GetString(KeyBuffer, 0, iReceiveLenght);
+                     iReceiveLength = VPortSock.Receive(KeyBuffer, KeyBuffer.Length, System.Net.Sockets.SocketFlags.None);
+                     strInput = ASCII.GetString(KeyBuffer, 0, iReceiveLength);
                     
                      if (strInput.StartsWith("MESSAGE ROUTER VERSION"))
                      {
                          Regex reg = new Regex(" ");
                          String[] sRepl = reg.Split(strInput);
-                         iVersion = CopmareProgVersion(PRG_VERSION_MIN, sRepl[3]);
+                         iVersion = CompareProgVersion(PRG_VERSION_MIN, sRepl[3]);
                          
                          if ((iVersion == 1) || (iVersion == 0))
                          {
@@ -147,15 +147,15 @@ namespace Talnodor.novaVPort
             try
             { 
                  byte[] MessageBuffer = ASCII.GetBytes(Command);
-                 int IATreadBytes = VPortSock.Send(MessageBuffer, MessageBuffer.Length, System.Net.Sockets.SocketFlags.None);
+                 int iSentBytes = VPortSock.Send(MessageBuffer, MessageBuffer.Length, System.Net.Sockets.SocketFlags.None);
 
-                 if (IATreadBytes == 0)
+                 if (iSentBytes == 0)
                  {
                      iAbort = -1;
                  }
                  else
                  {
-                     iAbort = IATreadBytes;
+                     iAbort = iSentBytes;
                  }
             }
 
@@ -288,7 +288,7 @@ namespace Talnodor.novaVPort
             return 0;
         }
         
-        private static int CopmareProgVersion(string sVersionVPort, string sVersionNova292)
+        private static int CompareProgVersion(string sVersionVPort, string sVersionNova292)
         {
             sVersionVPort.Replace(" ", "");
             sVersionNova292.Replace(" ", "");

@@ -183,7 +183,7 @@ namespace Talnodor.novaVPort
 		private bool bAppClosing;
 
 		// Wird per Switch angegeben ob Trace-File geschrieben wird
-		private static bool	bAppLockbuch = true;
+		private static bool	bAppLogbuch = true;
 		/// <summary>
 		/// Read from the registry in VorbereiteStart; when true, telegrams are hex-dumped to the
 		/// log and the log rotates through numbered trace files instead of a single .bak file.
@@ -482,7 +482,7 @@ namespace Talnodor.novaVPort
 			// InitializeComponent load the right language.
 			SetDefaultUICulture();
 			//Read Switch
-			this.ReadStartAguments();
+			this.ReadStartArguments();
 
 			rm = new ResourceManager("novaVPort.novaVPortText", GetType().Assembly);
 
@@ -498,7 +498,7 @@ namespace Talnodor.novaVPort
 		/// Accepts 'port N [open]' and '-applicationLanguage culture' in any order; N is 1-based
 		/// into the registry list, so 'port 2' loads entry 1, and 'port 0' also loads entry 0.
 		/// </summary>
-		private void ReadStartAguments()
+		private void ReadStartArguments()
 		{
 			string [] argA;
 			// Get commands
@@ -547,7 +547,7 @@ namespace Talnodor.novaVPort
 						ip_IPAdress = reg292Data75.IPAdress;
 						iTCP_Sleep = reg292Data75.iTCP_Sleep;
 						iTCP_Repeat = reg292Data75.iTCP_Repeat;
-						strDescription = reg292Data75.strDecription;
+						strDescription = reg292Data75.strDescription;
 						if(reg292Data75.iTCP_Auto == 1) bTCP_Auto = true;
 						else bTCP_Auto = false;
 					}
@@ -625,7 +625,7 @@ namespace Talnodor.novaVPort
 		/// Wires the worker events; must run after the worker is created and before RunWorkerAsync,
 		/// and progress reporting is needed because all UI updates go through ProgressChanged.
 		/// </summary>
-		private void InitializeBackgoundWorker()
+		private void InitializeBackgroundWorker()
 		{
 			backgroundWatchCom.DoWork += new DoWorkEventHandler(backgroundWatchCom_DoWork);
 			backgroundWatchCom.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWatchCom_RunWorkerCompleted);
@@ -815,7 +815,7 @@ namespace Talnodor.novaVPort
 			this.notifyIconApp.Visible = true;
 			this.notifyIconApp.DoubleClick += new EventHandler(this.notifyIconApp_DoubleClick);
 
-			this.Text = string.Format("{0}", rm.GetString("IDS_APP_TITEL_VPORT"));
+			this.Text = rm.GetString("IDS_APP_TITEL_VPORT");
 
 			//Read Local Registry Data
 			novaVPortReg				vPortReg;
@@ -858,7 +858,7 @@ namespace Talnodor.novaVPort
 								rm.GetString("IDS_TXT_TCPIP"),
 								reg292Data.IPAdress.ToString());
 						strDataFormat += string.Format("\t{0}",
-								reg292Data.strDecription);
+								reg292Data.strDescription);
 						vPortSelect.listBoxPort.Items.Add(strDataFormat);
 						// Maps list row to registry index: with entries for COM 0, COM 3 and COM
 						// 5, rows 0 and 1 map to indexes 1 and 2.
@@ -888,7 +888,7 @@ namespace Talnodor.novaVPort
 					ip_IPAdress = reg292Data.IPAdress;
 					iTCP_Sleep = reg292Data.iTCP_Sleep;
 					iTCP_Repeat = reg292Data.iTCP_Repeat;
-					strDescription = reg292Data.strDecription;
+					strDescription = reg292Data.strDescription;
 					if(reg292Data.iTCP_Auto == 1) bTCP_Auto = true;
 					else bTCP_Auto = false;
 					// The tooltip is set again because the chosen COM port only became known now.
@@ -961,7 +961,7 @@ namespace Talnodor.novaVPort
 
 			// BackgroundWorker
 			backgroundWatchCom = new System.ComponentModel.BackgroundWorker();
-			InitializeBackgoundWorker();
+			InitializeBackgroundWorker();
 			// The worker must start last because it reads vport, bar_VonCom and the connection
 			// settings prepared above.
 			backgroundWatchCom.RunWorkerAsync();
@@ -1126,7 +1126,7 @@ namespace Talnodor.novaVPort
 			{
 				bool bIsOpenCom;
 				// Forwards only while a client holds the COM port.
-				bIsOpenCom = vport.PortStatus(true, MAX_ANZAHL_SOCKET_OPEN);
+				bIsOpenCom = vport.PortStatus(true, 100);
 				if(b_AntwortGedraeht)
 				{
 					if(bIsOpenCom) vport.DataToPort(str_sendFrage292);
@@ -1427,11 +1427,11 @@ namespace Talnodor.novaVPort
 					// die Anzahl des in diesem Durchlauf gelesenen Bytes iLesePointer
 					if(iNextTestByte >= iLesePointer) break;
 
-					int IEindeutig;		// Var für Kennzeichnung des eindeutigen Telegrammtyps
+					int iEindeutig;		// Var für Kennzeichnung des eindeutigen Telegrammtyps
 					// Only the two top bits classify the element.
-					IEindeutig = (bar_VonCom[iNextTestByte] & 0xC0);
+					iEindeutig = (bar_VonCom[iNextTestByte] & 0xC0);
 
-					switch(IEindeutig)
+					switch(iEindeutig)
 					{
 						// Byte mit SWIN = 11000-2
 						// in diesem Fall wird der Geamte Datensaz ohne
@@ -1796,7 +1796,7 @@ namespace Talnodor.novaVPort
 										TimenowForCompare = DateTime.Now;
 										do
 										{
-											Thread.Sleep(MAX_ANZAHL_SOCKET_OPEN);
+											Thread.Sleep(100);
 											diff = DateTime.Now.Subtract(TimenowForCompare);
 										}
 										while(diff.Milliseconds < 750);
@@ -1824,7 +1824,7 @@ namespace Talnodor.novaVPort
 								{
 									diff = DateTime.Now.Subtract(TimenowForCompare);
 									Thread.Sleep(25);
-								} while(diff.Milliseconds < MAX_ANZAHL_SOCKET_OPEN);
+								} while(diff.Milliseconds < 100);
 								// After an error parsing restarts at offset 8 and the next read
 								// uses a limit of 1.
 								strGelesen = null;
@@ -1917,7 +1917,7 @@ namespace Talnodor.novaVPort
 							TimenowForCompare = DateTime.Now;
 							do
 							{
-								Thread.Sleep(MAX_ANZAHL_SOCKET_OPEN);
+								Thread.Sleep(100);
 								diff = DateTime.Now.Subtract(TimenowForCompare);
 							}
 							while(diff.Milliseconds < 500);
@@ -1987,7 +1987,7 @@ namespace Talnodor.novaVPort
 								try
 								{
 									bool bIsOpenComWait;
-									bIsOpenComWait = vport.PortStatus(true, MAX_ANZAHL_SOCKET_OPEN);
+									bIsOpenComWait = vport.PortStatus(true, 100);
 									if(bIsOpenComWait)
 									{
 										vport.DataFromPort(0, 10);
@@ -2032,7 +2032,7 @@ namespace Talnodor.novaVPort
 						// (iTCP_Repeat 0) the error box is requested after 100 failures, and only
 						// if threadShowMessage does not exist yet.
 						iTCP_OpenTry ++;
-						if(iTCP_Repeat == 0 && iTCP_OpenTry > 100)
+						if(iTCP_Repeat == 0 && iTCP_OpenTry > MAX_ANZAHL_SOCKET_OPEN)
 						{
 							// ggf einmalig Anzeige Datensyncro-Fehler
 							if(threadShowMessage == null)
@@ -2276,7 +2276,7 @@ namespace Talnodor.novaVPort
 	/// </summary>
 	public static bool WriteLogFile(string strWriteString)
 	{
-		if(!bAppLockbuch) return (true);
+		if(!bAppLogbuch) return (true);
 		if(strLogFileName == null) return (true);
 		string strWriteFile;
 		// 'NEW LINE' is a marker that writes an empty line instead of a stamped entry.
@@ -2405,9 +2405,9 @@ namespace Talnodor.novaVPort
 
 			do
 			{
-				int IEindeutig = bar_Von292Buffer[iDataStart] & 0xC0;
+				int iEindeutig = bar_Von292Buffer[iDataStart] & 0xC0;
 				// Zielpunktdaten oder Datenanforderung
-				if(IEindeutig == 0xC0)
+				if(iEindeutig == 0xC0)
 				{
 					bFound = true;
 					bRetvalue = true;

@@ -18,7 +18,7 @@ namespace Talnodor.novaVportRegistry {
 		public const string		REGISTRY_KEY_DATA_10	=	@"software\talnodor\novaVPort\1.0";		// Registrierungseintrag für novaVPort
 		public const string		REGISTRY_KEY_DATA_12	=	@"software\talnodor\novaVPort\1.2";		// Registrierungseintrag für novaVPort
 		public const string		REGISTRY_KEY_DATA_13	=	@"software\talnodor\novaVPort\1.3";		// Registrierungseintrag für novaVPort
-		public const string		REGISTRY_KEY_ATOSTART	=	"SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run";
+		public const string		REGISTRY_KEY_AUTOSTART	=	"SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run";
 		public const string		REGISTRY_KEY_INSTPATH	=	@"SOFTWARE\Talnodor\CASE\Tools\novaNet292\1.3";
 
 		private enum enumRegistryBase {
@@ -44,10 +44,10 @@ namespace Talnodor.novaVportRegistry {
 		/// wird, die Information geschrieben. Anschließend wird der Registryschlüssel
 		/// zurückgegeben.
 		/// </summary>
-		/// <param name="iCuontVPort">Lfd. Nr. des vPorts der gestartet werden soll</param>
-		/// <param name="iPortrNr">COM-Port</param>
+		/// <param name="iCountVPort">Lfd. Nr. des vPorts der gestartet werden soll</param>
+		/// <param name="iPortNr">COM-Port</param>
 		/// <returns>Gibt den erstellten Registry-Schlüssel für den Aplikationsaufruf zurück</returns>
-		public int WriteAutostartInfo(int iCuontVPort, int iPortrNr) {
+		public int WriteAutostartInfo(int iCountVPort, int iPortNr) {
 			int				iRetValue = 0;
 			RegistryKey		LocalKey = Registry.LocalMachine;
 			string			strCall;
@@ -57,17 +57,17 @@ namespace Talnodor.novaVportRegistry {
 
 			strCall = string.Format("{0}\\novaVPort.exe",sPath);
 
-			string strPort = string.Format("Port {0}",iPortrNr);
+			string strPort = string.Format("Port {0}",iPortNr);
 			strCall = string.Format(@"""{0}"" {1}",strCall,strPort);
 
 			try {
-				RegistryKey zweig = LocalKey.OpenSubKey(REGISTRY_KEY_ATOSTART,true);
+				RegistryKey zweig = LocalKey.OpenSubKey(REGISTRY_KEY_AUTOSTART,true);
 				if (zweig == null) {
 					iRetValue = 0;
 				}
 				if (zweig != null) {
 
-					zweig.SetValue("novaVPort" + iCuontVPort.ToString(), strCall);
+					zweig.SetValue("novaVPort" + iCountVPort.ToString(), strCall);
 					zweig.Close();
 					iRetValue = 1;
 				}
@@ -84,11 +84,11 @@ namespace Talnodor.novaVportRegistry {
 		/// Sucht die Information für das Autostart des Ports
 		///
 		/// </summary>
-		/// <param name="iCuontVPort">Lfd. Nr. des vPorts, dessen Eintrag novaVPort&lt;Nr&gt; gesucht wird</param>
+		/// <param name="iCountVPort">Lfd. Nr. des vPorts, dessen Eintrag novaVPort&lt;Nr&gt; gesucht wird</param>
 		/// <returns>
 		/// Gibt den Registry-Schlüssel für den Aplikationsaufruf und den COM-Port zurück
 		/// </returns>
-		public int SearchAutostartInfo(int iCuontVPort) {
+		public int SearchAutostartInfo(int iCountVPort) {
 			int				iRetValue = 0;
 			RegistryKey		LocalKey = Registry.LocalMachine;
 			string			strCall;
@@ -98,18 +98,18 @@ namespace Talnodor.novaVportRegistry {
 
 			strCall = string.Format("{0}\\novaVPort.exe",sPath);
 
-			string strPort = string.Format("Port {0}",iCuontVPort);
+			string strPort = string.Format("Port {0}",iCountVPort);
 			strCall = string.Format(@"""{0}"" {1}",strCall,strPort);
 
 			try {
-				RegistryKey zweig = LocalKey.OpenSubKey(REGISTRY_KEY_ATOSTART,true);
+				RegistryKey zweig = LocalKey.OpenSubKey(REGISTRY_KEY_AUTOSTART,true);
 				if (zweig == null) {
 					iRetValue = -1;
 				}
 				if (zweig != null) {
-					string[] strHeliosName = zweig.GetValueNames();
-					for (int i=0; i < strHeliosName.Length; i++) {
-						if (string.Compare("novaVPort" + iCuontVPort.ToString(),strHeliosName[i],true) == 0) {
+					string[] strValueNames = zweig.GetValueNames();
+					for (int i=0; i < strValueNames.Length; i++) {
+						if (string.Compare("novaVPort" + iCountVPort.ToString(),strValueNames[i],true) == 0) {
 							iRetValue = 1;
 						}
 					}
@@ -129,15 +129,15 @@ namespace Talnodor.novaVportRegistry {
 			RegistryKey		LocalKey = Registry.LocalMachine;
 
 			try {
-				RegistryKey zweig = LocalKey.OpenSubKey(REGISTRY_KEY_ATOSTART,true);
+				RegistryKey zweig = LocalKey.OpenSubKey(REGISTRY_KEY_AUTOSTART,true);
 				if (zweig == null) {
 					return -1;
 				}
 
-				string[] strHeliosName = zweig.GetValueNames();
-				for (int i=0; i < strHeliosName.Length; i++) {
-					if (string.Compare("novaVPort",0,strHeliosName[i],0,9,true) == 0) {
-						zweig.DeleteValue(strHeliosName[i],false);
+				string[] strValueNames = zweig.GetValueNames();
+				for (int i=0; i < strValueNames.Length; i++) {
+					if (string.Compare("novaVPort",0,strValueNames[i],0,9,true) == 0) {
+						zweig.DeleteValue(strValueNames[i],false);
 						iRetValue = 0;
 					}
 				}
@@ -188,14 +188,13 @@ namespace Talnodor.novaVportRegistry {
 			string strZweigName = "";
 			// Alle vorhandenen Zweige positionieren
 			for (int i = 1; i <= strVPort.Length; i++) {
-				Talnodor.novaNet292Konfig.nova292RegData strRegData = new Talnodor.novaNet292Konfig.nova292RegData();
+				Talnodor.novaNet292Konfig.nova292RegData oRegData = new Talnodor.novaNet292Konfig.nova292RegData();
 
-				strRegData.ClearData();
+				oRegData.ClearData();
 
 				strZweigName = "Port" + i.ToString();
 				if (Version == enumRegistryVersion.VERSION_10) {
-					int iZweig = i - 1;
-					strZweigName = "Port" + iZweig.ToString();
+					strZweigName = "Port" + (i - 1).ToString();
 					strRegistryPath = REGISTRY_KEY_DATA_10 + "\\" + strVPort[i-1];
 				}
 				if (Version == enumRegistryVersion.VERSION_12) {
@@ -212,67 +211,66 @@ namespace Talnodor.novaVportRegistry {
 					string[] strPortName = zweigPort.GetValueNames();
 					for (int o=0; o < strPortName.Length; o++) {
 						if (string.Compare(strPortName[o], "ComPort") == 0) {
-							strRegData.iComPort  = System.Convert.ToInt32(zweigPort.GetValue(strPortName[o]));
+							oRegData.iComPort  = System.Convert.ToInt32(zweigPort.GetValue(strPortName[o]));
 						}
 						if (string.Compare(strPortName[o], "IP_Port") == 0) {
-							strRegData.strIPAddress = System.Convert.ToString(zweigPort.GetValue(strPortName[o]));
-							if (strRegData.strIPAddress != null && strRegData.strIPAddress != "") {
+							oRegData.strIPAddress = System.Convert.ToString(zweigPort.GetValue(strPortName[o]));
+							if (oRegData.strIPAddress != null && oRegData.strIPAddress != "") {
 								try {
-									IPAddress myIpAddress = IPAddress.Parse(strRegData.strIPAddress);
-									strRegData.IPAdress = myIpAddress;
+									oRegData.IPAdress = IPAddress.Parse(oRegData.strIPAddress);
 								} catch(Exception Ex) {
 									MessageBox.Show(Ex.ToString());
-									strRegData.IPAdress = IPAddress.Any;
+									oRegData.IPAdress = IPAddress.Any;
 								}
 							}
 						}
 						if (string.Compare(strPortName[o], "Port") == 0) {
-							strRegData.iPort = System.Convert.ToInt32(zweigPort.GetValue(strPortName[o]));
+							oRegData.iPort = System.Convert.ToInt32(zweigPort.GetValue(strPortName[o]));
 						}
 						if (string.Compare(strPortName[o], "TCP_Auto") == 0) {
 							int iWert = System.Convert.ToInt32(zweigPort.GetValue(strPortName[o]));
 							if (iWert != 0) {
-								strRegData.iTCP_Auto  = 1;
+								oRegData.iTCP_Auto  = 1;
 							} else {
-							 strRegData.iTCP_Auto  = 0;
+							 oRegData.iTCP_Auto  = 0;
 							}
 						}
 						if (string.Compare(strPortName[o], "AutoStart") == 0) {
 							int iWert = System.Convert.ToInt32(zweigPort.GetValue(strPortName[o]));
 							if (iWert != 0) {
-								strRegData.iAutoStart  = 1;
+								oRegData.iAutoStart  = 1;
 								int iRetval = SearchAutostartInfo(i);
 								if (iRetval == 0) {
 									WriteAutostartInfo(i,i);
 								}
 							} else {
-								strRegData.iAutoStart = 0;
+								oRegData.iAutoStart = 0;
 							}
 						}
 						if (string.Compare(strPortName[o], "TCP_Repeat") == 0) {
-								strRegData.iTCP_Repeat = System.Convert.ToInt32(zweigPort.GetValue(strPortName[o]));
+								oRegData.iTCP_Repeat = System.Convert.ToInt32(zweigPort.GetValue(strPortName[o]));
 						}
 						if (string.Compare(strPortName[o], "TCP_Sleep") == 0) {
-								strRegData.iTCP_Sleep = System.Convert.ToInt32(zweigPort.GetValue(strPortName[o]));
+								oRegData.iTCP_Sleep = System.Convert.ToInt32(zweigPort.GetValue(strPortName[o]));
 						}
 						if (string.Compare(strPortName[o], "Description") == 0) {
-							strRegData.strDecription = System.Convert.ToString(zweigPort.GetValue(strPortName[o]));
+							oRegData.strDescription = System.Convert.ToString(zweigPort.GetValue(strPortName[o]));
 						}
 					}
 					zweigPort.Close();
 					if (Version == enumRegistryVersion.VERSION_10) {
-						if (strRegData.IPAdress != IPAddress.Any && strRegData.iComPort != 0) {
+						if (oRegData.IPAdress != IPAddress.Any && oRegData.iComPort != 0) {
 							iVPortCount ++;
-							strRegData.iOrderNr = string.Format("{0}",iVPortCount.ToString("00"));
-							RegData.Add(strRegData);
+							oRegData.strOrderNr = iVPortCount.ToString("00");
+							RegData.Add(oRegData);
 						}
 					} else {
 							iVPortCount ++;
-							strRegData.iOrderNr = string.Format("{0}",iVPortCount.ToString("00"));
-							RegData.Add(strRegData);
+							oRegData.strOrderNr = iVPortCount.ToString("00");
+							RegData.Add(oRegData);
 					}
 				}
-				strRegData = null;
+				oRegData = null;
 			}
 			return iVPortCount;
 		}
@@ -404,8 +402,7 @@ namespace Talnodor.novaVportRegistry {
 				zweig.Close();
 
 				for (int i = 1; i <= RegData.Count; i++) {
-					Talnodor.novaNet292Konfig.nova292RegData strLineInfo = new Talnodor.novaNet292Konfig.nova292RegData();
-					strLineInfo = (Talnodor.novaNet292Konfig.nova292RegData)RegData[i-1];
+					Talnodor.novaNet292Konfig.nova292RegData oLineInfo = (Talnodor.novaNet292Konfig.nova292RegData)RegData[i-1];
 					strRegistryPath = REGISTRY_KEY_DATA_13 + "\\Port" + i.ToString();
 					RegistryKey zweigPort = LocalKey.OpenSubKey(strRegistryPath,true);
 					if (zweigPort == null) {
@@ -413,22 +410,22 @@ namespace Talnodor.novaVportRegistry {
 					}
 					if (zweigPort != null)	{
 						try {
-							zweigPort.SetValue("ComPort",strLineInfo.iComPort.ToString());
-							zweigPort.SetValue("IP_Port",strLineInfo.strIPAddress);
-							zweigPort.SetValue("Port",strLineInfo.iPort.ToString());
-							zweigPort.SetValue("Description",strLineInfo.strDecription);
-							if (strLineInfo.iTCP_Auto != 0) {
+							zweigPort.SetValue("ComPort",oLineInfo.iComPort.ToString());
+							zweigPort.SetValue("IP_Port",oLineInfo.strIPAddress);
+							zweigPort.SetValue("Port",oLineInfo.iPort.ToString());
+							zweigPort.SetValue("Description",oLineInfo.strDescription);
+							if (oLineInfo.iTCP_Auto != 0) {
 								zweigPort.SetValue("TCP_Auto","1");
 							} else {
 								zweigPort.SetValue("TCP_Auto","0");
 							}
-							if (strLineInfo.iAutoStart != 0) {
+							if (oLineInfo.iAutoStart != 0) {
 								zweigPort.SetValue("AutoStart","1");
 							} else {
 								zweigPort.SetValue("AutoStart","0");
 							}
-							zweigPort.SetValue("TCP_Repeat",strLineInfo.iTCP_Repeat.ToString());
-							zweigPort.SetValue("TCP_Sleep",strLineInfo.iTCP_Sleep.ToString());
+							zweigPort.SetValue("TCP_Repeat",oLineInfo.iTCP_Repeat.ToString());
+							zweigPort.SetValue("TCP_Sleep",oLineInfo.iTCP_Sleep.ToString());
 						} finally {
 							zweigPort.Close();
 						}
@@ -450,7 +447,6 @@ namespace Talnodor.novaVportRegistry {
 
 			string				strRegistryPath;                        // Rückgabe Name des gefundenen Registry-Key
 			RegistryKey			LocalKey = Registry.LocalMachine;
-			Talnodor.novaNet292Konfig.nova292RegData strLineInfo = new Talnodor.novaNet292Konfig.nova292RegData();
 			strRegistryPath = REGISTRY_KEY_DATA_13;
 			RegistryKey zweigPort = LocalKey.OpenSubKey(strRegistryPath,true);
 			if (zweigPort != null) {
