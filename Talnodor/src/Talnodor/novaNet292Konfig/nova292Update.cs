@@ -43,7 +43,6 @@ namespace Talnodor.novaNet292Konfig
 
 			UpdStatus = enumRuning;
 
-			System.Text.ASCIIEncoding newASCIIEncoding = new System.Text.ASCIIEncoding();
 			TraceCom = ListBoxTraceCom;
 
 			commuPort.Close();
@@ -243,10 +242,10 @@ namespace Talnodor.novaNet292Konfig
 								}
 								if (strLine.StartsWith("waitfornextcommand"))
 								{
-									BefPruef strOK = new BefPruef();
-									strOK.pruefArt = TestAntwortArt.Antw_OK_Wait;
-									strOK.pruefString = strSplit[1].Trim();
-									listBefOK.Add(strOK);
+									BefPruef befOK = new BefPruef();
+									befOK.pruefArt = TestAntwortArt.Antw_OK_Wait;
+									befOK.pruefString = strSplit[1].Trim();
+									listBefOK.Add(befOK);
 								}
 								else if (strLine.StartsWith("sendcommand"))
 								{
@@ -264,45 +263,45 @@ namespace Talnodor.novaNet292Konfig
 								}
 								else if (strLine.StartsWith("answerokstartswith"))
 								{
-									BefPruef strOK = new BefPruef();
-									strOK.pruefArt = TestAntwortArt.Antw_OK_Start;
-									strOK.pruefString = strSplit[1].Trim();
-									listBefOK.Add(strOK);
+									BefPruef befOK = new BefPruef();
+									befOK.pruefArt = TestAntwortArt.Antw_OK_Start;
+									befOK.pruefString = strSplit[1].Trim();
+									listBefOK.Add(befOK);
 								}
 								else if (strLine.StartsWith("answerokcontains"))
 								{
-									BefPruef strOK = new BefPruef();
-									strOK.pruefArt = TestAntwortArt.Antw_OK_Contains;
-									strOK.pruefString = strSplit[1].Trim();
-									listBefOK.Add(strOK);
+									BefPruef befOK = new BefPruef();
+									befOK.pruefArt = TestAntwortArt.Antw_OK_Contains;
+									befOK.pruefString = strSplit[1].Trim();
+									listBefOK.Add(befOK);
 								}
 								else if (strLine.StartsWith("answerok"))
 								{
-									BefPruef strOK = new BefPruef();
-									strOK.pruefArt = TestAntwortArt.Antw_OK_all;
-									strOK.pruefString = strSplit[1].Trim();
-									listBefOK.Add(strOK);
+									BefPruef befOK = new BefPruef();
+									befOK.pruefArt = TestAntwortArt.Antw_OK_all;
+									befOK.pruefString = strSplit[1].Trim();
+									listBefOK.Add(befOK);
 								}
 								else if (strLine.StartsWith("answererrstartswith"))
 								{
-									BefPruef strErr = new BefPruef();
-									strErr.pruefArt = TestAntwortArt.Antw_ERR_Start;
-									strErr.pruefString = strSplit[1].Trim();
-									listBefOK.Add(strErr);
+									BefPruef befErr = new BefPruef();
+									befErr.pruefArt = TestAntwortArt.Antw_ERR_Start;
+									befErr.pruefString = strSplit[1].Trim();
+									listBefOK.Add(befErr);
 								}
 								else if (strLine.StartsWith("answererrcontains"))
 								{
-									BefPruef strErr = new BefPruef();
-									strErr.pruefArt = TestAntwortArt.Antw_ERR_Contains;
-									strErr.pruefString = strSplit[1].Trim();
-									listBefOK.Add(strErr);
+									BefPruef befErr = new BefPruef();
+									befErr.pruefArt = TestAntwortArt.Antw_ERR_Contains;
+									befErr.pruefString = strSplit[1].Trim();
+									listBefOK.Add(befErr);
 								}
 								else if (strLine.StartsWith("answererr"))
 								{
-									BefPruef strErr = new BefPruef();
-									strErr.pruefArt = TestAntwortArt.Antw_ERR_all;
-									strErr.pruefString = strSplit[1].Trim();
-									listBefOK.Add(strErr);
+									BefPruef befErr = new BefPruef();
+									befErr.pruefArt = TestAntwortArt.Antw_ERR_all;
+									befErr.pruefString = strSplit[1].Trim();
+									listBefOK.Add(befErr);
 								}
 							}
 						}
@@ -317,7 +316,7 @@ namespace Talnodor.novaNet292Konfig
 				{
 					if (streamFileReader != null)
 					{
-						((IDisposable)streamFileReader).Dispose();
+						streamFileReader.Dispose();
 					}
 				}
 			}
@@ -422,7 +421,6 @@ namespace Talnodor.novaNet292Konfig
 			DateTime startTime = DateTime.Now;
 			bool isOK = false;
 			bool hasError = false;
-			bool hasComError = false;
 			Regex regexSplit = new Regex("\n");
 			
 			if (!commuPort.IsOpen)
