@@ -884,7 +884,7 @@ namespace novaNet292Konfig
 						case '\n':
 							break;
 						case '\r' :
-							msg += Convert.ToString("\r\n");
+							msg += "\r\n";
 							break;
 						default:
 							msg += Convert.ToString(CharVal);
@@ -896,7 +896,7 @@ namespace novaNet292Konfig
 				{
 					CharLen = msg.Length;
 					if (CharLen==0)
-						msg = Convert.ToString("\r\n");
+						msg = "\r\n";
 					// The string is turned back into bytes one char at a time. Every char came
 					// from a single byte, so Convert.ToByte keeps each value, including 255 (IAC).
 					strNewMsg = new Byte[CharLen];

@@ -635,9 +635,9 @@ namespace novaVPort
         {
             // ProgressPercentage carries an enumDefineMessage code rather than a percentage, and
             // UserState carries optional text.
-            int Start_n_Stop = e.ProgressPercentage;
+            int iMessage = e.ProgressPercentage;
 
-            switch (Start_n_Stop)
+            switch (iMessage)
             {
                 // While local software holds the COM port, both manual TCP buttons are disabled,
                 // so only the worker's requests open or close the link.
@@ -1660,7 +1660,7 @@ namespace novaVPort
                 iLesePointer += strGelesen.Length;
 
 
-                bool bTestDelimeter = true;
+                bool bTestDelimiter = true;
 
                 // With more than four bytes buffered, leading bytes are shifted out one at a time
                 // until the buffer starts with 55 55 55 55 or fewer than four remain. Example: 00
@@ -1679,7 +1679,7 @@ namespace novaVPort
                         iLesePointer--;
                         // A shift happened, so byte 4 of the realigned buffer decides the header
                         // length.
-                        bTestDelimeter = false;
+                        bTestDelimiter = false;
 
 
                         if (iLesePointer < 4)
@@ -1688,7 +1688,7 @@ namespace novaVPort
 
                     }
                     // SYnc ist richtig, nun prüfen wie telegramm ist auswerten
-                    if (bTestDelimeter == false)
+                    if (bTestDelimiter == false)
                     {
                         // Byte 4 equal to 0xF4 means two more header bytes, so block scanning
                         // starts at index 10 instead of 8.

@@ -32,18 +32,9 @@ namespace Talnodor.novaNet292Konfig
 		{
 			bool bFind = false;
 			IPInterfaceProperties properties = currentInterface.GetIPProperties();
-			String strx = properties.DnsSuffix.ToString();
-
-			IPAddressInformationCollection listADV = properties.AnycastAddresses;
-			foreach (IPAddressInformation adr in listADV)
-			{
-				String strU = adr.Address.ToString();
-			}
-
 			UnicastIPAddressInformationCollection coll = properties.UnicastAddresses;
 			foreach (UnicastIPAddressInformation adr in coll)
 			{
-				String strU = adr.Address.ToString();
 				if (IPAdress.Equals(adr.Address))
 				{
 					bFind = true;
@@ -55,7 +46,6 @@ namespace Talnodor.novaNet292Konfig
 			MulticastIPAddressInformationCollection listM = properties.MulticastAddresses;
 			foreach (MulticastIPAddressInformation adr in listM)
 			{
-				String strU = adr.Address.ToString();
 				if (IPAdress.Equals(adr.Address))
 				{
 					bFind = true;

@@ -504,13 +504,13 @@ namespace Talnodor.novaVPort
 			// Get commands
 			argA = Environment.GetCommandLineArgs();
 
-			ArrayList DatenDruckArray = new ArrayList();
-			nova292RegData				reg292Data75;
+			ArrayList DatenArray = new ArrayList();
+			nova292RegData				reg292Data;
 			novaVPortReg				vPortReg;
 
 			vPortReg = new novaVPortReg();
 			// Reads every configured port entry so the port argument can index into it.
-			vPortReg.ReadNetzInfo(ref DatenDruckArray, novaVPortReg.enumRegistryVersion.VERSION_13);
+			vPortReg.ReadNetzInfo(ref DatenArray, novaVPortReg.enumRegistryVersion.VERSION_13);
 
 			int ii;
 			ii = 1;
@@ -539,16 +539,16 @@ namespace Talnodor.novaVPort
 						// Converts the 1-based port number to a list index.
 						if(iPortInfo > 0) iPortInfo--;
 						// A number beyond the list makes the ArrayList indexer throw.
-						reg292Data75 = (nova292RegData) DatenDruckArray[iPortInfo];
-						iPort = reg292Data75.iPort;
+						reg292Data = (nova292RegData) DatenArray[iPortInfo];
+						iPort = reg292Data.iPort;
 						// A nonzero COM port set here makes VorbereiteStart skip the selection
 						// dialog.
-						iComPort = reg292Data75.iComPort;
-						ip_IPAdress = reg292Data75.IPAdress;
-						iTCP_Sleep = reg292Data75.iTCP_Sleep;
-						iTCP_Repeat = reg292Data75.iTCP_Repeat;
-						strDescription = reg292Data75.strDescription;
-						if(reg292Data75.iTCP_Auto == 1) bTCP_Auto = true;
+						iComPort = reg292Data.iComPort;
+						ip_IPAdress = reg292Data.IPAdress;
+						iTCP_Sleep = reg292Data.iTCP_Sleep;
+						iTCP_Repeat = reg292Data.iTCP_Repeat;
+						strDescription = reg292Data.strDescription;
+						if(reg292Data.iTCP_Auto == 1) bTCP_Auto = true;
 						else bTCP_Auto = false;
 					}
 					//Which Language?
@@ -823,7 +823,6 @@ namespace Talnodor.novaVPort
 			nova292RegData				reg292Data = new nova292RegData();
 
 			vPortReg = new novaVPortReg();
-			DatenArray = new ArrayList();
 			int iCountPort;
 			// iCountPort sizes the index map below; the trace switch and the number of trace files
 			// also come from the registry.
@@ -1293,8 +1292,7 @@ namespace Talnodor.novaVPort
 
 			try
 			{
-				byte[] cGelesen = new byte[strGelesen.Length];
-				cGelesen = Port.StringToByteArray(strGelesen);
+				byte[] cGelesen = Port.StringToByteArray(strGelesen);
 				// Appends at the current fill level; bar_VonCom, iLesePointer and iNextTestByte
 				// carry a partial telegram across calls.
 				Array.Copy(cGelesen, 0, bar_VonCom, iLesePointer, cGelesen.Length);
