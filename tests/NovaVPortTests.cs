@@ -227,7 +227,7 @@ public class NovaVPortTests : IDisposable
     }
 
     [Fact]
-    public void Tray_HidesRestoresAndRefusesToEndWhilePortIsOpen()
+    public void TrayIcon_HidesAShownWindow()
     {
         novaVPortStatus form = Form(10, RouterPort);
         // Its Load would run the start (VorbereiteStart), which takes the command line of this test run.
@@ -237,30 +237,31 @@ public class NovaVPortTests : IDisposable
         Ui.Run(() => form.Show());
         Ui.Run(() => Ui.Call(form, "notifyIcon1_DoubleClick", form, EventArgs.Empty));   // a shown window goes to the tray
         Assert.False(Ui.Run(() => form.Visible));
-        Set(form, "backgroundWatchCom", new BackgroundWorker { WorkerSupportsCancellation = true });
-        typeof(novaVPortStatus).GetField("bIsOpenCom", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
-        List<string> shown = Ui.Run(() => Ui.Answer(() => Ui.Call(form, "menuItem1_Click", form, EventArgs.Empty)));
-        Assert.Equal(new[] { "novaVPort: The COM port or the TCP/IP connection is still open. Close the program that uses the COM port first." }, shown);
-        Assert.False(Ui.Run(() => form.IsDisposed));
-        Assert.False(((BackgroundWorker)typeof(novaVPortStatus).GetField("backgroundWatchCom", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).CancellationPending);   // it goes on forwarding
-        typeof(novaVPortStatus).GetField("bIsOpenCom", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        Set(form, "notifyIcon1", new NotifyIcon());
-        Ui.Run(() => Ui.Call(form, "menuItem1_Click", form, EventArgs.Empty));
-        Assert.True(Ui.Run(() => form.IsDisposed));
+        End(form);
     }
 
     [Fact]
-    public void TrayMenu_EndsTheProgram()
+    public void TrayMenu_EndsTheProgramOnlyWithThePortFree()
     {
         Entry(1, 18);
+        File.Delete(Path.Combine(Dir, "LogFileNovaVPort_18.txt"));
+        byte[] telegram = CFComComKomu.bArrayAS_Init(3, 2);
         using (Ui.Tray())
         using (StandIn program = Program("port 1").WaitFor(port: 40018))
         {
+            using (TcpClient com = new TcpClient("127.0.0.1", 40018))
+            {
+                Thread.Sleep(1500);
+                Ui.TrayMenuFirstEntry();                           // Close novaVPort, refused while the port is held
+                Ui.Key("^novaVPort$", "Return");
+                Assert.False(program.Exited(1000));
+                Assert.Equal(16, Exchange(com, telegram).Length);
+            }
             Thread.Sleep(1500);
-            Ui.TrayMenuFirstEntry();                               // Close novaVPort
+            Ui.TrayMenuFirstEntry();
             Assert.True(program.Exited(10000));
         }
-        Assert.Contains("Program stopped", Log(18));
+        Assert.Equal(1, Log(18).Split(new[] { "Program stopped" }, StringSplitOptions.None).Length - 1);
     }
 
     [Fact]

@@ -2348,14 +2348,20 @@ namespace novaVPort
 
         private void menuItem1_Click(Object Sender, EventArgs e)
         {
-            // The only user path that sets bAppClosing before Close. Dispose still refuses to shut
-            // down while COM or TCP is open, and then clears the flag again.
+            // Ending is refused while the COM port or the TCP link is open: the user gets a
+            // warning, and the bridge, the COM port and the tray icon stay.
+            if ((bIsOpenTCPIP) || (bIsOpenCom))
+            {
+                MessageBox.Show(rm.GetString("IDS_OPEN_PORT_MESSAGE"),
+                    rm.GetString("IDS_OPEN_PORT_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
+
+            // The only user path that sets bAppClosing before Close.
             bAppClosing = true;
 
-            // Cancellation is only requested, and only when Dispose will not refuse the shutdown
-            // for an open COM port or TCP link; the worker stops at the end of its current pass.
-            if (!bIsOpenTCPIP && !bIsOpenCom)
-                backgroundWatchCom.CancelAsync();
+            // Cancellation is only requested; the worker stops at the end of its current pass.
+            backgroundWatchCom.CancelAsync();
             WriteLogFile(rm.GetString("IDS_ENTRY_LOCK_PRG_STOP"));
             Close();
         }
